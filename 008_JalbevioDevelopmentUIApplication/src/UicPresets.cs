@@ -1,0 +1,241 @@
+using Jalbevio.Development.E4Remote;
+using Jalbevio.Development.UIEngine;
+using System;
+
+namespace Jalbevio.Development.UIApplication
+{
+	internal class UicPresets : UIComponent
+	{
+		public const string ModuleID = "Presets";
+
+		private const int FILE_LIST_SIZE = 30;
+
+		private MainFrame _mf;
+
+		private SetupListFrame _flf;
+
+		private PresetManager _pmp;
+
+		private UicTextEdit _textEdit;
+
+		private PromptComp _pc;
+
+		private UI_Mode _modeId;
+
+		private UicPresetOptions _presetOptions;
+
+		private bool _presetLoaded;
+
+		private int _firstItem;
+
+		private int _presetCount;
+
+		private string[] _names;
+
+		public UicPresets() : base("Presets")
+		{
+			this._mf = MainFrame.Instance;
+			this._flf = SetupListFrame.Instance;
+			this._pmp = PresetManager.Instance;
+		}
+
+		private void Exit()
+		{
+			this._uie.Exit();
+		}
+
+		private void SKSelect()
+		{
+			string valueStr = this._flf.GetCurrentElement()._valueStr;
+			// An empty name means there is no preset to open, so the options screen is not called.
+			bool flag = valueStr.Length > 0;
+			if (flag)
+			{
+				this._presetOptions.Invoke(this._modeId, valueStr);
+			}
+		}
+
+		private void SK_NewPreset()
+		{
+			this._textEdit.InvokePopup(Properties.Resources.PID_LB_NEW_PRESET, Properties.Resources.PID_LB_Preset_name, "", 8, false);
+		}
+
+		public bool FileListFrameCallback(SetupFrameEvent sfEvent)
+		{
+			bool result = false;
+			SetupFrameEvent setupFrameEvent = sfEvent;
+			SetupFrameEvent setupFrameEvent2 = setupFrameEvent;
+			if (setupFrameEvent2 == SetupFrameEvent.SELECT)
+			{
+				this.SKSelect();
+			}
+
+			return result;
+		}
+
+		protected override void Setup()
+		{
+			base.Setup();
+			string text = Properties.Resources.PID_ST_Preset_Select;
+			this._mf.Subtitle = text.ToUpper();
+			this._mf.SetSoftKey(SoftKey.LEFT, Properties.Resources.PID_SK_BACK, new SoftKeyHandler(this.Exit), true);
+			// The New Preset key appears only while the mode has room for another preset;
+			// otherwise the right key is cleared.
+			bool flag = this._pmp.CanAddPreset((int)this._modeId);
+			if (flag)
+			{
+				this._mf.SetSoftKey(SoftKey.RIGHT, Properties.Resources.PID_SK_NEW_PRESET, new SoftKeyHandler(this.SK_NewPreset), true);
+			}
+
+			else
+			{
+				this._mf.ClearSoftKey(SoftKey.RIGHT);
+			}
+
+			this._flf.Reset();
+			this._flf.SetEventListener(new SetupFrameEventListener(this.FileListFrameCallback));
+			// GetModePresets fills _names and returns the count; the loop below assumes the count
+			// never exceeds _names.Length.
+			this._presetCount = this._pmp.GetModePresets((int)this._modeId, out this._names, 0);
+			this._firstItem = 0;
+			int num = 0;
+			while (num < this._presetCount)
+			{
+				// These elements are cleared again by LoadFileList, which rebuilds the list from
+				// _names starting at _firstItem.
+				this._flf.AddElement(new SetupElementDef("", "", this._names[num], FormatCode.TEXT, null));
+				num++;
+			}
+
+			this.LoadFileList(this._firstItem);
+			// -1 leaves no row highlighted, so the first press must be a fresh selection.
+			this._flf.CurrentIndex = -1;
+			this._flf.ShowFrame();
+		}
+
+		private void LoadFileList(int firstItem)
+		{
+			// Shows at most 30 names from firstItem on. With 45 presets and firstItem 30, only
+			// indexes 30 to 44 are added.
+			this._flf.Clear();
+			int num = 0;
+			while (num < 30)
+			{
+				bool flag = num + firstItem < this._names.Length;
+				if (flag)
+				{
+					this._flf.AddElement(new SetupElementDef("", "", this._names[num + firstItem], FormatCode.TEXT, null));
+				}
+
+				num++;
+			}
+		}
+
+		private void Entry()
+		{
+			this._presetLoaded = false;
+			this._pc = (PromptComp)this._uie.GetComponentById("PromptComp");
+			this._presetOptions = (UicPresetOptions)this._uie.GetComponentById("PresetOptions");
+			this._textEdit = (UicTextEdit)this._uie.GetComponentById("TextEdit");
+			this.Setup();
+		}
+
+		private void Reentry()
+		{
+			this.Setup();
+		}
+
+		public override bool EventHandler(UIEvent uiEvent)
+		{
+			bool result = false;
+			UIEventCode eventCode = uiEvent.EventCode;
+			UIEventCode uieventCode = eventCode;
+			if (uieventCode != UIEventCode.ENTRY)
+			{
+				if (uieventCode != UIEventCode.REENTRY)
+				{
+					result = this._flf.EventHandler(uiEvent);
+				}
+
+				else
+				{
+					// When a preset was loaded from the options screen, this screen closes too, so
+					// the caller can read PresetLoaded().
+					bool flag = uiEvent.EventReference == this._presetOptions && this._presetOptions.PresetLoaded();
+					if (flag)
+					{
+						this._presetLoaded = true;
+						this.Exit();
+					}
+
+					else
+					{
+						bool flag2 = uiEvent.EventReference == this._textEdit && !this._textEdit.EditCanceled();
+						if (flag2)
+						{
+							string result2 = this._textEdit.GetResult();
+							bool flag3 = !string.IsNullOrEmpty(result2);
+							if (flag3)
+							{
+								// A duplicate name shows a warning. When that prompt returns, the
+								// name editor opens again instead of saving.
+								bool flag4 = this._pmp.PresetExists((int)this._modeId, result2);
+								if (flag4)
+								{
+									this._pc.InvokeContinue(MessageIconType.WARNING, Properties.Resources.PID_LB_NEW_PRESET, Properties.Resources.PID_MS_The_preset_name__ + " " + result2 + " " + Properties.Resources.PID_MS_already_exists_Please_enter, 0, 0, null);
+								}
+
+								else
+								{
+									// The new preset is saved and then made the selected one for
+									// this mode.
+									this._pmp.SavePreset((int)this._modeId, result2);
+									this._pmp.SelectPreset((int)this._modeId, result2);
+								}
+							}
+
+							// Setup runs again so the list and the New Preset key reflect the new
+							// count.
+							this.Reentry();
+						}
+
+						else
+						{
+							bool flag5 = uiEvent.EventReference == this._pc;
+							if (flag5)
+							{
+								this._textEdit.InvokePopup(Properties.Resources.PID_LB_NEW_PRESET, Properties.Resources.PID_LB_Preset_name, "", 8, false);
+							}
+
+							else
+							{
+								this.Reentry();
+							}
+						}
+					}
+				}
+			}
+
+			else
+			{
+				this.Entry();
+			}
+
+			return result;
+		}
+
+		public bool PresetLoaded()
+		{
+			return this._presetLoaded;
+		}
+
+		/// <summary>
+		/// Set the mode before Call, because ENTRY builds the list from _modeId.
+		/// </summary>
+		public void Invoke(UI_Mode modeId)
+		{
+			this._modeId = modeId;
+			this._uie.Call(this._id);
+		}
+	}
+}
