@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using Jalbevio.Development.RAP;
 using Jalbevio.Development.UIEngine;
-using E4RemoteMethods;
 
 namespace Jalbevio.Development.UIApplication
 {

@@ -1,5 +1,4 @@
 using System;
-using E4RemoteData;
 using Jalbevio.Development.E4Remote;
 //
 using log4net;

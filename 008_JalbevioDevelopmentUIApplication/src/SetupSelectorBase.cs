@@ -1,10 +1,6 @@
 using System;
 using Jalbevio.Development.UIEngine;
-using Jalbevio.Development.UIEngine.Utility;
 using Jalbevio.Development.UIApplication.Properties;
-using Jalbevio.Development.UIEngine.RemoteDisplay;
-using Jalbevio.Development.Log;
-using Jalbevio.Development.Utility;
 using Jalbevio.Development.E4Remote;
 
 namespace Jalbevio.Development.UIApplication

@@ -1,7 +1,6 @@
 using System;
 using Jalbevio.Development.RAP;
 using Jalbevio.Development.UIEngine;
-using RAP;
 using Jalbevio.Development.E4Remote;
 using Jalbevio.Development.UIApplication.Properties;
 

@@ -5,7 +5,6 @@ using Jalbevio.Development.E4Remote;
 using RemoteMethods = Jalbevio.Development.E4Remote.RemoteMethods;
 
 using UIE = Jalbevio.Development.UIEngine;
-using Jalbevio.Development.Utility;
 using Jalbevio.Development.UIApplication.Properties;
 
 namespace Jalbevio.Development.UIApplication

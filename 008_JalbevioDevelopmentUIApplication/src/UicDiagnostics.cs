@@ -1,7 +1,5 @@
 using Jalbevio.Development.UIEngine;
-using Jalbevio.Development.UIEngine.Utility;
 using Jalbevio.Development.UIApplication.Properties;
-using Jalbevio.Development.Log;
 using Jalbevio.Development.E4Remote;
 
 namespace Jalbevio.Development.UIApplication

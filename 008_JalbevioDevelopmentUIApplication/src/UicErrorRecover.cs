@@ -1,6 +1,5 @@
 using System;
 using Jalbevio.Development.UIEngine;
-using Jalbevio.Development.Utilities;
 using log4net;
 
 namespace Jalbevio.Development.UIApplication

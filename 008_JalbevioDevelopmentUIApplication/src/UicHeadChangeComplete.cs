@@ -1,6 +1,5 @@
 using System;
 using Jalbevio.Development.UIEngine;
-using Jalbevio.Development.Utilities;
 
 namespace Jalbevio.Development.UIApplication
 {

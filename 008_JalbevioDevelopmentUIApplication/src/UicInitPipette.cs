@@ -1,6 +1,5 @@
 using System;
 using Jalbevio.Development.UIEngine;
-using Jalbevio.Development.Utilities;
 using Jalbevio.Development.RAP;
 
 namespace Jalbevio.Development.UIApplication

@@ -1,7 +1,6 @@
 using System;
 using Jalbevio.Development.UIEngine;
 using Jalbevio.Development.E4Remote;
-using E4RemoteMethods;
 using Jalbevio.Development.RAP;
 using Prop_Res = Jalbevio.Development.UIApplication.Properties.Resources;
 

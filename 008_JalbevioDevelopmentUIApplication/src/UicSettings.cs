@@ -1,5 +1,4 @@
 using Jalbevio.Development.UIEngine;
-using Jalbevio.Development.WindowsUtils;
 using System;
 
 namespace Jalbevio.Development.UIApplication

@@ -1,13 +1,8 @@
 using System.Windows.Forms;
 
 using Jalbevio.Development.UIEngine;
-using Jalbevio.Development.UIWidget;
 using Jalbevio.Development.UIApplication.Properties;
 
-using Jalbevio.Development.RAP.Utilities;
-using Jalbevio.Development.Remoting.Win32;
-using Jalbevio.Development.RAP.RemotingModelAccess;
-using Jalbevio.Development.E4Remote.ClientProxy;
 using Jalbevio.Development.E4Remote;
 
 

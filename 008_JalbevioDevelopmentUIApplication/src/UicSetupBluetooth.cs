@@ -5,12 +5,9 @@ using Microsoft.Win32;
 
 using log4net;
 
-using Jalbevio.Development.Remoting;
 using Jalbevio.Development.UIEngine;
-using Jalbevio.Development.UIWidget;
 using Jalbevio.Development.UIApplication.Properties;
 
-using Jalbevio.WindowsUtils.Reg;
 using Jalbevio.Development;
 
 namespace Jalbevio.Development.UIApplication

@@ -1,4 +1,4 @@
-using Jalbevio.Development.WindowsUtils;
+using Jalbevio.Development.UIEngine;
 
 namespace Jalbevio.Development.UIApplication
 {

@@ -1,4 +1,3 @@
-using Jalbevio.Development.WindowsUtils;
 
 namespace Jalbevio.Development.UIApplication
 {

@@ -1,7 +1,6 @@
-using RemoteDisplayProxy = Jalbevio.Development.RAP.RemoteDisplayProxy;
+using RemoteDisplayProxy = Jalbevio.Development.UIApplication.RemoteDisplayProxy;
 using MainFrame = Jalbevio.Development.UIApplication.MainFrame;
 using MessageFrame = Jalbevio.Development.UIApplication.MessageFrame;
-using ModeRequest = Jalbevio.Development.RAP.ModeRequest;
 using Jalbevio.Development.UIEngine;
 using Jalbevio.Development.UIApplication.Properties;
 
