@@ -5,14 +5,6 @@ using System.Windows.Forms;
 
 namespace Jalbevio.Development.UIApplication
 {
-    enum MessageIconType
-    {
-        NONE,
-        INFO,
-        QUESTION,
-        WARNING,
-        ERROR
-    }
     /// <summary>
     /// Singleton that writes message, icon, scroll and wait settings into the message view model,
     /// which MainFrame shows as its content.
