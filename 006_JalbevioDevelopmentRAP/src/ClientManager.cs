@@ -1,7 +1,6 @@
 using System.Threading;
 using InTheHand.Net;
 using InTheHand.Net.Sockets;
-using InTheHand.Net.IO;
 using System.Net.Sockets;
 
 namespace Jalbevio.Development.RAP

@@ -133,6 +133,20 @@ namespace Jalbevio.Development.RAP
 			inputIndex = 0;
 		}
 
+		/// <summary>
+		/// For a derived link that carries the same frames over another transport: it writes
+		/// through SendNs and feeds what it reads to ProcessByte.
+		/// </summary>
+		/// <param name="max_report_size">the maximum report size expected</param>
+		protected TcpSocketDataLink(int max_report_size)
+		{
+			_iputSocketBufferSize = max_report_size;
+			inputBuffer = new byte[MAX_BUFFER_SIZE];
+			inState = STATE_INIT;
+			deviceManagement = new DeviceManagement();
+			inputIndex = 0;
+		}
+
 		// Change the IP address and connect to a new remote unit
 		public void SetIPAddress(string addr)
 		{
@@ -315,9 +329,8 @@ namespace Jalbevio.Development.RAP
 		/// <returns>true if succesful</returns>
 		public bool SendData(byte[] toSend, bool addChecksum)
 		{
-			// A fixed 256-byte packet leaves room for at most 249 payload bytes with a checksum,
-			// or 254 without; longer input throws and SendData returns false.
-			byte[] pkt = new byte[256];
+			// Start character, ';', four hex digits and the end character around the payload.
+			byte[] pkt = new byte[toSend.Length + 7];
 			uint ii = 0;
 			bool rtn = false;
 
@@ -386,7 +399,7 @@ namespace Jalbevio.Development.RAP
 
 		// =======================
 		//
-		private bool SendNs(byte[] packet, int length)
+		protected virtual bool SendNs(byte[] packet, int length)
 		{
 			// Write blocks until the whole packet is accepted; an IOException propagates to
 			// SendData, which returns false.
@@ -405,7 +418,7 @@ namespace Jalbevio.Development.RAP
 
 		// =======================
 
-		private void ProcessByte(byte data)
+		protected void ProcessByte(byte data)
 		{
 			bytesReceived++;
 			if (monitorInput != null)
