@@ -91,7 +91,7 @@ namespace Jalbevio.Development.UIApplication
         {
             if (_mp != null)
             {
-                _mp.ProgramEngine(ProgramMode.MODE_RV_ENTRY);
+                _mp.ProgramEngine(ProgramMode.MODE_REVERSE_IN);
             }
         }
         public void ReverseBlowoutProgram(int speed)
@@ -106,7 +106,7 @@ namespace Jalbevio.Development.UIApplication
             }
             if (_mp != null)
             {
-                _mp.ProgramEngine(ProgramMode.MODE_RV_BLOWOUT);
+                _mp.ProgramEngine(ProgramMode.MODE_REVERSE_BO);
             }
         }
 
@@ -114,7 +114,7 @@ namespace Jalbevio.Development.UIApplication
         {
             if (_mp != null)
             {
-                _mp.ProgramEngine(ProgramMode.MODE_RV_EXIT);
+                _mp.ProgramEngine(ProgramMode.MODE_REVERSE_OUT);
             }
         }
 
@@ -126,9 +126,9 @@ namespace Jalbevio.Development.UIApplication
                 // already holds.
                 if (firstCycle)
                 {
-                    _mp.UpdateParms(ProgramMode.MODE_MULTI_DISPENSE);
+                    _mp.UpdateParms(ProgramMode.MODE_MULTIDISPENSE);
                 }
-                _mp.ProgramEngine(ProgramMode.MODE_MULTI_DISPENSE);
+                _mp.ProgramEngine(ProgramMode.MODE_MULTIDISPENSE);
             }
         }
 
@@ -158,7 +158,7 @@ namespace Jalbevio.Development.UIApplication
             }
             if (_mp != null)
             {
-                _mp.ProgramEngine(ProgramMode.MODE_RV_RESET);
+                _mp.ProgramEngine(ProgramMode.MODE_REVERSE_RESET);
             }
         }
 

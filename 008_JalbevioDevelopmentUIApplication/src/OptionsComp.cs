@@ -94,7 +94,7 @@ namespace Jalbevio.Development.UIApplication
             ocCallback = null;
             autoTenthSecsSaveRef = null;
 
-            mode = UI_Mode.PIP;
+            mode = UI_Mode.CM_BASIC;
         }
     }
 

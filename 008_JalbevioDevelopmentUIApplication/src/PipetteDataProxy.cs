@@ -64,7 +64,7 @@ namespace Jalbevio.Development.UIApplication
             _advancedModeData = new AdvancedModeData(_dataClient);
             _advancedModeData.SetDefaultValueMethod(SetDefaultValue, (int)ProgramMode.MODE_ADVANCED);
             _multiDispModeData = new MultiDispModeData(_dataClient);
-            _multiDispModeData.SetDefaultValueMethod(SetDefaultValue, (int)ProgramMode.MODE_MULTI_DISPENSE);
+            _multiDispModeData.SetDefaultValueMethod(SetDefaultValue, (int)ProgramMode.MODE_MULTIDISPENSE);
             _diluteModeData = new DiluteModeData(_dataClient);
             _diluteModeData.SetDefaultValueMethod(SetDefaultValue, (int)ProgramMode.MODE_DILUTE);
             _reverseModeData = new ReverseModeData(_dataClient);

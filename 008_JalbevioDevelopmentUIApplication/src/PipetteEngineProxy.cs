@@ -158,7 +158,7 @@ namespace Jalbevio.Development.UIApplication
 
         public Boolean IsErrorState()
         {
-            return _state == (uint)PeExternalState.ERRSTATE;
+            return _state == (uint)PeExternalState.ERROR;
         }
 
         public Boolean IsIdleState()
@@ -170,7 +170,7 @@ namespace Jalbevio.Development.UIApplication
         {
             // Paused and both continue-wait states count as active, so a paused program still
             // blocks anything that waits for idle.
-            Boolean rv = (_state == (uint)PeExternalState.ACTIVE) ||
+            Boolean rv = (_state == (uint)PeExternalState.EXEC) ||
                 (_state == (uint)PeExternalState.PAUSED) ||
                 (_state == (uint)PeExternalState.WAITCONT) ||
                 (_state == (uint)PeExternalState.LOOPCONT);
@@ -437,9 +437,9 @@ namespace Jalbevio.Development.UIApplication
             do
             {
                 status = _motorMethods.MC_GetStatus();
-            } while (status == MotorMethods.MOTOR_STATUS.MOTOR_STATUS_MOVING);
+            } while (status == MotorMethods.MOTOR_STATUS.BUSY);
 
-            if (status != MotorMethods.MOTOR_STATUS.MOTOR_STATUS_SUCCESS)
+            if (status != MotorMethods.MOTOR_STATUS.COMPLETE)
             {
                 rv = false;
                 // Any end status other than success resets the motor controller before false is

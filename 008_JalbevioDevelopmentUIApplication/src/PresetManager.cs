@@ -40,7 +40,7 @@ namespace Jalbevio.Development.UIApplication
         #region Fields
         private string _modelID = "";
         private string _userName = "";
-        private UI_Mode _modeID = UI_Mode.BASIC;
+        private UI_Mode _modeID = UI_Mode.CM_BASIC;
         private PipetteDataProxy _pdp;
         #endregion Fields
 
@@ -81,19 +81,19 @@ namespace Jalbevio.Development.UIApplication
             string name = "";
             switch (modeId)
             {
-                case UI_Mode.BASIC:
+                case UI_Mode.CM_BASIC:
                     name = "BASIC";
                     break;
-                case UI_Mode.ADVANCED:
+                case UI_Mode.CM_ADVANCED:
                     name = "ADVANCED";
                     break;
-                case UI_Mode.MULTI_DISP:
+                case UI_Mode.CM_MULTI:
                     name = "MULTIDISP";
                     break;
-                case UI_Mode.REVERSE:
+                case UI_Mode.CM_REVERSE:
                     name = "REVERSE";
                     break;
-                case UI_Mode.DILUTE:
+                case UI_Mode.CM_DILUTE:
                     name = "DILUTE";
                     break;
             }
@@ -174,19 +174,19 @@ namespace Jalbevio.Development.UIApplication
             // throw.
             switch(ModeID)
             {
-                case UI_Mode.BASIC:
+                case UI_Mode.CM_BASIC:
                     _modeDataGroup = _pdp.BasicModeData;
                     break;
-                case UI_Mode.ADVANCED:
+                case UI_Mode.CM_ADVANCED:
                     _modeDataGroup = _pdp.AdvancedModeData;
                     break;
-                case UI_Mode.MULTI_DISP:
+                case UI_Mode.CM_MULTI:
                     _modeDataGroup = _pdp.MultiDispModeData;
                     break;
-                case UI_Mode.REVERSE:
+                case UI_Mode.CM_REVERSE:
                     _modeDataGroup = _pdp.ReverseModeData;
                     break;
-                case UI_Mode.DILUTE:
+                case UI_Mode.CM_DILUTE:
                     _modeDataGroup = _pdp.DiluteModeData;
                     break;
                 default:
@@ -223,16 +223,16 @@ namespace Jalbevio.Development.UIApplication
             // still updated.
             switch ((UI_Mode)modeID)
             {
-                case UI_Mode.ADVANCED:
+                case UI_Mode.CM_ADVANCED:
                     _tud.AdvancedPresetName = name;
                     break;
-                case UI_Mode.MULTI_DISP:
+                case UI_Mode.CM_MULTI:
                     _tud.MultiDispensePresetName = name;
                     break;
-                case UI_Mode.REVERSE:
+                case UI_Mode.CM_REVERSE:
                     _tud.ReversePresetName = name;
                     break;
-                case UI_Mode.DILUTE:
+                case UI_Mode.CM_DILUTE:
                     _tud.DilutePresetName = name;
                     break;
             }
@@ -303,16 +303,16 @@ namespace Jalbevio.Development.UIApplication
             string name = "";
             switch ((UI_Mode)modeID)
             {
-                case UI_Mode.ADVANCED:
+                case UI_Mode.CM_ADVANCED:
                     name = _tud.AdvancedPresetName;
                     break;
-                case UI_Mode.MULTI_DISP:
+                case UI_Mode.CM_MULTI:
                     name = _tud.MultiDispensePresetName;
                     break;
-                case UI_Mode.REVERSE:
+                case UI_Mode.CM_REVERSE:
                     name = _tud.ReversePresetName;
                     break;
-                case UI_Mode.DILUTE:
+                case UI_Mode.CM_DILUTE:
                     name = _tud.DilutePresetName;
                     break;
             }

@@ -245,11 +245,11 @@ namespace Jalbevio.Development.UIApplication
 			// 0 selects 24-hour time; every other value selects 12-hour time.
 			if (format == 0)
 			{
-				_uim.UI_SetTimeDisplayFormat(UIMethods.TIMEDISP_FORMAT.TIMEDISP_FORMAT_24HTIME);
+				_uim.UI_SetTimeDisplayFormat(UIMethods.TIMEDISP_FORMAT.DISP_24HR);
 			}
 			else
 			{
-				_uim.UI_SetTimeDisplayFormat(UIMethods.TIMEDISP_FORMAT.TIMEDISP_FORMAT_12HTIME);
+				_uim.UI_SetTimeDisplayFormat(UIMethods.TIMEDISP_FORMAT.DISP_12HR);
 			}
 		}
 

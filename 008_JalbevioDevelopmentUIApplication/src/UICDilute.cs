@@ -781,7 +781,7 @@ namespace Jalbevio.Development.UIApplication
             _optionsDef.mixOnRef = _dmd.mixOnRef;
             _optionsDef.autoBoOnRef = _dmd.autoBlowoutOnRef;
             _optionsDef.ccOnRef = _dmd.cycleCountOnRef;
-            _optionsDef.mode = UI_Mode.DILUTE;
+            _optionsDef.mode = UI_Mode.CM_DILUTE;
 
             if (_pmp.GetPresetEnabled())
             {

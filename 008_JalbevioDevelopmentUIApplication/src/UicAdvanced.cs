@@ -540,7 +540,7 @@ namespace Jalbevio.Development.UIApplication
             _optionsDef.mixOnRef = _amd.mixOnRef;
             _optionsDef.autoBoOnRef = _amd.autoBlowoutOnRef;
             _optionsDef.ccOnRef = _amd.cycleCountOnRef;
-            _optionsDef.mode = UI_Mode.ADVANCED;
+            _optionsDef.mode = UI_Mode.CM_ADVANCED;
             // When presets are enabled, the save-settings soft key is labelled Select.
             if (_pmp.GetPresetEnabled())
             {

@@ -67,8 +67,8 @@ namespace Jalbevio.Development.UIApplication
                 // Every 5 seconds, sound a warning
                 if (seconds % REPEAT_WARNING == 0)
                 {
-                    _uim.UI_PlaySound(E4Remote.UIMethods.DEVICE_SOUNDIDS.SOUND_DEVICE_WARNING_1,
-                        (int)E4Remote.UIMethods.PLAY_SOUND_FLAGS.PLAY_SND_ASYNC,
+                    _uim.UI_PlaySound(E4Remote.UIMethods.DEVICE_SOUNDIDS.SOUND_WARNING,
+                        1,
                         _tud.RemoteSoundLevel);
                     _mf.PlaySound(TermSound.WARNING);
                 }

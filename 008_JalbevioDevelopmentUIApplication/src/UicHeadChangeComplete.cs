@@ -223,7 +223,7 @@ namespace Jalbevio.Development.UIApplication
 			_pep.AbortProgram();
 			// Homing is only attempted with a valid head present. Without one the dialog exits at
 			// once and the head change is not recorded.
-			if(_bm.HeadNumber!=ButtonManager.NO_HEAD &&
+			if(_bm.HeadNumber!=ButtonManager.NO_HEAD_LOADED &&
 				_selector.HeadIsValid())
 			{
 				_mmp.HomeProgram();

@@ -60,7 +60,7 @@ namespace Jalbevio.Development.UIApplication
 			uint newHeadNumber = _bm.HeadNumber;
 			// The change only counts as complete if a head is present and it is the same head as
 			// before; any other head leaves the selector's state unchanged.
-			if(newHeadNumber<ButtonManager.NO_HEAD && newHeadNumber==_selector.LastHeadNumber)
+			if(newHeadNumber<ButtonManager.NO_HEAD_LOADED && newHeadNumber==_selector.LastHeadNumber)
 			{
 				_selector.HeadChangeComplete();
 			}

@@ -339,7 +339,7 @@ namespace Jalbevio.Development.UIApplication
             this._optionsDef.jsBlowoutOnRef = this._mmd.blowoutJSOnRef;
             this._optionsDef.autoTenthSecsRef = this._mmd.autoTnthSecsRef;
             this._optionsDef.autoTenthSecsSaveRef = this._tud.autoDspTenthSecsSaveRef;
-            this._optionsDef.mode = UI_Mode.E4_MULTI;
+            this._optionsDef.mode = UI_Mode.CM_MULTI;
             if (this._pmp.GetPresetEnabled())
                 this._optionsDef.saveSettingsLabel = Jalbevio.Development.UIApplication.Properties.Resources.PID_SK_SELECT;
             this._optionsDef.ocCallback = new OptionChangeCallback(this.OptionChangeCallback);

@@ -111,7 +111,7 @@ namespace Jalbevio.Development.UIApplication
         //******************************************************************************************
         void SKDelete()
         {
-            _pc.Invoke(MessageIconType.INFORMATION,
+            _pc.Invoke(MessageIconType.INFO,
                     Properties.Resources.PID_MT_Delete_Confirm,
                     Properties.Resources.PID_LB_Preset + ":" + _presetName + "\n" + Properties.Resources.PID_MS_Press_DELETE_to_remove_preset_ + " " + Properties.Resources.PID_MS_or_CANCEL_to_keep,
                     0, 0,

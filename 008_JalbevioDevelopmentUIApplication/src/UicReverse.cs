@@ -462,7 +462,7 @@ namespace Jalbevio.Development.UIApplication
             _optionsDef.volSeqOnRef = _rmd.volSeqOnRef;
             _optionsDef.autoBoOnRef = _rmd.autoBlowoutOnRef;
             _optionsDef.ccOnRef = _rmd.cycleCountOnRef;
-            _optionsDef.mode = UI_Mode.REVERSE_MODE;
+            _optionsDef.mode = UI_Mode.CM_REVERSE;
             if (_pmp.GetPresetEnabled())
             {
                 _optionsDef.saveSettingsLabel = Prop_Res.PID_SK_SELECT;

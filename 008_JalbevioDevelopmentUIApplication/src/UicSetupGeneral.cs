@@ -92,7 +92,7 @@ namespace Jalbevio.Development.UIApplication
                     _um.UpdateRemoteSoundLevel();
                     // Plays a sample tone on the instrument at the new level so the user can hear
                     // it.
-                    RemoteDisplayProxy.Instance.UIMethods.UI_PlaySound(E4Remote.UIMethods.DEVICE_SOUNDIDS.DS_ADVISORY_III, 1, _tud.RemoteSoundLevel);
+                    RemoteDisplayProxy.Instance.UIMethods.UI_PlaySound(E4Remote.UIMethods.DEVICE_SOUNDIDS.SOUND_WARNING, 1, _tud.RemoteSoundLevel);
                     break;
                 case 3:
                     _tud.InstLightingLevel = TextSelectors.Increment(TextSelectors.LampOffLowMediumHigh, _tud.InstLightingLevel);

@@ -814,27 +814,27 @@ namespace Jalbevio.Development.UIApplication
         {
             switch (modeID)
             {
-                case (int)UI_Mode.BASIC: // BASIC
+                case (int)UI_Mode.CM_BASIC: // BASIC
                     _basicServer.RefreshAll();
                     _pdp.BasicModeData.UpdateAll(false);
                     break;
 
-                case (int)UI_Mode.ADVANCED: // ADVANCED
+                case (int)UI_Mode.CM_ADVANCED: // ADVANCED
                     _advancedServer.RefreshAll();
                     _pdp.AdvancedModeData.UpdateAll(false);
                     break;
 
-                case (int)UI_Mode.MULTIDISP: // MULTIDISP
+                case (int)UI_Mode.CM_MULTI: // MULTIDISP
                     _multiDispenseServer.RefreshAll();
                     _pdp.MultiDispModeData.UpdateAll(false);
                     break;
 
-                case (int)UI_Mode.REVERSE: // REVERSE
+                case (int)UI_Mode.CM_REVERSE: // REVERSE
                     _reverseServer.RefreshAll();
                     _pdp.ReverseModeData.UpdateAll(false);
                     break;
 
-                case (int)UI_Mode.DILUTE: // DILUTE
+                case (int)UI_Mode.CM_DILUTE: // DILUTE
                     _diluteServer.RefreshAll();
                     _pdp.DiluteModeData.UpdateAll(false);
                     break;
@@ -851,23 +851,23 @@ namespace Jalbevio.Development.UIApplication
         {
             switch (modeID)
             {
-                case (int)UI_Mode.BASIC: // BASIC
+                case (int)UI_Mode.CM_BASIC: // BASIC
                     _basicServer.UpdateAll();
                     break;
 
-                case (int)UI_Mode.ADVANCED: // ADVANCED
+                case (int)UI_Mode.CM_ADVANCED: // ADVANCED
                     _advancedServer.UpdateAll();
                     break;
 
-                case (int)UI_Mode.MULTIDISP: // MULTIDISP
+                case (int)UI_Mode.CM_MULTI: // MULTIDISP
                     _multiDispenseServer.UpdateAll();
                     break;
 
-                case (int)UI_Mode.REVERSE: // REVERSE
+                case (int)UI_Mode.CM_REVERSE: // REVERSE
                     _reverseServer.UpdateAll();
                     break;
 
-                case (int)UI_Mode.DILUTE: // DILUTE
+                case (int)UI_Mode.CM_DILUTE: // DILUTE
                     _diluteServer.UpdateAll();
                     break;
             }
