@@ -168,9 +168,9 @@ namespace Jalbevio.Development.UIApplication
             for (int i = 0; i < _editDef._arraySize; ++i)
             {
                 if (i < _editDef._validCount)
-                    _af.SetElementOption(i, SetupDispOption.NORMAL);
+                    _af.SetElementOption(i, (int)SetupDispOption.NORMAL);
                 else
-                    _af.SetElementOption(i, SetupDispOption.INVALID);
+                    _af.SetElementOption(i, (int)SetupDispOption.INVALID);
             }
         }
 

@@ -104,7 +104,7 @@ public class UicLogin : SetupSelectorBase
       else
       {
          bool passwordChangeRequired = false;
-         if (_um.Login(_userName, "", out passwordChangeRequired))
+         if (_um.Login(_userName, "", ref passwordChangeRequired))
          {
             if (passwordChangeRequired)
             {
@@ -125,14 +125,14 @@ public class UicLogin : SetupSelectorBase
       _rdp.SetTitle(Resources.PID_MT_USER_LOGIN);
       _slf.CloseOn = true;
       _mf.ClearSoftKey(SoftKey.LEFT);
-      _slf.AddElement(new SetupElementDef("", "", "", FormatCode.TEXT));
+      _slf.AddElement(new SetupElementDef("", "", "", FormatCode.TEXT, null));
       _slf.SetTitle2(Resources.PID_MS_Select_user);
       // Add user names to menu
       int userCount = _um.UserCount();
       for (int index = 0; index < userCount; ++index)
       {
          _slf.AddElement(new SetupElementDef("", "", _um.GetUsername(index),
-               FormatCode.TEXT));
+               FormatCode.TEXT, null));
       }
    }
 
@@ -167,7 +167,7 @@ public class UicLogin : SetupSelectorBase
                {
                   ConfirmAdminReset();
                }
-               else if (_um.Login(_userName, password, out
+               else if (_um.Login(_userName, password, ref
                         passwordChangeRequired))
                {
                   if (passwordChangeRequired)

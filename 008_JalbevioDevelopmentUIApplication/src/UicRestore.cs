@@ -53,7 +53,7 @@ namespace Jalbevio.Development.UIApplication {
                 int i;
                 if (files.Length == 0) {
                     _pc.InvokeContinue(MessageIconType.WARNING, Resources.PID_MS_RESTORE_SETTINGS,
-                        Resources.PID_MS_This_device_does_not_contain + "\n" + Resources.PID_MS_Please_insert_another_device);
+                        Resources.PID_MS_This_device_does_not_contain + "\n" + Resources.PID_MS_Please_insert_another_device, 0, 0, null);
                 }
                 else {
                     for (int j = 0; j < files.Length; j++) {
@@ -78,7 +78,7 @@ namespace Jalbevio.Development.UIApplication {
             else {   // D:\ 存在しない
                 _pc.InvokeContinue(MessageIconType.WARNING, Resources.PID_MS_RESTORE_SETTINGS, 
                     Resources.PID_MS_No_external_memory_device_was + "\n" 
-                    + Resources.PID_MS_Please_insert_device_before);
+                    + Resources.PID_MS_Please_insert_device_before, 0, 0, null);
             }
         }
 
@@ -98,8 +98,8 @@ namespace Jalbevio.Development.UIApplication {
             _msgf.ShowFrame();
 
             // Set soft-keys
-            _mf.SetSoftKey(SoftKey.LEFT, Resources.PID_SK_CONTINUE, SKContinue);
-            _mf.SetSoftKey(SoftKey.RIGHT, Resources.PID_SK_CANCEL, SKExit);
+            _mf.SetSoftKey(SoftKey.LEFT, Resources.PID_SK_CONTINUE, SKContinue, true);
+            _mf.SetSoftKey(SoftKey.RIGHT, Resources.PID_SK_CANCEL, SKExit, true);
         }
 
         /// <summary>
@@ -143,7 +143,7 @@ namespace Jalbevio.Development.UIApplication {
             catch (Exception ex) {
                 log.Error("ExecRestore: Restore save of original database failed - " + ex.ToString());
                 _pc.InvokeContinue(MessageIconType.ERROR, Resources.PID_MS_RESTORE_SETTINGS,
-                    Resources.PID_MS_Restore_failed_Check_log_for);
+                    Resources.PID_MS_Restore_failed_Check_log_for, 0, 0, null);
                 // Setting this flag on failure skips the extraction, and the next CONTINUE event
                 // then exits the component instead of retrying.
                 _restoreDone = true;
@@ -212,7 +212,7 @@ namespace Jalbevio.Development.UIApplication {
                     UserManager.Instance.SetupUserData();
 
                     _pc.InvokeContinue(MessageIconType.INFO, Resources.PID_MS_RESTORE_SETTINGS,
-                        Resources.PID_MS_Restore_completed_successfully);
+                        Resources.PID_MS_Restore_completed_successfully, 0, 0, null);
                     _restoreDone = true;
                 }
                 catch (Exception ex) {
@@ -235,7 +235,7 @@ namespace Jalbevio.Development.UIApplication {
                         log.Error("ExecRestore: Emergency save restore failed: " + ex.ToString());
                     }
                     _pc.InvokeContinue(MessageIconType.ERROR, Resources.PID_MS_RESTORE_SETTINGS,
-                        Resources.PID_MS_Restore_failed_Check_log_for);
+                        Resources.PID_MS_Restore_failed_Check_log_for, 0, 0, null);
                     _restoreDone = true;
                 }
             }

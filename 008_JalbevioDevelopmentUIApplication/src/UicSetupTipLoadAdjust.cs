@@ -93,7 +93,7 @@ namespace Jalbevio.Development.UIApplication
             // This first call shows offsets left over from the previous visit. The values are only
             // correct after the LoadParms call below.
             this.UpdateDisplay();
-            this._mf.SetPopupMode((uint)PopupMode.INFO_OK);
+            this._mf.SetPopupMode(PopupMode.INFO_OK);
             this._mf.SetSoftKey(SoftKey.LEFT, Resources.PID_SK_SAVE, new SoftKeyHandler(SKSave), true);
             this._mf.SetSoftKey(SoftKey.RIGHT, Resources.PID_SK_CANCEL, new SoftKeyHandler(SKCancel), true);
             this._rdp.DisplayPopupIcon("settings");

@@ -61,7 +61,7 @@ namespace Jalbevio.Development.UIApplication
         protected override void Setup()
         {
             base.Setup();
-            this._mf.SetPopupMode((uint)PopupMode.NONE);
+            this._mf.SetPopupMode(PopupMode.NONE);
             this._msgf.Reset();
             this._msgf.SetHead(Resources.PID_MS_TERMINAL_SHUTDOWN);
             this._msgf.CloseOn = false;

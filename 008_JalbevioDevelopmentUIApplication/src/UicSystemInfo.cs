@@ -42,7 +42,7 @@ namespace Jalbevio.Development.UIApplication
         protected override void Setup()
         {
             base.Setup();
-            this._mf.SetPopupMode((uint)PopupMode.INFO_OK);
+            this._mf.SetPopupMode(PopupMode.INFO_OK);
             this._msgf.Reset();
             this._msgf.SetHead(Resources.PID_MT_SYSTEM_INFO);
             this._msgf.CloseOn = false;

@@ -56,7 +56,7 @@ namespace Jalbevio.Development.UIApplication
 				String[] files = Directory.GetFiles("D:\\", "JalbevioPipetteTerminalSetup*.exe");
 				if (files.Length == 0)
 				{
-					_pc.InvokeContinue(MessageIconType.WARNING, Properties.Resources.PID_MT_TERMINAL_SOFTWARE_UPGRADE, Properties.Resources.PID_MS_Device_does_not_contain_any_upgrade_files + "\n" + Properties.Resources.PID_MS_Insert_another_device_before_continuing);
+					_pc.InvokeContinue(MessageIconType.WARNING, Properties.Resources.PID_MT_TERMINAL_SOFTWARE_UPGRADE, Properties.Resources.PID_MS_Device_does_not_contain_any_upgrade_files + "\n" + Properties.Resources.PID_MS_Insert_another_device_before_continuing, 0, 0, null);
 					_noUpgradesFound = true;
 				}
 				else
@@ -87,7 +87,7 @@ namespace Jalbevio.Development.UIApplication
 			}
 			else
 			{
-				_pc.InvokeContinue(MessageIconType.WARNING, Properties.Resources.PID_MT_TERMINAL_SOFTWARE_UPGRADE, Properties.Resources.PID_MS_No_external_memory_device_or_upgrade_file + "\n" + Properties.Resources.PID_MS_Insert_a_device_containing_the_upgrade);
+				_pc.InvokeContinue(MessageIconType.WARNING, Properties.Resources.PID_MT_TERMINAL_SOFTWARE_UPGRADE, Properties.Resources.PID_MS_No_external_memory_device_or_upgrade_file + "\n" + Properties.Resources.PID_MS_Insert_a_device_containing_the_upgrade, 0, 0, null);
 			}
 		}
 
