@@ -1335,6 +1335,7 @@ namespace Jalbevio.Development.RAP
                 respStrings[0] = respStrings[1] = "0";
                 status = 0;
                 Disconnect();
+                waitAccess.Set();
             }
             return (status);
         }
