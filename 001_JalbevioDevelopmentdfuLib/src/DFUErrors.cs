@@ -224,6 +224,11 @@ namespace Jalbevio.Development.dfuLib
     {
         UNDEFINED = 0,
         RETURN = 1,
+        // UPLOAD, ERASE and UPGRADE are the native operation codes of DFUPrtOper, passed to the
+        // filter and launch calls as RETURN is.
+        UPLOAD = 2,
+        ERASE = 3,
+        UPGRADE = 4,
         EASYUPDATE = 2,
         UPDATE = 3,
         VERIFY = 4,
@@ -231,6 +236,7 @@ namespace Jalbevio.Development.dfuLib
         SAVE = 6,
         WAITMORE = 7,
         PREPARE = 8,
+        PROGRAM_CORE = 10,
         BOOTUPDATE = 9
     };
 

@@ -14,7 +14,7 @@ namespace Jalbevio.Development.dfuLib
         public Guid DfuGUID;
         [MarshalAs(UnmanagedType.Struct)]
         public Guid AppGUID;
-        public int Operation;
+        public UInt32 Operation;
         [MarshalAs(UnmanagedType.Bool)]
         public bool bDontSendFFTransfersForUpgrade;
         public IntPtr hImage;

@@ -3,7 +3,6 @@ using System;
 
 
 
-using Jalbevio.Development.Logging;
 
 namespace Jalbevio.Development.dfuLib
 {

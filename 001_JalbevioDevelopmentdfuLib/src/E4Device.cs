@@ -1,6 +1,5 @@
 using System;
 using Jalbevio.Development.RAP;
-using Jalbevio.Development.Logging;
 using Jalbevio.Development.E4Remote;
 
 namespace Jalbevio.Development.dfuLib

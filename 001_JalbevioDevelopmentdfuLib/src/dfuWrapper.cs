@@ -5,8 +5,6 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using System.Reflection;
-using Jalbevio.Development.RapDotNet;
-using DFUOPS = Jalbevio.Development.dfuPrt.DFUOPS;
 
 namespace Jalbevio.Development.dfuLib
 {
