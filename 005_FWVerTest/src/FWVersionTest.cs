@@ -72,10 +72,9 @@ namespace FWVerTest
                 monitorPipe.Connect(_timeOutMS);
 
                 byte[] _buffer = Encoding.UTF8.GetBytes(message);
-                // The write only starts here; AsyncSend ends, flushes and closes the pipe later.
-                // True means the connect succeeded and the write began, not that the monitor
-                // received the message. If the process exits first, the message may be lost.
-                monitorPipe.BeginWrite(_buffer, 0, _buffer.Length, AsyncSend, monitorPipe);
+                // AsyncSend ends, flushes and closes the pipe before Send returns, so a program
+                // that exits right after sending does not lose the message.
+                AsyncSend(monitorPipe.BeginWrite(_buffer, 0, _buffer.Length, null, monitorPipe));
 
                 sent = true;
             }
@@ -84,8 +83,7 @@ namespace FWVerTest
         }
 
         /// <summary>
-        /// Runs on a thread-pool thread. Exceptions are swallowed because nothing could observe
-        /// them once the caller has moved on.
+        /// Waits for the write to end, then flushes and closes the pipe. Exceptions are swallowed.
         /// </summary>
         private void AsyncSend(IAsyncResult iar)
         {

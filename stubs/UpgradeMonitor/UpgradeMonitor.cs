@@ -1,0 +1,46 @@
+// Stand-in for the installation monitor, the host program that the installer shows while FWVerTest
+// (and the upgrade tool) run: it listens on the named pipe "JalbevioUpgradeReports" (under Mono a
+// Unix socket) and prints each message it receives, one connection per message.
+//
+//   mono UpgradeMonitor.exe [pipe name]
+//
+// Tests start it in-process: UpgradeMonitor.Start(name, message => ...).
+using System;
+using System.IO;
+using System.IO.Pipes;
+using System.Text;
+using System.Threading;
+
+namespace Jalbevio.Stubs
+{
+    public static class UpgradeMonitor
+    {
+        public const string PIPE_NAME = "JalbevioUpgradeReports";
+
+        public static void Main(string[] args)
+        {
+            string pipeName = args.Length > 0 ? args[0] : PIPE_NAME;
+            Console.WriteLine("Upgrade monitor stand-in listening on pipe " + pipeName);
+            Start(pipeName, Console.WriteLine).Join();
+        }
+
+        /// <summary>Listens on a background thread, handing each message to onMessage.</summary>
+        public static Thread Start(string pipeName, Action<string> onMessage)
+        {
+            Thread listener = new Thread(() =>
+            {
+                while (true)
+                {
+                    using (NamedPipeServerStream pipe = new NamedPipeServerStream(pipeName, PipeDirection.In))
+                    {
+                        pipe.WaitForConnection();
+                        using (StreamReader reader = new StreamReader(pipe, Encoding.UTF8))
+                            onMessage(reader.ReadToEnd());
+                    }
+                }
+            }) { IsBackground = true };
+            listener.Start();
+            return listener;
+        }
+    }
+}
