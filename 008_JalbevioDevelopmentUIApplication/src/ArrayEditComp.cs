@@ -263,11 +263,11 @@ namespace Jalbevio.Development.UIApplication
                 // The EF_GOTO_ELEMENT event is posted again at priority only when the target
                 // differs from the current index, so a jump to the current element does not
                 // repeat.
-                if ((le.EventCode == UIEventCode.EF_GOTO_ELEMENT) &&
+                if ((le.EventCode == UIEventCode.ELEMENT_SELECT) &&
                     ((int)le.EventReference != _af.CurrentIndex))
                 {
                     _af.CurrentIndex = (int)le.EventReference;
-                    _uie.QueuePriorityEvent(new UIEvent(UIEventCode.EF_GOTO_ELEMENT, _af.CurrentIndex));
+                    _uie.QueuePriorityEvent(new UIEvent(UIEventCode.ELEMENT_SELECT, _af.CurrentIndex));
                 }
             }
         }
@@ -278,10 +278,10 @@ namespace Jalbevio.Development.UIApplication
             bool eventConsumed = true;		// this is the default response
             switch (uiEvent.EventCode)
             {
-                case UIEventCode.ENTER:
+                case UIEventCode.COMP_ENTER:
                     Enter();
                     break;
-                case UIEventCode.RE_ENTER:
+                case UIEventCode.COMP_REENTER:
                     // Only a return from the edit component re-applies the end volume, because an
                     // edit may have changed which elements are valid.
                     if (uiEvent.EventReference == _editComp)
@@ -295,7 +295,7 @@ namespace Jalbevio.Development.UIApplication
                         Reentry(false);
                     }
                     break;
-                case UIEventCode.EXIT:
+                case UIEventCode.COMP_EXIT:
                     break;
                 default:
                     eventConsumed = _af.EventHandler(uiEvent);

@@ -89,13 +89,13 @@ namespace Jalbevio.Development.UIApplication
         /// </summary>
         public UIEvent CommandIDToEvent(string eventString)
         {
-            UIEvent uiEvent = new UIEvent((UIEventCode.START_APP));
+            UIEvent uiEvent = new UIEvent((UIEventCode.NULL));
             if (eventString.Equals("SK_RIGHT"))
             {
-                uiEvent = new UIEvent((UIEventCode.SK_RIGHT));
+                uiEvent = new UIEvent((UIEventCode.BT_RIGHT_DOWN));
             }
             else if (eventString.Equals("SK_LEFT"))
-                uiEvent = new UIEvent((UIEventCode.SK_LEFT), null);
+                uiEvent = new UIEvent((UIEventCode.BT_LEFT_DOWN), null);
             else if (eventString.StartsWith("KP_") && eventString.Length == 4)
             {
                 char ch = eventString[3];
@@ -132,9 +132,9 @@ namespace Jalbevio.Development.UIApplication
                 uiEvent = new UIEvent((UIEventCode)num, null);
             }
             else if (eventString.Equals("KB_CB"))
-                uiEvent = new UIEvent((UIEventCode.KB_CB), null);
+                uiEvent = new UIEvent((UIEventCode.KB_BACK), null);
             else if (eventString.Equals("KB_CF"))
-                uiEvent = new UIEvent((UIEventCode.KB_CF), null);
+                uiEvent = new UIEvent((UIEventCode.KB_FWD), null);
             else if (eventString.Equals("ED_VALID"))
                 uiEvent = new UIEvent((UIEventCode.ED_VALID), null);
             else if (eventString.Equals("BT_APCLOSE"))
@@ -168,7 +168,7 @@ namespace Jalbevio.Development.UIApplication
                 // When load/eject mode is set, the down buttons report eject codes instead of down
                 // codes. The up buttons are never remapped.
                 if (_useLoadEjectCodes)
-                    uiEvent = new UIEvent((UIEventCode.BT_ASP_EJECT), null);
+                    uiEvent = new UIEvent((UIEventCode.BT_LOAD_DOWN), null);
                 else
                     uiEvent = new UIEvent((UIEventCode.BT_ASP_DOWN), null);
             }
@@ -177,7 +177,7 @@ namespace Jalbevio.Development.UIApplication
             else if (eventString.Equals("BT_DSP_DOWN"))
             {
                 if (_useLoadEjectCodes)
-                    uiEvent = new UIEvent((UIEventCode.BT_DSP_EJECT), null);
+                    uiEvent = new UIEvent((UIEventCode.BT_EJECT_DOWN), null);
                 else
                     uiEvent = new UIEvent((UIEventCode.BT_DSP_DOWN), null);
             }
@@ -186,14 +186,14 @@ namespace Jalbevio.Development.UIApplication
             else if (eventString.Equals("BT_DIAG"))
                 uiEvent = new UIEvent((UIEventCode.BT_DIAG), null);
             else if (eventString.Equals("JK_SELECT"))
-                uiEvent = new UIEvent((UIEventCode.JK_SELECT), null);
+                uiEvent = new UIEvent((UIEventCode.BT_JK_SELECT), null);
             else if (eventString.Equals("BT_RESET"))
                 uiEvent = new UIEvent((UIEventCode.BT_RESET), null);
             else if ((int)eventString[0] == 77 && (int)eventString[1] == 83 && (int)eventString[2] == 95)
             {
                 string s = eventString.Substring(3);
                 int num = System.Convert.ToInt32(s);
-                uiEvent = new UIEvent((UIEventCode.MW_10), (object)num);
+                uiEvent = new UIEvent((UIEventCode.MS_NUM), (object)num);
             }
             return uiEvent;
         }
@@ -222,12 +222,12 @@ namespace Jalbevio.Development.UIApplication
             {
                 if ((eventFlags & 0x40) != 0)
                 {
-                    postEvent(UIEventCode.INS_TIP_BASKET_PRESENT, 0);
+                    postEvent(UIEventCode.SNSR_BASKET_ACTIVE, 0);
                     _basketSensorActive = true;
                 }
                 else
                 {
-                    postEvent(UIEventCode.INS_TIP_BASKET_ABSENT, 0);
+                    postEvent(UIEventCode.SNSR_BASKET_INACTIVE, 0);
                     _basketSensorActive = false;
                 }
             }
@@ -235,12 +235,12 @@ namespace Jalbevio.Development.UIApplication
             {
                 if ((eventFlags & 0x80) != 0)
                 {
-                    postEvent(UIEventCode.AC_POWER_ON, 0);
+                    postEvent(UIEventCode.AC_POWER_ACTIVE, 0);
                     _acPowerActive = true;
                 }
                 else
                 {
-                    postEvent(UIEventCode.AC_POWER_OFF, 0);
+                    postEvent(UIEventCode.AC_POWER_INACTIVE, 0);
                     _acPowerActive = false;
                 }
             }
@@ -250,7 +250,7 @@ namespace Jalbevio.Development.UIApplication
             uint headValue = (eventFlags & 0x30) / 16;	// Don't use mask for HEAD_1 for newer 10d firmware
             if (headValue != _headNumber)
             {
-                postEvent(UIEventCode.INS_HEAD_CHANGE, (object)headValue);
+                postEvent(UIEventCode.HEAD_CHANGE, (object)headValue);
                 _headNumber = headValue;
             }
             _lastEventState = eventFlags;

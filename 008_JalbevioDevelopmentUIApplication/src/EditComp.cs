@@ -62,12 +62,12 @@ namespace Jalbevio.Development.UIApplication
 
       private void SKDone()
       {
-         EditData(UIEventCode.EDIT_DONE);
+         EditData(UIEventCode.ED_DONE);
       }
 
       private void SKCancel()
       {
-         if (EditData(UIEventCode.EDIT_CANCEL))
+         if (EditData(UIEventCode.ED_CANCEL))
          {
             _editCanceled = true;
          }
@@ -75,7 +75,7 @@ namespace Jalbevio.Development.UIApplication
 
       private void SKClear()
       {
-         EditData(UIEventCode.EDIT_CLEAR);
+         EditData(UIEventCode.ED_CLEAR);
          _mf.SetSoftKey(_cancelKey, _cancelKeyLabel, SKCancel, true);
       }
 
@@ -92,7 +92,7 @@ namespace Jalbevio.Development.UIApplication
          this._doneKeyLabel = Properties.Resources.PID_SK_DONE;
          this._cancelKeyLabel = Properties.Resources.PID_SK_CANCEL;
          this._clearKeyLabel = Properties.Resources.PID_SK_CLEAR;
-         _lastEditEvent = new UIEvent(UIEventCode.NONE);
+         _lastEditEvent = new UIEvent(UIEventCode.NULL);
          _editCanceled = false;
 
 	      // Bit value 2 of the input sources selects keypad input; any other bits leave the keypad
@@ -102,13 +102,13 @@ namespace Jalbevio.Development.UIApplication
 
           // The callback sees EDIT_BEFORE_SETUP before the editor handles it; EditData then sends
           // the callback the same code again afterwards.
-          Callback(UIEventCode.EDIT_BEFORE_SETUP);
-          EditData(UIEventCode.EDIT_BEFORE_SETUP);
+          Callback(UIEventCode.ED_START);
+          EditData(UIEventCode.ED_START);
 
           // Without the keypad the cursor is stepped back once so editing starts on the last
           // position.
           if (this._mf.UseKeypad == false)
-             EditData(UIEventCode.EDIT_PREV_CURSOR);
+             EditData(UIEventCode.ED_COPY);
 
           if (_doneKeyLabel.Length > 0) 
               this._mf.SetSoftKey(_doneKey, this._doneKeyLabel, SKDone, true);
@@ -181,31 +181,31 @@ namespace Jalbevio.Development.UIApplication
           bool eventDone = true;
           switch (eventCode)
           {
-             case UIEventCode.ENTER :
+             case UIEventCode.COMP_ENTER :
                 this.Enter();
                 break;          
               
-             case UIEventCode.EXIT :
+             case UIEventCode.COMP_EXIT :
                 this._mf.KeypadOn = false;
                 break;
               
               // child comp events bubbled up or otherwise sent
               // Note: SelectCancel is not implemented.
 
-             case UIEventCode.SELECT :
-             case UIEventCode.CANCEL :
+             case UIEventCode.BT_JK_SELECT :
+             case UIEventCode.ED_CANCEL :
                 // SELECT is forwarded to the caller as CANCEL, the same as a real cancel.
-                eventDone = this._uie.EventToCaller(new UIEvent(UIEventCode.CANCEL));
+                eventDone = this._uie.EventToCaller(new UIEvent(UIEventCode.ED_CANCEL));
                 Reenter();
                 break;
               
-             case UIEventCode.EDIT_TOP:
-             case UIEventCode.EDIT_SHIFTED:
-             case UIEventCode.EDIT_UNSHIFTED:
-             case UIEventCode.ALPHA_SHIFT_OFF:
-             case UIEventCode.ALPHA_SHIFT_ON:
-             case UIEventCode.EDIT_CUT:
-             case UIEventCode.EDIT_COPY: 
+             case UIEventCode.BT_SINC:
+             case UIEventCode.BT_BINC:
+             case UIEventCode.BT_SDEC:
+             case UIEventCode.BT_BDEC:
+             case UIEventCode.KB_BACK:
+             case UIEventCode.KB_FWD:
+             case UIEventCode.ED_VALID: 
                 _lastEditEvent = uiEvent;
                 // A list selector whose min equals max has a single choice, so edit keys are left
                 // unhandled and passed back for others to handle.
@@ -218,7 +218,7 @@ namespace Jalbevio.Development.UIApplication
                 EditData(uiEvent.EventCode);
                 break;
               
-             case UIEventCode.PAGE_SELECT:
+             case UIEventCode.ELEMENT_SELECT:
              
               // EventReference must box an int, or the cast throws.
               if ((int)uiEvent.EventReference == this._itemNumber)
@@ -227,17 +227,17 @@ namespace Jalbevio.Development.UIApplication
                  // other touch ends the edit.
                  if(_editDef._editType == EditType.SELECTOR) // selector caters for touch on same item
                  {
-                    EditData(UIEventCode.EDIT_NEXT);
+                    EditData(UIEventCode.ED_NEXT);
                  }
                  else
                  {
-                    EditData(UIEventCode.EDIT_DONE);
+                    EditData(UIEventCode.ED_DONE);
                     _lastEditEvent = uiEvent;
                  }
               }
               else
               {
-                 EditData(UIEventCode.EDIT_DONE);
+                 EditData(UIEventCode.ED_DONE);
                  _lastEditEvent = uiEvent;
               }
               break;
@@ -252,15 +252,15 @@ namespace Jalbevio.Development.UIApplication
                     // A value of "0" has its cursor stepped back before homing, as at setup when
                     // the keypad is off.
                     if(this._editDef.EditString().Equals("0"))
-                       EditData(UIEventCode.EDIT_PREV_CURSOR);
-                    EditData(UIEventCode.EDIT_HOME);
+                       EditData(UIEventCode.ED_COPY);
+                    EditData(UIEventCode.ED_RANGE_CHK);
                 }
                 else
                 {
                     // Editing is restarted only when the text still equals the stored value, so
                     // changes already typed are kept.
                     if (this._editDef.EditString().Equals(_editDef.ValueString()))
-                        EditData(UIEventCode.EDIT_BEFORE_SETUP);
+                        EditData(UIEventCode.ED_START);
                 }
 
 	      	   _tud.DefaultEditorIsKey = this._mf.UseKeypad;
@@ -342,7 +342,7 @@ namespace Jalbevio.Development.UIApplication
       {
           // Never returns null; before any edit a NONE event is created and cached.
           if (_lastEditEvent == null)
-              _lastEditEvent = new UIEvent(UIEventCode.NONE);
+              _lastEditEvent = new UIEvent(UIEventCode.NULL);
           return _lastEditEvent;
       }
 

@@ -24,7 +24,7 @@ namespace Jalbevio.Development.UIApplication
         public override EditResult EditData(UIEventCode eventCode)
         {
             EditResult result = EditResult.ACTIVE;
-            if (eventCode == UIEventCode.ON_ENTRY_SAVE_LIMITS)
+            if (eventCode == UIEventCode.ED_START)
             {
                 _editValue = (bool)Server.DataObjectValue;
                 _editValue = !_editValue;

@@ -200,16 +200,16 @@ namespace Jalbevio.Development.UIApplication
                 char keyChar = UIEvent.GetKeyboardChar(eventCode);
                 if (keyChar == '\x0008')
                 {
-                    eventCode = UIEventCode.JS_LEFT_KEY;
+                    eventCode = UIEventCode.KB_BACK;
                 }
                 // Keyboard/Alpha-numeric keypad escape key is the same as right arrow key
                 else if (keyChar == '\x001B')
                 {
-                    eventCode = UIEventCode.JS_RIGHT_KEY;
+                    eventCode = UIEventCode.KB_FWD;
                 }
             }
 
-            if (eventCode == UIEventCode.ON_ENTRY_SAVE_LIMITS)
+            if (eventCode == UIEventCode.ED_START)
             {
                 _editValue = (EditText)Server.DataObjectValue;
                 // A blank stored date is replaced with a default in the right layout, so the fixed
@@ -228,7 +228,7 @@ namespace Jalbevio.Development.UIApplication
                 }
                 _saveValue = _editValue.Text.ToString();
             }
-            else if (eventCode == UIEventCode.JS_LEFT_KEY)
+            else if (eventCode == UIEventCode.KB_BACK)
             {
                 passOn = true;
                 _editValue.CursorPos -= 1;
@@ -257,7 +257,7 @@ namespace Jalbevio.Development.UIApplication
                     }
                 }
             }
-            else if (eventCode == UIEventCode.JS_RIGHT_KEY)
+            else if (eventCode == UIEventCode.KB_FWD)
             {
                 passOn = true;
                 _editValue.CursorPos += 1;
@@ -335,12 +335,12 @@ namespace Jalbevio.Development.UIApplication
                     result = EditResult.INVALID;
                 }
             }
-            else if (eventCode == UIEventCode.ON_ENTRY_LOAD_LIMITS)
+            else if (eventCode == UIEventCode.ED_VALID)
             {
                 passOn = true;
                 
             }
-            else if (eventCode == UIEventCode.ON_ENTRY_UNDO_CHANGES)
+            else if (eventCode == UIEventCode.ED_CANCEL)
             {
                 _editValue.Text = _saveValue;
                 result = EditResult.DONE;
@@ -348,7 +348,7 @@ namespace Jalbevio.Development.UIApplication
 
             // This is a separate if, so ON_EXIT_SAVE_LIMITS finishes the edit even after the
             // checks above.
-            if (eventCode == UIEventCode.ON_EXIT_SAVE_LIMITS)
+            if (eventCode == UIEventCode.ED_DONE)
             {
                 result = EditResult.DONE;
             }

@@ -60,7 +60,7 @@ namespace Jalbevio.Development.UIApplication
         {
             EditResult result = EditResult.ACTIVE;
 
-            if (eventCode == UIEventCode.ON_ENTRY_SAVE_LIMITS)
+            if (eventCode == UIEventCode.ED_START)
             {
                 _editValue = GetIntegerObject(Server.DataObjectValue);
                 _valueSave = _editValue;
@@ -71,12 +71,12 @@ namespace Jalbevio.Development.UIApplication
                 _dispUpdate = true;
                 _keyInput = false;
             }
-            else if(eventCode == UIEventCode.ON_ENTRY_RESTORE_DEFAULTS)
+            else if(eventCode == UIEventCode.ED_COPY)
             {
                 _editText.Text = Formatter.FormatData(_valueSave, FormatCode.INT32);
                 _editText.CursorPos = _editText.Text.Length;
             }
-            else if (eventCode == UIEventCode.JS_LEFT_KEY)
+            else if (eventCode == UIEventCode.KB_BACK)
             {
                 _editText.CursorPos -= 1;
                 if (_editText.CursorPos < 0)
@@ -84,7 +84,7 @@ namespace Jalbevio.Development.UIApplication
                     _editText.CursorPos = 0;
                 }
             }
-            else if (eventCode == UIEventCode.JS_RIGHT_KEY)
+            else if (eventCode == UIEventCode.KB_FWD)
             {
                 _editText.CursorPos += 1;
                 if (_editText.CursorPos > _editText.Text.Length)
@@ -142,10 +142,10 @@ namespace Jalbevio.Development.UIApplication
                     }
                 }
             }
-            else if (eventCode == UIEventCode.JS_DOWN_KEY || 
-                    eventCode == UIEventCode.JS_DOWN_HOLD ||
-                    eventCode == UIEventCode.JS_UP_KEY ||
-                    eventCode == UIEventCode.JS_UP_HOLD)
+            else if (eventCode == UIEventCode.BT_SDEC || 
+                    eventCode == UIEventCode.BT_BDEC ||
+                    eventCode == UIEventCode.BT_SINC ||
+                    eventCode == UIEventCode.BT_BINC)
             {
                 _keyInput = true;
                 int tempValue = 0;
@@ -155,7 +155,7 @@ namespace Jalbevio.Development.UIApplication
                     // point, but nine of them can exceed int range.
                     tempValue = Convert.ToInt32(_editText.Text);
                 }
-                if (eventCode == UIEventCode.JS_DOWN_KEY)
+                if (eventCode == UIEventCode.BT_SDEC)
                 {
                     // Press down at or below _min wraps to _max. Press up wraps only when exactly
                     // at _max.
@@ -168,7 +168,7 @@ namespace Jalbevio.Development.UIApplication
                         tempValue -= _smallInc;
                     }
                 }
-                else if (eventCode == UIEventCode.JS_DOWN_HOLD)
+                else if (eventCode == UIEventCode.BT_BDEC)
                 {
                     if (tempValue - _largeInc <= _min)
                     {
@@ -194,7 +194,7 @@ namespace Jalbevio.Development.UIApplication
                         }
                     }
                 }
-                else if (eventCode == UIEventCode.JS_UP_KEY)
+                else if (eventCode == UIEventCode.BT_SINC)
                 {
                     if (tempValue == _max)
                     {
@@ -205,7 +205,7 @@ namespace Jalbevio.Development.UIApplication
                         tempValue += _smallInc;
                     }
                 }
-                else if (eventCode == UIEventCode.JS_UP_HOLD)
+                else if (eventCode == UIEventCode.BT_BINC)
                 {
                     if (tempValue + _largeInc >= _max)
                     {
@@ -231,14 +231,14 @@ namespace Jalbevio.Development.UIApplication
                 _editText.Text = Formatter.FormatData(tempValue, FormatCode.INT32);
                 _editText.CursorPos = _editText.Text.Length;
             }
-            else if (eventCode == UIEventCode.ON_ENTRY_LOAD_LIMITS)
+            else if (eventCode == UIEventCode.ED_VALID)
             {
                 if (_editText.Text.Length > MAX_CHARS)
                 {
                     _editText.Text = _editText.Text.Substring(0, MAX_CHARS);
                 }
             }
-            else if (eventCode == UIEventCode.ON_EXIT_LOAD_LIMITS)
+            else if (eventCode == UIEventCode.ED_RANGE_CHK)
             {
                 int tempValue = _min;
                 if (!_editText.Text.Equals(""))
@@ -256,20 +256,20 @@ namespace Jalbevio.Development.UIApplication
                 _editText.Text = Formatter.FormatData(tempValue, FormatCode.INT32);
                 _editText.CursorPos = _editText.Text.Length;
             }
-            else if (eventCode == UIEventCode.ON_ENTRY_UNDO_CHANGES)
+            else if (eventCode == UIEventCode.ED_CANCEL)
             {
                 Formatter.FormatData(_valueSave, FormatCode.INT32);
                 result = EditResult.DONE;
             }
 
-            if (eventCode == UIEventCode.ON_EXIT_SAVE_LIMITS)
+            if (eventCode == UIEventCode.ED_DONE)
             {
                 result = EditResult.DONE;
             }
 
             // A DONE with no key or joystick input writes nothing, because the server keeps its
             // value.
-            if (result == EditResult.DONE && eventCode != UIEventCode.ON_ENTRY_UNDO_CHANGES)
+            if (result == EditResult.DONE && eventCode != UIEventCode.ED_CANCEL)
             {
                 if (_keyInput)
                 {

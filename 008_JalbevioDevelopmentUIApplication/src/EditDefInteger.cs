@@ -55,7 +55,7 @@ namespace Jalbevio.Development.UIApplication
             bool handled = true;
             int _oldValue = _editValue;
 
-            if (eventCode == UIEventCode.ON_ENTRY_SAVE_LIMITS)
+            if (eventCode == UIEventCode.ED_START)
             {
                 object attrValue = Server.DataObjectValue;
                 _objType = attrValue.GetType();
@@ -63,11 +63,11 @@ namespace Jalbevio.Development.UIApplication
                 _oldValue = _editValue;
                 _saveValue = _editValue;
             }
-            else if (eventCode == UIEventCode.JS_DOWN_KEY)  // Down arrow
+            else if (eventCode == UIEventCode.BT_SDEC)  // Down arrow
             {
                 _editValue -= _increment;
             }
-            else if (eventCode == UIEventCode.JS_DOWN_HOLD)    // Down arrow hold
+            else if (eventCode == UIEventCode.BT_BDEC)    // Down arrow hold
             {
                 // Hold down from 23 with _largeInc 10 goes to 20, then 10. It jumps to _min once
                 // the next step would reach it.
@@ -88,11 +88,11 @@ namespace Jalbevio.Development.UIApplication
                     }
                 }
             }
-            else if (eventCode == UIEventCode.JS_UP_KEY)  // Up arrow
+            else if (eventCode == UIEventCode.BT_SINC)  // Up arrow
             {
                 _editValue += _increment;
             }
-            else if (eventCode == UIEventCode.JS_UP_HOLD) // Up arrow hold
+            else if (eventCode == UIEventCode.BT_BINC) // Up arrow hold
             {
                 if (_editValue != _max && _editValue + _largeInc >= _max)
                 {
@@ -131,7 +131,7 @@ namespace Jalbevio.Development.UIApplication
                     result = EditResult.DONE;
                 }
             }
-            else if (eventCode == UIEventCode.ON_EXIT_SAVE_LIMITS)
+            else if (eventCode == UIEventCode.ED_DONE)
             {
                 if (_editValue > _max)
                 {
@@ -143,11 +143,11 @@ namespace Jalbevio.Development.UIApplication
                 }
                 result = EditResult.DONE;
             }
-            else if (eventCode == UIEventCode.ON_ENTRY_SET_MIN)
+            else if (eventCode == UIEventCode.ED_CLEAR)
             {
                 _editValue = _min;
             }
-            else if (eventCode == UIEventCode.ON_ENTRY_UNDO_CHANGES)
+            else if (eventCode == UIEventCode.ED_CANCEL)
             {
                 _editValue = _saveValue;
                 result = EditResult.DONE;
@@ -157,7 +157,7 @@ namespace Jalbevio.Development.UIApplication
                 handled = false;
             }
 
-            if (handled || eventCode == UIEventCode.NULL_EVENT)
+            if (handled || eventCode == UIEventCode.NULL)
             {
                 // setLimit is never set to true, so this wrap check runs for every result that is
                 // not DONE.
@@ -191,8 +191,8 @@ namespace Jalbevio.Development.UIApplication
                 // unless we are entering the editor.
                 if (result == EditResult.DONE ||
                     _editValue != _oldValue ||
-                    eventCode == UIEventCode.ON_ENTRY_SAVE_LIMITS ||
-                    eventCode == UIEventCode.NULL_EVENT)
+                    eventCode == UIEventCode.ED_START ||
+                    eventCode == UIEventCode.NULL)
                 {
                     // Update the server with edited value if the editor expects us to do so,
                     // or if we done with our editing

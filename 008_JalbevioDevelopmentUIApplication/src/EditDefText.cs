@@ -42,13 +42,13 @@ namespace Jalbevio.Development.UIApplication
             EditResult result = EditResult.ACTIVE;
             bool passOn = true;
 
-            if (eventCode == UIEventCode.ON_ENTRY_SAVE_LIMITS)
+            if (eventCode == UIEventCode.ED_START)
             {
                 _editText = (EditText)Server.DataObjectValue;
                 // Keeps a copy of the original text for escape and undo.
                 _saveValue = _editText.Text.ToString();
             }
-            else if (eventCode == UIEventCode.JS_LEFT_KEY)
+            else if (eventCode == UIEventCode.KB_BACK)
             {
                 _editText.CursorPos -= 1;
                 if (_editText.CursorPos < 0)
@@ -57,7 +57,7 @@ namespace Jalbevio.Development.UIApplication
                     result = EditResult.INVALID;
                 }
             }
-            else if (eventCode == UIEventCode.JS_RIGHT_KEY)
+            else if (eventCode == UIEventCode.KB_FWD)
             {
                 _editText.CursorPos += 1;
                 if (_editText.CursorPos > _editText.Text.Length)
@@ -102,7 +102,7 @@ namespace Jalbevio.Development.UIApplication
                     result = EditResult.INVALID;
                 }
             }
-            else if (eventCode == UIEventCode.ON_ENTRY_LOAD_LIMITS)
+            else if (eventCode == UIEventCode.ED_VALID)
             {
                 // Load limits converts the text to upper case and cuts it to _maxSize.
                 _editText.Text = _editText.Text.ToUpper();
@@ -112,14 +112,14 @@ namespace Jalbevio.Development.UIApplication
                 }
                 passOn = true;
             }
-            else if (eventCode == UIEventCode.ON_ENTRY_UNDO_CHANGES)
+            else if (eventCode == UIEventCode.ED_CANCEL)
             {
                 _editText.Text = _saveValue;
                 passOn = true;
                 result = EditResult.DONE;
             }
 
-            if (eventCode == UIEventCode.ON_EXIT_SAVE_LIMITS)
+            if (eventCode == UIEventCode.ED_DONE)
             {
                 result = EditResult.DONE;
             }

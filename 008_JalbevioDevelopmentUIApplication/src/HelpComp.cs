@@ -247,7 +247,7 @@ namespace Jalbevio.Development.UIApplication
 
             switch (uiEvent.EventCode)
             {
-                case UIEventCode.TIMER:
+                case UIEventCode.COMP_UPDATE:
                     // Dynamically enable upscroll
                     if (this._msgf.MsgTrimActive)
                     {
@@ -265,15 +265,15 @@ namespace Jalbevio.Development.UIApplication
                     }
                     break;
 
-                case UIEventCode.ENTRY:
+                case UIEventCode.COMP_ENTER:
                     this.Entry();
                     break;
 
-                case UIEventCode.REENTERED:
+                case UIEventCode.COMP_REENTER:
                     this.Reentry();
                     break;
 
-                case UIEventCode.SCROLL_UP:
+                case UIEventCode.BT_SCROLLUP:
                     if (this._firstLine > 0)
                     {
                         this._firstLine--;
@@ -284,7 +284,7 @@ namespace Jalbevio.Development.UIApplication
                     this._msgf.EnableScrollDown = (this._firstLine == 0) ? false : true;
                     break;
 
-                case UIEventCode.SCROLL_DOWN:
+                case UIEventCode.BT_SCROLLDN:
                     // The bound is the line count, not the count minus the visible lines, so the
                     // view can scroll until the last line leaves the top.
                     if (this._firstLine < this._helpText.Length)
@@ -300,12 +300,12 @@ namespace Jalbevio.Development.UIApplication
                     }
                     break;
 
-                case UIEventCode.HELP_BUTTON:
+                case UIEventCode.BT_HELP:
                     SKExit();
                     break;
 
                 // This undoes EnterPopupWindow from Entry when the component exits.
-                case UIEventCode.EXIT:
+                case UIEventCode.COMP_EXIT:
                     this._mf.ExitPopupWindow();
                     break;
 

@@ -521,15 +521,15 @@ namespace Jalbevio.Development.UIApplication
             bool retStatus = true;
             switch (uiEvent.EventCode)
             {
-                case UIEventCode.SOFT_KEY_LEFT:
+                case UIEventCode.BT_LEFT_DOWN:
                     retStatus = this._skLeft.FireHandler();
                     break;
 
-                case UIEventCode.SOFT_KEY_RIGHT:
+                case UIEventCode.BT_RIGHT_DOWN:
                     retStatus = this._skRight.FireHandler();
                     break;
 
-                case UIEventCode.TIMER:
+                case UIEventCode.COMP_UPDATE:
                     // Returning false lets callers know the timer event was not consumed.
                     retStatus = false;  // We don't do anything with timer events. Reentry does that.
                     break;

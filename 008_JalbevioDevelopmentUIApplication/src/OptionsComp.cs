@@ -28,7 +28,7 @@ namespace Jalbevio.Development.UIApplication
             bool consumed = true;
             switch (uiEvent.EventCode)
             {
-                case UIEventCode.ENTRY:
+                case UIEventCode.COMP_ENTER:
                     PromptComp pc = (PromptComp) _uie.GetComponentById("PromptComp");
                     pc.InvokeContinue(MessageIconType.WARNING,
                                       "Function Not Available",
@@ -36,7 +36,7 @@ namespace Jalbevio.Development.UIApplication
                                       0, 0, null);
                     break;
 
-                case UIEventCode.EXIT:
+                case UIEventCode.COMP_REENTER:
                     _uie.Exit();
                     break;
 
@@ -611,11 +611,11 @@ namespace Jalbevio.Development.UIApplication
 
             switch (uiEvent.EventCode)
             {
-                case UIEventCode.ENTRY:
+                case UIEventCode.COMP_ENTER:
                     Entry();
                     break;
 
-                case UIEventCode.EXIT:
+                case UIEventCode.COMP_REENTER:
                     // The editor has closed. Its value is written to the device first, then the
                     // callback is sent and the rows are re-read from the device. The screen then
                     // shows what the device actually holds.
@@ -646,11 +646,11 @@ namespace Jalbevio.Development.UIApplication
                     }
                     break;
 
-                case UIEventCode.EVENT_TIMER:
+                case UIEventCode.COMP_EXIT:
                     _rdp.ClearPopupIcon();
                     break;
 
-                case UIEventCode.KEY_HELP:
+                case UIEventCode.BT_HELP:
                     ExecHelp();
                     break;
 
@@ -658,8 +658,8 @@ namespace Jalbevio.Development.UIApplication
                     // When locked, only scrolling reaches the frame. Selection and edit keys are
                     // dropped and reported as not consumed.
                     if (!IsLocked ||
-                        uiEvent.EventCode == UIEventCode.KEY_UP ||
-                        uiEvent.EventCode == UIEventCode.KEY_DOWN)
+                        uiEvent.EventCode == UIEventCode.BT_SCROLLUP ||
+                        uiEvent.EventCode == UIEventCode.BT_SCROLLDN)
                     {
                         consumed = _sf.EventHandler(uiEvent);
                     }

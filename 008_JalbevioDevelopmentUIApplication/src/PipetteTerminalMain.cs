@@ -777,8 +777,8 @@ namespace Jalbevio.Development.UIApplication {
                 if (uie != null) {
                     // The release and shutdown events make no button-press sound; every other
                     // mapped event does.
-                    if ((uie.EventCode != UIEventCode.FW_ASP_OFF)
-                        && (uie.EventCode != UIEventCode.FW_DSP_OFF)
+                    if ((uie.EventCode != UIEventCode.BT_ASP_UP)
+                        && (uie.EventCode != UIEventCode.BT_DSP_UP)
                         && (uie.EventCode != UIEventCode.SYS_SHUTDOWN)) {
                         _mf.PlaySound(TermSound.BUTTON_PRESS);
                     }
@@ -866,54 +866,54 @@ namespace Jalbevio.Development.UIApplication {
                         // when that button is enabled in the terminal settings. For load and
                         // eject, the left button is accepted only when the dual-button setting is
                         // on.
-                        case UIEventCode.FW_LEFT_ASP_ON:
+                        case UIEventCode.BT_RMT_LEFT_ASP_DOWN:
                             if (_tsd.InstLeftAspButtonOn) {
-                                PostTouchEvent(UIEventCode.FW_ASP_ON, 0);
+                                PostTouchEvent(UIEventCode.BT_ASP_DOWN, 0);
                             }
                             break;
-                        case UIEventCode.FW_LEFT_ASP_OFF:
+                        case UIEventCode.BT_RMT_LEFT_ASP_UP:
                             if (_tsd.InstLeftAspButtonOn) {
-                                PostTouchEvent(UIEventCode.FW_ASP_OFF, 0);
+                                PostTouchEvent(UIEventCode.BT_ASP_UP, 0);
                             }
                             break;
-                        case UIEventCode.FW_LEFT_DSP_ON:
+                        case UIEventCode.BT_RMT_LEFT_DSP_DOWN:
                             if (_tsd.InstLeftDspButtonOn) {
-                                PostTouchEvent(UIEventCode.FW_DSP_ON, 0);
+                                PostTouchEvent(UIEventCode.BT_DSP_DOWN, 0);
                             }
                             break;
-                        case UIEventCode.FW_LEFT_DSP_OFF:
+                        case UIEventCode.BT_RMT_LEFT_DSP_UP:
                             if (_tsd.InstLeftDspButtonOn) {
-                                PostTouchEvent(UIEventCode.FW_DSP_OFF, 0);
+                                PostTouchEvent(UIEventCode.BT_DSP_UP, 0);
                             }
                             break;
-                        case UIEventCode.FW_LEFT_LOAD_TIP:
+                        case UIEventCode.BT_RMT_LOAD_DOWN:
                             if (_tsd.InstLoadButtonDual) {
-                                PostTouchEvent(UIEventCode.FW_LOAD_TIP, 0);
+                                PostTouchEvent(UIEventCode.BT_LOAD_DOWN, 0);
                             }
                             break;
-                        case UIEventCode.FW_LEFT_EJECT_TIP:
+                        case UIEventCode.BT_RMT_EJECT_DOWN:
                             if (_tsd.InstEjectButtonDual) {
-                                PostTouchEvent(UIEventCode.FW_EJECT_TIP, 0);
+                                PostTouchEvent(UIEventCode.BT_EJECT_DOWN, 0);
                             }
                             break;
-                        case UIEventCode.FW_RIGHT_ASP_ON:
+                        case UIEventCode.BT_RMT_RIGHT_ASP_DOWN:
                             if (_tsd.InstRightAspButtonOn) {
-                                PostTouchEvent(UIEventCode.FW_ASP_ON, 0);
+                                PostTouchEvent(UIEventCode.BT_ASP_DOWN, 0);
                             }
                             break;
-                        case UIEventCode.FW_RIGHT_ASP_OFF:
+                        case UIEventCode.BT_RMT_RIGHT_ASP_UP:
                             if (_tsd.InstRightAspButtonOn) {
-                                PostTouchEvent(UIEventCode.FW_ASP_OFF, 0);
+                                PostTouchEvent(UIEventCode.BT_ASP_UP, 0);
                             }
                             break;
-                        case UIEventCode.FW_RIGHT_DSP_ON:
+                        case UIEventCode.BT_RMT_RIGHT_DSP_DOWN:
                             if (_tsd.InstRightDspButtonOn) {
-                                PostTouchEvent(UIEventCode.FW_DSP_ON, 0);
+                                PostTouchEvent(UIEventCode.BT_DSP_DOWN, 0);
                             }
                             break;
-                        case UIEventCode.FW_RIGHT_DSP_OFF:
+                        case UIEventCode.BT_RMT_RIGHT_DSP_UP:
                             if (_tsd.InstRightDspButtonOn) {
-                                PostTouchEvent(UIEventCode.FW_DSP_OFF, 0);
+                                PostTouchEvent(UIEventCode.BT_DSP_UP, 0);
                             }
                             break;
                     }

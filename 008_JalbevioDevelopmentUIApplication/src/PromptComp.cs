@@ -90,7 +90,7 @@ namespace Jalbevio.Development.UIApplication
 
             switch (uiEvent.EventCode)
             {
-                case UIEventCode.ENTER:
+                case UIEventCode.COMP_ENTER:
                     Enter();
                     if (_prc != null)
                     {
@@ -100,19 +100,19 @@ namespace Jalbevio.Development.UIApplication
                     }
                     break;
 
-                case UIEventCode.BACK:
+                case UIEventCode.COMP_EXIT:
                     // The icon is cleared before leaving so the shared message frame does not
                     // carry it over.
                     _msgf.SetIconType(MessageIconType.NONE);
                     _mf.ExitPopupWindow();
                     break;
 
-                case UIEventCode.CHILD_POP:
-                case UIEventCode.CHILD_PUSH:
+                case UIEventCode.COMP_REENTER:
+                case UIEventCode.COMP_WAKE:
                     Reenter();
                     break;
 
-                case UIEventCode.TICK:
+                case UIEventCode.COMP_UPDATE:
                     if (_timeout > 0)
                     {
                         // The tick payload is taken as elapsed time and counted down; when the

@@ -269,7 +269,7 @@ namespace Jalbevio.Development.UIApplication
             int index;
             switch (uiEvent.EventCode)
             {
-                case UIEventCode.PAGE_SELECT:
+                case UIEventCode.ELEMENT_SELECT:
                     index = (int)uiEvent.EventReference;
                     if (index >= FirstIndex && index <= LastIndex)
                     {

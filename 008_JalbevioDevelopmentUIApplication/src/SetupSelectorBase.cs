@@ -179,19 +179,19 @@ namespace Jalbevio.Development.UIApplication
 
 			switch (uiEvent.EventCode)
 			{
-				case UIEventCode.ENTRY:
+				case UIEventCode.COMP_ENTER:
 					Entry();
 					break;
-				case UIEventCode.REENTRY:
+				case UIEventCode.COMP_REENTER:
 					Reentry(uiEvent);
 					break;
-				case UIEventCode.EXIT:
+				case UIEventCode.COMP_EXIT:
 					ExitHandler();
 					break;
-				case UIEventCode.SK_DONE:
+				case UIEventCode.BT_CLOSE:
 					SKExit();
 					break;
-				case UIEventCode.TIMER_EXPIRED:
+				case UIEventCode.COMP_UPDATE:
 					// A select sets the counter to 1, and the next three ticks raise it to 4. The
 					// fourth tick after the select runs HandleSelection.
 					if (_selectionPending > 3)
@@ -211,7 +211,7 @@ namespace Jalbevio.Development.UIApplication
 					break;
 				default:
 					// Message events are not passed on to the setup frame.
-					if (uiEvent.EventCode != UIEventCode.MESSAGE_EVENT)
+					if (uiEvent.EventCode != UIEventCode.COMP_INIT)
 					{
 						rv = _slf.EventHandler(uiEvent);
 					}

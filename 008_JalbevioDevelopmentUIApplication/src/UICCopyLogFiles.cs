@@ -170,11 +170,11 @@ namespace Jalbevio.Development.UIApplication
             bool handled = false;
             switch (uiEvent.EventCode)
             {
-                case UIEventCode.ON_ENTRY:
+                case UIEventCode.COMP_ENTER:
                     Entry();
                     break;
 
-                case UIEventCode.MENU_SELECT:
+                case UIEventCode.COMP_REENTER:
                     // MENU_SELECT arrives after a prompt closes. Once a copy has been attempted,
                     // the screen exits; otherwise the instructions are shown again.
                     if (_copyDone)
@@ -187,11 +187,11 @@ namespace Jalbevio.Development.UIApplication
                     }
                     break;
 
-                case UIEventCode.CANCEL_KEY:
+                case UIEventCode.BT_CLOSE:
                     SKExit();
                     break;
 
-                case UIEventCode.ON_EXIT:
+                case UIEventCode.COMP_EXIT:
                     _mf.ExitPopupWindow();
                     break;
 

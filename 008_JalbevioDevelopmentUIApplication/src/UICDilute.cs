@@ -496,7 +496,7 @@ namespace Jalbevio.Development.UIApplication
                     {
                         _firstDispense = false;
                         if (isWaiting)
-                            _uie.QueueEvent(UIEventCode.GO, null);
+                            _uie.QueueEvent(UIEventCode.BT_ASP_UP, null);
                     }
                     else
                     {
@@ -899,7 +899,7 @@ namespace Jalbevio.Development.UIApplication
             }
             switch(uiEvent.EventCode) 
             {
-                case UIEventCode.ENTRY:
+                case UIEventCode.COMP_ENTER:
                     _dmd.actSeqNum = 0;
                     _dmd.aspNum = 0;
                     // A sequence count of 0 is raised to 1, so there is always at least one
@@ -908,7 +908,7 @@ namespace Jalbevio.Development.UIApplication
                         _dmd.volSeqCount = 1;
                     Entry();
                     break;
-                case UIEventCode.REENTRY:
+                case UIEventCode.COMP_REENTER:
                     if(uiEvent.EventReference == _monCtrl) 
                     {
                         // A reset or failed operation removes the pending blowout. Otherwise a
@@ -955,14 +955,14 @@ namespace Jalbevio.Development.UIApplication
                     }
                     Reentry();
                     break;
-                case UIEventCode.EXIT:
+                case UIEventCode.COMP_RERENDER:
                     Entry();
                     break;
-                case UIEventCode.UIC_ENTRY:
+                case UIEventCode.COMP_EXIT:
                     _pf.Reset();
                     _rdp.Reset();
                     break;
-                case UIEventCode.UPDATE:
+                case UIEventCode.COMP_UPDATE:
                     if (!_needsBlowout)     // Do nothing if blowout is needed
                     {
                         if (ButtonManager.Instance.BasketSensorActive)
@@ -971,14 +971,14 @@ namespace Jalbevio.Development.UIApplication
                             _mf.UpButtonActive = true;
                     }
                     break;
-                case UIEventCode.BLOWOUT:
+                case UIEventCode.BT_DSP_UP:
                     BlowoutProgramAndRun();
                     break;
-                case UIEventCode.GO:
+                case UIEventCode.BT_ASP_UP:
                     if (_mf.UpButtonActive)     // Run only while the up button is active
                         ProgramAndRun();
                     break;
-                case UIEventCode.EDIT:             // Enter the settings menu
+                case UIEventCode.ELEMENT_SELECT:             // Enter the settings menu
                     if (this.IsLocked)
                     {   // No editing while the mode is locked
                         break;
@@ -997,10 +997,10 @@ namespace Jalbevio.Development.UIApplication
                     // before the edit starts, so SettingsEditDoneCallback sees only new edits.
                     EditDefBase.GetEditMade();
                     break;
-                case UIEventCode.HELP:
+                case UIEventCode.BT_HELP:
                     this.ExecHelp();
                     break;
-                case UIEventCode.LIGHT_LEVEL:
+                case UIEventCode.BT_LAMP:
                     _selector.IncrementInstrumentLightLevel();
                     break;
                 default:

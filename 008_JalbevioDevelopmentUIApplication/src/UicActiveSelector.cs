@@ -194,7 +194,7 @@ namespace Jalbevio.Development.UIApplication
             // check here for events that indicate loss of valid head status
 
             if(
-                (uiEvent.EventCode == UIEventCode.INTERVAL_TIMER) &&
+                (uiEvent.EventCode == UIEventCode.COMP_UPDATE) &&
                 _validHeadLoaded && _bm.HeadNumberValid && (_bm.HeadNumber != HeadNumber)
               )
             {
@@ -206,7 +206,7 @@ namespace Jalbevio.Development.UIApplication
                 _rdp.SetTitle(Resources.PID_MT_NO_HEAD);
                 // The timer event is replaced in place by RESET_PIPETTE, so the caller sees a
                 // reset request, and this component's handler ignores it.
-                uiEvent = new UIEvent(UIEventCode.RESET_PIPETTE);
+                uiEvent = new UIEvent(UIEventCode.SYS_RESET);
                 isSelector = true;
             }
 
@@ -216,21 +216,21 @@ namespace Jalbevio.Development.UIApplication
                 // process incoming events to determine from contest of event if scanning/repainting
                 // of display shall be done, or if some other component shall process the event
 
-                if(uiEvent.EventCode == UIEventCode.MENU_ACTIVATE)
+                if(uiEvent.EventCode == UIEventCode.BT_SETUP)
                     isSelector = true;
                 else if(uiEvent.EventCode == UIEventCode.LOGOUT)
                     isSelector = true;
-                else if((uiEvent.EventCode == UIEventCode.HELP) && (_validHeadLoaded || NoHeadOperation) )
+                else if((uiEvent.EventCode == UIEventCode.SELECTOR_HELP) && (_validHeadLoaded || NoHeadOperation) )
                     isSelector = true;
-                else if((uiEvent.EventCode == UIEventCode.TIP_LOAD_BUTTON) && (_validHeadLoaded || NoHeadOperation) )
+                else if((uiEvent.EventCode == UIEventCode.BT_TIP_LOAD) && (_validHeadLoaded || NoHeadOperation) )
                     isSelector = true;
-                else if((uiEvent.EventCode == UIEventCode.TIP_EJECT_BUTTON) && (_validHeadLoaded || NoHeadOperation) )
+                else if((uiEvent.EventCode == UIEventCode.BT_TIP_EJECT) && (_validHeadLoaded || NoHeadOperation) )
                     isSelector = true;
-                else if((uiEvent.EventCode == UIEventCode.TIP_LOAD) && (_validHeadLoaded || NoHeadOperation) )
+                else if((uiEvent.EventCode == UIEventCode.BT_LOAD_DOWN) && (_validHeadLoaded || NoHeadOperation) )
                     isSelector = true;
-                else if((uiEvent.EventCode == UIEventCode.TIP_EJECT) && (_validHeadLoaded || NoHeadOperation) )
+                else if((uiEvent.EventCode == UIEventCode.BT_EJECT_DOWN) && (_validHeadLoaded || NoHeadOperation) )
                     isSelector = true;
-                else if(uiEvent.EventCode == UIEventCode.MODE_CHANGE)
+                else if(uiEvent.EventCode == UIEventCode.MS_NUM)
                 {
                     // Mode-change event references are 1-based, while the mode button indices and
                     // modeDefs are 0-based, so reference 1 is button 0.
@@ -242,14 +242,14 @@ namespace Jalbevio.Development.UIApplication
                         // unclaimed (isSelector stays false), so another component handles it
                         // rather than the selector.
                         if(pending == _lampButtonIndex)
-                            uiEvent = new UIEvent(UIEventCode.LAMP_CHANGE);
+                            uiEvent = new UIEvent(UIEventCode.BT_LAMP);
                         else
                             isSelector = true;
                     }
                 }
 
                 // check here to see if hardware may need to be rehomed, etc. before pending operation
-                else if((uiEvent.EventCode == UIEventCode.INTERVAL_TIMER) && HardwareNeedsService())
+                else if((uiEvent.EventCode == UIEventCode.COMP_UPDATE) && HardwareNeedsService())
                     isSelector = true;
             }
 
@@ -260,11 +260,11 @@ namespace Jalbevio.Development.UIApplication
         public void CheckForLampButton(ref UIEvent uiEvent)
         {
             if(
-                (uiEvent.EventCode == UIEventCode.MODE_CHANGE) &&
+                (uiEvent.EventCode == UIEventCode.MS_NUM) &&
                 (((int)uiEvent.EventReference -1) == _lampButtonIndex)
               )
             {
-                uiEvent = new UIEvent(UIEventCode.LAMP_CHANGE);
+                uiEvent = new UIEvent(UIEventCode.BT_LAMP);
             }
         } // end CheckForLampButton()
 
@@ -776,15 +776,15 @@ namespace Jalbevio.Development.UIApplication
 
             switch(uiEvent.EventCode)
             {
-                case UIEventCode.COMPONENT_ENTER:
+                case UIEventCode.COMP_ENTER:
                     Entry();
                     break;
 
-                case UIEventCode.REENTER:
+                case UIEventCode.COMP_REENTER:
                     Reentry();
                     break;
 
-                case UIEventCode.INTERVAL_TIMER:
+                case UIEventCode.COMP_UPDATE:
                     // Shutdown, exit and restart are carried out on the next timer tick, after the
                     // display has been reset, in that order of priority.
                     if(_shutdownPending)
@@ -826,7 +826,7 @@ namespace Jalbevio.Development.UIApplication
                     break;
 
 
-                case UIEventCode.MODE_CHANGE:
+                case UIEventCode.MS_NUM:
                     int _newSelector = ((int)uiEvent.EventReference -1);
                     // Blank layout slots have an empty module name and are ignored, so they never
                     // become the pending selector.
@@ -835,7 +835,7 @@ namespace Jalbevio.Development.UIApplication
 
                     break;
 
-                case UIEventCode.MENU_ACTIVATE:
+                case UIEventCode.BT_SETUP:
                     _uie.Call("SetupMain");
                     break;
 
@@ -843,27 +843,27 @@ namespace Jalbevio.Development.UIApplication
                     _mf.ExitApplication(false);
                     break;
 
-                case UIEventCode.TIP_LOAD_BUTTON:
+                case UIEventCode.BT_TIP_LOAD:
                     _tipLoadComp.Invoke();
 
                     break;
 
-                case UIEventCode.TIP_EJECT_BUTTON:
+                case UIEventCode.BT_TIP_EJECT:
                     _tipEjectComp.Invoke();
                     break;
 
-                case UIEventCode.TIP_LOAD:
+                case UIEventCode.BT_LOAD_DOWN:
                     _tipLoadComp.Invoke();
                     break;
 
-                case UIEventCode.TIP_EJECT:
+                case UIEventCode.BT_EJECT_DOWN:
                     _tipEjectComp.Invoke();
                     break;
 
-                case UIEventCode.PROGRAM_STATUS:
+                case UIEventCode.PROGRAM_UPDATE:
                     break;
 
-                case UIEventCode.RESET_PIPETTE:
+                case UIEventCode.SYS_RESET:
                     break;
                 default:
                     _mf.EventHandler(uiEvent); // get universal things thrown here...

@@ -751,11 +751,11 @@ namespace Jalbevio.Development.UIApplication
             }
             switch (uiEvent.EventCode)
             {
-                case UIE.UIEventCode.ENTER:
+                case UIE.UIEventCode.COMP_ENTER:
                     Entry();
                     break;
 
-                case UIE.UIEventCode.USER_EVENT:
+                case UIE.UIEventCode.COMP_REENTER:
                     if (uiEvent.EventReference == _monCtrl)
                     {
                         // Each finished run from the monitor moves the sequence on one step. A
@@ -807,12 +807,12 @@ namespace Jalbevio.Development.UIApplication
                     Reentry();
                     break;
 
-                case UIE.UIEventCode.DIALOG_CLOSE:
+                case UIE.UIEventCode.COMP_EXIT:
                     _pf.Reset();
                     _rdp.Reset();
                     break;
 
-                case UIE.UIEventCode.PORTABLE_OK:
+                case UIE.UIEventCode.COMP_UPDATE:
                     // An active basket sensor disables the up button. BUTTON_UP only starts a
                     // program while that button is active.
                     if (ButtonManager.Instance.BasketSensorActive)
@@ -821,16 +821,16 @@ namespace Jalbevio.Development.UIApplication
                         _mf.UpButtonActive = true;
                     break;
 
-                case UIE.UIEventCode.BUTTON_DOWN:
+                case UIE.UIEventCode.BT_DSP_UP:
                     BlowoutProgramAndRun();
                     break;
 
-                case UIE.UIEventCode.BUTTON_UP:
+                case UIE.UIEventCode.BT_ASP_UP:
                     if (_mf.UpButtonActive)
                         ProgramAndRun();
                     break;
 
-                case UIE.UIEventCode.SETTINGS:
+                case UIE.UIEventCode.ELEMENT_SELECT:
                     if (!IsLocked)
                     {
                         // This snapshots the preset and the active step and volume before editing
@@ -848,11 +848,11 @@ namespace Jalbevio.Development.UIApplication
                     }
                     break;
 
-                case UIE.UIEventCode.F_HELP:
+                case UIE.UIEventCode.BT_HELP:
                     ExecHelp();
                     break;
 
-                case UIE.UIEventCode.INST_LIGHT_LEVEL:
+                case UIE.UIEventCode.BT_LAMP:
                     _selector.IncrementInstrumentLightLevel();
                     break;
 

@@ -114,7 +114,7 @@ namespace Jalbevio.Development.UIApplication
 
             switch (uiEvent.EventCode)
             {
-                case UIEventCode.TIMER:
+                case UIEventCode.COMP_UPDATE:
                     // EventReference holds the milliseconds added by this tick. Integer division
                     // truncates: after 1900 ms the remaining time is 120 - 1 = 119.
                     _delayMS += (int)uiEvent.EventReference;
@@ -130,19 +130,19 @@ namespace Jalbevio.Development.UIApplication
                     }
                     break;
 
-                case UIEventCode.ENTRY:
+                case UIEventCode.COMP_ENTER:
                     Entry();
                     break;
 
-                case UIEventCode.REENTRY:
+                case UIEventCode.COMP_REENTER:
                     Reentry();
                     break;
 
-                case UIEventCode.SK13:
+                case UIEventCode.BT_CLOSE:
                     SKCancel();
                     break;
 
-                case UIEventCode.EXIT:
+                case UIEventCode.COMP_EXIT:
                     // Puts back the NORMAL popup mode, since Setup switched to ACTION.
                     _mf.SetPopupMode(PopupMode.NORMAL);
                     _mf.ExitPopupWindow();

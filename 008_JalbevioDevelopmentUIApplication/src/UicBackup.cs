@@ -149,11 +149,11 @@ namespace Jalbevio.Development.UIApplication
 
             switch (uiEvent.EventCode)
             {
-                case UIEventCode.ENTRY:
+                case UIEventCode.COMP_ENTER:
                     Entry();
                     break;
 
-                case UIEventCode.REENTRY:
+                case UIEventCode.COMP_REENTER:
                     if (_backupDone)
                     {
                         // Exit after the prompt has completed
@@ -216,11 +216,11 @@ namespace Jalbevio.Development.UIApplication
                     }
                     break;
 
-                case UIEventCode.SK13: // Exit
+                case UIEventCode.BT_CLOSE: // Exit
                     SKExit();
                     break;
 
-                case UIEventCode.EXIT:
+                case UIEventCode.COMP_EXIT:
                     _mf.ExitPopupWindow();
                     break;
 

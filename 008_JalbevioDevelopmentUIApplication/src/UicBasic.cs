@@ -225,11 +225,11 @@ namespace Jalbevio.Development.UIApplication
 
             switch (uiEvent.EventCode)
             {
-                case UIEventCode.ENTRY:
+                case UIEventCode.COMP_ENTER:
                     Entry();
                     break;
 
-                case UIEventCode.RETURN:
+                case UIEventCode.COMP_REENTER:
                     // Only a return from MonCtrl re-enables the buttons that ProgramAndRun or
                     // BlowoutProgramAndRun disabled. The OperationFailed result is read but not
                     // used.
@@ -241,12 +241,12 @@ namespace Jalbevio.Development.UIApplication
                     Reentry();
                     break;
 
-                case UIEventCode.EXIT:
+                case UIEventCode.COMP_EXIT:
                     _pf.Reset();
                     _rdp.Reset();
                     break;
 
-                case UIEventCode.TIMER:
+                case UIEventCode.COMP_UPDATE:
                     // Polled on each timer tick. While the basket sensor is active, aspirate is
                     // blocked by marking Up inactive instead of disabling it.
                     if (ButtonManager.Instance.BasketSensorActive)
@@ -259,12 +259,12 @@ namespace Jalbevio.Development.UIApplication
                     }
                     break;
 
-                case UIEventCode.DOWN_BTN_RELEASE:
+                case UIEventCode.BT_DSP_UP:
                     // Blowout runs on every Down release, with no lock or sensor check.
                     BlowoutProgramAndRun();
                     break;
 
-                case UIEventCode.UP_BTN_RELEASE:
+                case UIEventCode.BT_ASP_UP:
                     // Aspirate only starts when the basket sensor allows Up, which the timer case
                     // keeps up to date.
                     if (_mf.UpButtonActive)
@@ -274,7 +274,7 @@ namespace Jalbevio.Development.UIApplication
                     break;
 
 
-                case UIEventCode.ROTARY_TURNED:
+                case UIEventCode.ELEMENT_SELECT:
                     // When the screen is locked, the rotary knob does not open the editor. The
                     // event reference is used as the index of the element to select.
                     if (!IsLocked)
@@ -284,12 +284,12 @@ namespace Jalbevio.Development.UIApplication
                     }
                     break;
 
-                case UIEventCode.ACTIVATE_HELP:
+                case UIEventCode.BT_HELP:
                     ExecHelp();
                     break;
 
                 // Lamp controls                       
-                case UIEventCode.UP_LONG_PRESS:                
+                case UIEventCode.BT_LAMP:                
                     _selector.IncrementInstrumentLightLevel();
                     break;
 

@@ -96,15 +96,15 @@ namespace Jalbevio.Development.UIApplication
 
             switch (uiEvent.EventCode)
             {
-                case UIEventCode.ENTRY:
+                case UIEventCode.COMP_ENTER:
                     Entry();
                     break;
 
-                case UIEventCode.REENTRY:
+                case UIEventCode.COMP_REENTER:
                     Reentry();
                     break;
 
-                case UIEventCode.EXIT:
+                case UIEventCode.COMP_EXIT:
                     _mf.ExitPopupWindow();
                     break;
 

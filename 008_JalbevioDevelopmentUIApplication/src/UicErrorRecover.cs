@@ -212,12 +212,12 @@ namespace Jalbevio.Development.UIApplication
 
 			switch(uiEvent.EventCode)
 			{
-				case UIEventCode.ENTER: Enter(); break;
+				case UIEventCode.COMP_ENTER: Enter(); break;
 				// TDBTRI undoes what Enter set: the remote popup icon, the message icon and the
 				// popup window.
-				case UIEventCode.TDBTRI: _rdp.ClearPopupIcon();_msgf.SetIconType(MessageIconType.NONE); _mf.ExitPopupWindow(); break;
-				case UIEventCode.REENTER: Reenter(); break;
-				case UIEventCode.HEARTBEAT: Update(); break;
+				case UIEventCode.COMP_EXIT: _rdp.ClearPopupIcon();_msgf.SetIconType(MessageIconType.NONE); _mf.ExitPopupWindow(); break;
+				case UIEventCode.COMP_REENTER: Reenter(); break;
+				case UIEventCode.COMP_UPDATE: Update(); break;
 				default: ret = _mf.EventHandler(uiEvent); break;
 			}
 			return ret;

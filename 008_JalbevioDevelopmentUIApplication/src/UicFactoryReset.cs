@@ -118,12 +118,12 @@ namespace Jalbevio.Development.UIApplication
 			bool ret = false;
 			switch(uiEvent.EventCode)
 			{
-				case UIEventCode.ENTER: Entry(); break;
-				case UIEventCode.REENTER: Reentry(); break;
+				case UIEventCode.COMP_ENTER: Entry(); break;
+				case UIEventCode.COMP_REENTER: Reentry(); break;
 				// A remote cancel code is cast into the UI event space and handled like the Cancel
 				// soft key.
 				case (UIEventCode)RemoteMethodsCode.CANCELFACTORYRESET: SKExit(); break;
-				case UIEventCode.TDBTRI: _mf.ExitPopupWindow(); break;
+				case UIEventCode.COMP_EXIT: _mf.ExitPopupWindow(); break;
 				default: ret = _mf.EventHandler(uiEvent); break;
 			}
 			return ret;

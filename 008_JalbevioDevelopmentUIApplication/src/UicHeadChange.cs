@@ -146,17 +146,17 @@ namespace Jalbevio.Development.UIApplication
 
             switch (uiEvent.EventCode)
             {
-                case UIEventCode.ENTRY:
+                case UIEventCode.COMP_ENTER:
                     Entry();
                     break;
-                case UIEventCode.REENTRY:
+                case UIEventCode.COMP_REENTER:
                     Reentry();
                     // Setup sets soft keys but a returning component may have left them disabled,
                     // so they are enabled again here.
                     _mf.EnableSoftKey(SoftKey.LEFT, true);
                     _mf.EnableSoftKey(SoftKey.RIGHT, true);
                     break;
-                case UIEventCode.TIMER:
+                case UIEventCode.COMP_UPDATE:
                     if (_waitForReady)
                     {
                         _pep.UpdateStatus();
@@ -169,11 +169,11 @@ namespace Jalbevio.Development.UIApplication
                         }
                     }
                     break;
-                case UIEventCode.EXIT:
+                case UIEventCode.BT_CLOSE:
                     _rdp.ClearPopupIcon();
                     Exit();
                     break;
-                case UIEventCode.CLOSE:
+                case UIEventCode.COMP_EXIT:
                     _mf.ExitPopupWindow();
                     break;
                 default:

@@ -355,8 +355,8 @@ namespace Jalbevio.Development.UIApplication
 			bool ret = false;
 			switch(uiEvent.EventCode)
 			{
-				case UIEventCode.ENTER: Entry(); break;
-				case UIEventCode.REENTER:
+				case UIEventCode.COMP_ENTER: Entry(); break;
+				case UIEventCode.COMP_REENTER:
 					// A return from the monitor means a program finished. Otherwise another
 					// component returned and the screen is rebuilt.
 					if(_monCtrl.IsReturnFrom(uiEvent.EventReference))
@@ -385,7 +385,7 @@ namespace Jalbevio.Development.UIApplication
 					}
 					break;
 				case (UIEventCode)RemoteMethodsCode.HEADCHANGEDONE: SKDone(); break;
-				case UIEventCode.HEARTBEAT:
+				case UIEventCode.COMP_UPDATE:
 					// force clearing of left softkey if head loaded on entry has been unloaded
 					if(_headLoadedOnStart && !ButtonManager.Instance.HeadLoaded)
 					{
@@ -399,7 +399,7 @@ namespace Jalbevio.Development.UIApplication
 						Animate((int)uiEvent.EventReference);
 					}
 					break;
-				case UIEventCode.TDBTRI:
+				case UIEventCode.COMP_EXIT:
 					_rdp.ClearPopupIcon();
 					_msgf.Reset();
 					_mf.ExitPopupWindow();

@@ -122,9 +122,9 @@ namespace Jalbevio.Development.UIApplication
 			bool ret = false;
 			switch(uiEvent.EventCode)
 			{
-				case UIEventCode.ENTER: Entry(); break;
-				case UIEventCode.REENTER: Reentry(); break;
-				case UIEventCode.TDBTRI: _mf.ExitPopupWindow(); break;
+				case UIEventCode.COMP_ENTER: Entry(); break;
+				case UIEventCode.COMP_REENTER: Reentry(); break;
+				case UIEventCode.COMP_EXIT: _mf.ExitPopupWindow(); break;
 				default: ret = _mf.EventHandler(uiEvent); break;
 			}
 			return ret;

@@ -140,8 +140,8 @@ namespace Jalbevio.Development.UIApplication
 			bool ret = false;
 			switch(uiEvent.EventCode)
 			{
-				case UIEventCode.ENTER: Entry(); break;
-				case UIEventCode.REENTER:
+				case UIEventCode.COMP_ENTER: Entry(); break;
+				case UIEventCode.COMP_REENTER:
 						// Reference comparison: only a return from the monitor ends the dialog,
 						// any other return rebuilds the screen.
 						if((object)uiEvent.EventReference==(object)_monCtrl)
@@ -156,7 +156,7 @@ namespace Jalbevio.Development.UIApplication
 							Reentry();
 						}
 					break;
-				case UIEventCode.TDBTRI:
+				case UIEventCode.COMP_EXIT:
 					_mf.ExitPopupWindow();
 					// Leaving this popup also hides the splash screen.
 					_mf.HideSplash();

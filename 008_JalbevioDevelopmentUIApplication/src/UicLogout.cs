@@ -25,19 +25,19 @@ namespace Jalbevio.Development.UIApplication
           bool rval = false;
           switch (uiEvent.EventCode)
           {
-            case UIEventCode.ENTRY:
+            case UIEventCode.COMP_ENTER:
              Entry();
              break;
 
-            case UIEventCode.REENTRY:
+            case UIEventCode.COMP_REENTER:
                Reentry();
                break;
 
-            case UIEventCode.SKLEFT:
+            case UIEventCode.BT_CLOSE:
                SKCancel();
                break;
 
-            case UIEventCode.EXIT:
+            case UIEventCode.COMP_EXIT:
                _mf.ExitPopupWindow();
                _rdp.ClearPopupIcon();
                break;

@@ -546,17 +546,17 @@ namespace Jalbevio.Development.UIApplication
 
            switch (uiEvent.EventCode)
             {
-                case UIEventCode.ENTRY:
+                case UIEventCode.COMP_ENTER:
                     Entry();                   
                     break;
 
-                case UIEventCode.RETURN:
+                case UIEventCode.COMP_REENTER:
                     // A RETURN while recovering is ignored. The next TIMER handles the exit.
                     if (_inRecovery) break;
                     Reentry();
                     break;
 
-                case UIEventCode.TIMER:
+                case UIEventCode.COMP_UPDATE:
                     if (_inRecovery)
                     {
                         _inRecovery = false;
@@ -574,7 +574,7 @@ namespace Jalbevio.Development.UIApplication
                     Update();                    
                     break;
 
-                case UIEventCode.UP_BTN_RELEASE:
+                case UIEventCode.BT_ASP_UP:
                     // Up release only acts while waiting during aspirate. When it is not used, it
                     // returns false.
                     if (_isWaiting)
@@ -595,7 +595,7 @@ namespace Jalbevio.Development.UIApplication
                     }
                     break;
 
-                case UIEventCode.DOWN_BTN_RELEASE:
+                case UIEventCode.BT_DSP_UP:
                     // Releasing Down always ends the hold that DOWN_BTN_PRESS set. It continues
                     // the waiting dispense, blowout or delay, or resumes a paused program.
                     _holdReleased = false;
@@ -618,14 +618,14 @@ namespace Jalbevio.Development.UIApplication
                     }
                     break;
 
-                case UIEventCode.DOWN_BTN_PRESS:
+                case UIEventCode.BT_DSP_DOWN:
                     // Set Condition to Signal Continue While Waiting
                     _holdReleased = true;
                     break;
 
                                      
                 // Lamp control
-                case UIEventCode.UP_LONG_PRESS:                
+                case UIEventCode.BT_LAMP:                
                     _selector.IncrementInstrumentLightLevel();
                     break;
 

@@ -557,7 +557,7 @@ namespace Jalbevio.Development.UIApplication
         /// </summary>
         private void EditCompCallback(EditDefBase editDef, UIEventCode uiEvent)
         {
-            if (uiEvent != UIEventCode.E_Edit_Begin || (object)editDef != (object)this._edAliqNum)
+            if (uiEvent != UIEventCode.ED_START || (object)editDef != (object)this._edAliqNum)
                 return;
             this._edAliqNum._max = this.MaxAliquots();
         }
@@ -931,12 +931,12 @@ namespace Jalbevio.Development.UIApplication
             }
             switch (uiEvent.EventCode)
             {
-                case UIEventCode.T_Entry:
+                case UIEventCode.COMP_ENTER:
                     // Every fresh entry restarts the sequence at its first entry.
                     this._mmd.actSeqNum = (byte)0;
                     this.Entry();
                     break;
-                case UIEventCode.T_Reentry:
+                case UIEventCode.COMP_REENTER:
                     this._mf.EnableFunctionButtons(true);
                     this._mf.SetUpDownButtonEnable(true, true);
                     if (uiEvent.EventReference == (object)this._monCtrl)
@@ -993,14 +993,14 @@ namespace Jalbevio.Development.UIApplication
                         this._editComp.SetCallback((EditCompCallback)null);
                     this.Reentry(false);
                     break;
-                case UIEventCode.H_Get_HelpPage:
+                case UIEventCode.BT_HELP:
                     base.ExecHelp();
                     break;
-                case UIEventCode.H_LabOnWheels_Open:
+                case UIEventCode.COMP_EXIT:
                     this._pf.Reset();
                     this._rdp.Reset();
                     break;
-                case UIEventCode.V_TipActionEnable:
+                case UIEventCode.COMP_UPDATE:
                     if (ButtonManager.Instance.BasketSensorActive)
                     {
                         this._mf.UpButtonActive = false;
@@ -1008,7 +1008,7 @@ namespace Jalbevio.Development.UIApplication
                     }
                     this._mf.UpButtonActive = true;
                     break;
-                case UIEventCode.B_Down_Button:
+                case UIEventCode.BT_DSP_UP:
                     // Blowout is allowed when joystick blowout is on, or when no cycle is in
                     // progress and no blowout is pending.
                     if (this._mmd.blowoutJSOn || !this._midCycle && !this._needsBlowout)
@@ -1018,13 +1018,13 @@ namespace Jalbevio.Development.UIApplication
                     }
                     flag1 = false;
                     break;
-                case UIEventCode.B_Up_Button:
+                case UIEventCode.BT_ASP_UP:
                     if (!this._mf.UpButtonActive)
                         break;
                     this._mf.TipActionEnabled = false;
                     this.ProgramAndRun();
                     break;
-                case UIEventCode.V_Show_Settings:
+                case UIEventCode.ELEMENT_SELECT:
                     if ((int)uiEvent.EventReference == 0 || this.IsLocked)
                         break;
                     // Snapshots the preset and indices so that reselecting the same preset in
@@ -1040,7 +1040,7 @@ namespace Jalbevio.Development.UIApplication
                     // toward clearing the preset.
                     EditDefBase.GetEditMade();
                     break;
-                case UIEventCode.V_ScreenSaver:
+                case UIEventCode.BT_LAMP:
                     this._selector.IncrementInstrumentLightLevel();
                     break;
                 default:

@@ -34,20 +34,20 @@ namespace Jalbevio.Development.UIApplication
 
          switch (uiEvent.EventCode)
          {
-            case UIEventCode.ENTRY:
+            case UIEventCode.COMP_ENTER:
                Entry();
                break;
  
-            case UIEventCode.REENTRY:
+            case UIEventCode.COMP_REENTER:
                Reentry();
                break;
   
-            case UIEventCode.EXIT:
+            case UIEventCode.COMP_EXIT:
                _pf.Reset();
                _rdp.Reset();
                break;
  
-            case UIEventCode.ASPTL1:
+            case UIEventCode.BT_LAMP:
                _selector.IncrementInstrumentLightLevel();
                break;
 

@@ -67,12 +67,12 @@ namespace Jalbevio.Development.UIApplication
 
          switch (uiEvent.EventCode)
          {
-            case UIEventCode.ENTRY:
+            case UIEventCode.COMP_ENTER:
                _mf.EnterPopupWindow();
                Entry();
                break;
 
-            case UIEventCode.REENTRY:
+            case UIEventCode.COMP_REENTER:
                if(uiEvent.EventReference == _editComp)
                {
                   // save data and exit
@@ -87,7 +87,7 @@ namespace Jalbevio.Development.UIApplication
                }
                break;
 
-            case UIEventCode.EXIT:
+            case UIEventCode.COMP_EXIT:
                   _mf.ExitPopupWindow();
                   break;
 

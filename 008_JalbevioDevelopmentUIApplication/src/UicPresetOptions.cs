@@ -219,11 +219,11 @@ namespace Jalbevio.Development.UIApplication
 
             switch (uiEvent.EventCode)
             {
-                case UIEventCode.ENTRY:
+                case UIEventCode.COMP_ENTER:
                      Entry();
                      break;
 
-                case UIEventCode.EXIT:
+                case UIEventCode.COMP_REENTER:
                     if (uiEvent.EventReference == _textEdit)
                     {
                         if (!_textEdit.EditCanceled())
@@ -255,7 +255,7 @@ namespace Jalbevio.Development.UIApplication
                     break;
 
                 // This is where an exit requested from a confirm prompt actually happens.
-                case UIEventCode.TIMER:
+                case UIEventCode.COMP_UPDATE:
                     if (_exitPending)
                     {
                         Exit();

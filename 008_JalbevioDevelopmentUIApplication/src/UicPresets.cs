@@ -150,9 +150,9 @@ namespace Jalbevio.Development.UIApplication
 			bool result = false;
 			UIEventCode eventCode = uiEvent.EventCode;
 			UIEventCode uieventCode = eventCode;
-			if (uieventCode != UIEventCode.ENTRY)
+			if (uieventCode != UIEventCode.COMP_ENTER)
 			{
-				if (uieventCode != UIEventCode.REENTRY)
+				if (uieventCode != UIEventCode.COMP_REENTER)
 				{
 					result = this._flf.EventHandler(uiEvent);
 				}

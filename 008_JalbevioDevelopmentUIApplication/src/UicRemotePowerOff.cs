@@ -26,7 +26,7 @@ public class UicRemotePowerOff : UIComponent
       bool rval = false;
       switch (uiEvent.EventCode)
       {
-         case UIEventCode.MESSAGE:
+         case UIEventCode.COMP_UPDATE:
             _delayMS += (int) uiEvent.EventReference;
             int sec_remain = SECONDS_TO_WAIT - (_delayMS/MS_PER_SECOND);
             if (sec_remain > 0)
@@ -47,19 +47,19 @@ public class UicRemotePowerOff : UIComponent
             }
             break;
 
-         case UIEventCode.ENTRY:
+         case UIEventCode.COMP_ENTER:
             Entry();
             break;
 
-         case UIEventCode.REENTRY:
+         case UIEventCode.COMP_REENTER:
             Reentry();
             break;
 
-         case UIEventCode.SKLEFT:
+         case UIEventCode.BT_CLOSE:
             SKShutdown();
             break;
 
-         case UIEventCode.EXIT:
+         case UIEventCode.COMP_EXIT:
             _mf.ExitPopupWindow();
             break;
 

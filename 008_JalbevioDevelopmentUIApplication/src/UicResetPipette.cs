@@ -31,11 +31,11 @@ public class UicResetPipette : UIComponent
       bool rval = false;
       switch (uiEvent.EventCode)
       {
-         case UIEventCode.ENTRY:  // start of UicResetPipette
+         case UIEventCode.COMP_ENTER:  // start of UicResetPipette
             Entry();
             break;
 
-         case UIEventCode.REENTRY:   // return from _monCtrl call
+         case UIEventCode.COMP_REENTER:   // return from _monCtrl call
             if (uiEvent.EventReference == _monCtrl)
             {
                _msgf.WaitOn = false;           // stop overlay animation
@@ -50,7 +50,7 @@ public class UicResetPipette : UIComponent
             }
             break;
 
-         case UIEventCode.EXIT:
+         case UIEventCode.COMP_EXIT:
             _mf.ExitPopupWindow();
             _mf.HideSplash();              // In case powerup of off-grid
             break;

@@ -262,10 +262,10 @@ namespace Jalbevio.Development.UIApplication {
             bool flag = false;
 
             switch (uiEvent.EventCode) {
-                case UIEventCode.ENTRY:
+                case UIEventCode.COMP_ENTER:
                     Entry();
                     break;
-                case UIEventCode.CONTINUE:
+                case UIEventCode.COMP_REENTER:
                     // After a restore attempt, whether it succeeded or failed, CONTINUE closes the
                     // component.
                     if (_restoreDone) {
@@ -282,10 +282,10 @@ namespace Jalbevio.Development.UIApplication {
                         Reentry();
                     }
                     break;
-                case UIEventCode.HardKeyRight:   // right
+                case UIEventCode.BT_CLOSE:   // right
                     SKExit();
                     break;
-                case UIEventCode.EXIT:
+                case UIEventCode.COMP_EXIT:
                     _mf.ExitPopupWindow();
                     break;
                 default:

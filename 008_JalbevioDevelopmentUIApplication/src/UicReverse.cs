@@ -715,7 +715,7 @@ namespace Jalbevio.Development.UIApplication
 
             switch (uiEvent.EventCode)
             {
-                case UIEventCode.ENTER:
+                case UIEventCode.COMP_ENTER:
                     _exitPending = false;
                     _runningRestore = false;
                     Entry();
@@ -725,7 +725,7 @@ namespace Jalbevio.Development.UIApplication
                     _volumeOffsetFX = (short)(PipetteMethods.ConvertEUToFXVolume(_mc.modelCd, _mc.revPUExtraEU) * -1);
                     _pf.SetDisplayVolumeOffset(_volumeOffsetFX);
                     break;
-                case UIEventCode.RE_ENTER:
+                case UIEventCode.COMP_REENTER:
                     _mf.SetUpDownButtonEnable(true, true);		// make sure NEXT VOLUME if visible
                     // Returning from the monitor means one program run has finished.
                     if (uiEvent.EventReference == _monCtrl)		// if returning from Monitor...
@@ -785,11 +785,11 @@ namespace Jalbevio.Development.UIApplication
 
                     Reentry();
                     break;
-                case UIEventCode.EXIT:
+                case UIEventCode.COMP_EXIT:
                     _pf.Reset();
                     _rdp.Reset();
                     break;
-                case UIEventCode.UP_KEY:
+                case UIEventCode.COMP_UPDATE:
                     // With auto blowout on, UP does nothing while a blowout is pending.
                     if (_needsBlowout && _rmd.autoBlowoutOn)		// should be an error if 'needsBlowout' without autoBlowoutOn
                     {
@@ -808,10 +808,10 @@ namespace Jalbevio.Development.UIApplication
                     }
 
                     break;
-                case UIEventCode.DOWN_KEY:
+                case UIEventCode.BT_DSP_UP:
                     BlowoutProgramAndRun();
                     break;
-                case UIEventCode.RUN_KEY:
+                case UIEventCode.BT_ASP_UP:
                     if (!_mf.UpButtonActive)
                     {	// don't allow if blocked by basket detect
                         break;
@@ -820,7 +820,7 @@ namespace Jalbevio.Development.UIApplication
                     _rdp.EnableDisplayVolume = true;
                     ProgramAndRun();
                     break;
-                case UIEventCode.SETTINGS_EDIT_DONE:
+                case UIEventCode.ELEMENT_SELECT:
                     if (!this.IsLocked)
                     {
                         // The current preset and positions are captured before editing. The edit
@@ -835,10 +835,10 @@ namespace Jalbevio.Development.UIApplication
                     }
 
                     break;
-                case UIEventCode.HELP:
+                case UIEventCode.BT_HELP:
                     ExecHelp();
                     break;
-                case UIEventCode.ADJUST_LAMP_LEVELS:
+                case UIEventCode.BT_LAMP:
                     _selector.IncrementInstrumentLightLevel();
                     break;
                 default:

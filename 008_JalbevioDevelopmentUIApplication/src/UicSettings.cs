@@ -142,7 +142,7 @@ namespace Jalbevio.Development.UIApplication
 				this._autoActivate = false;
 				// A queued set-button click opens the chosen row's editor straight away, without a
 				// second press from the user.
-				this._uie.QueuePriorityEvent(new UIEvent(UIEventCode.HANDLE_SET_BUTTON_CLICK, this._pf.CurrentIndex));
+				this._uie.QueuePriorityEvent(new UIEvent(UIEventCode.ELEMENT_SELECT, this._pf.CurrentIndex));
 			}
 		}
 
@@ -167,7 +167,7 @@ namespace Jalbevio.Development.UIApplication
 					UIEvent uiEvent = this._editComp.LastEditEvent();
 					// A set-button click on a different row while editing moves the selection
 					// there and reopens the editor via Entry instead of exiting.
-					bool flag4 = uiEvent.EventCode == UIEventCode.HANDLE_SET_BUTTON_CLICK && (int)uiEvent.EventReference != this._pf.CurrentIndex;
+					bool flag4 = uiEvent.EventCode == UIEventCode.ELEMENT_SELECT && (int)uiEvent.EventReference != this._pf.CurrentIndex;
 					if (flag4)
 					{
 						this._pf.CurrentIndex = (int)uiEvent.EventReference;
@@ -190,11 +190,11 @@ namespace Jalbevio.Development.UIApplication
 			bool result = true;
 			UIEventCode eventCode = uiEvent.EventCode;
 			UIEventCode uieventCode = eventCode;
-			if (uieventCode != UIEventCode.ENTRY)
+			if (uieventCode != UIEventCode.COMP_ENTER)
 			{
-				if (uieventCode != UIEventCode.REENTRY)
+				if (uieventCode != UIEventCode.COMP_REENTER)
 				{
-					if (uieventCode != UIEventCode.EXIT)
+					if (uieventCode != UIEventCode.COMP_EXIT)
 					{
 						this._pf.EventHandler(uiEvent);
 					}

@@ -69,19 +69,19 @@ namespace Jalbevio.Development.UIApplication
             
             switch (uiEvent.EventCode)
             {
-                case UIEventCode.ENTRY:
+                case UIEventCode.COMP_ENTER:
                     Entry();
                     break;
 
-                case UIEventCode.REENTRY:
+                case UIEventCode.COMP_REENTER:
                     Reentry();
                     break;
 
-                case UIEventCode.MENU_LEFT:
+                case UIEventCode.BT_CLOSE:
                     SKExit();
                     break;
 
-                case UIEventCode.EXIT:
+                case UIEventCode.COMP_EXIT:
                     _mf.ExitPopupWindow();
                     break;
 

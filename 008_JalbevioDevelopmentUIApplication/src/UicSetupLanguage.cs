@@ -164,18 +164,18 @@ namespace Jalbevio.Development.UIApplication
 			UIEventCode uieventCode = eventCode;
 			switch (uieventCode)
 			{
-			case UIEventCode.ENTRY:
+			case UIEventCode.COMP_ENTER:
 				this.Entry();
 				break;
-			case UIEventCode.REENTRY:
+			case UIEventCode.COMP_REENTER:
 				this.Reentry();
 				break;
-			case UIEventCode.EXIT:
+			case UIEventCode.COMP_EXIT:
 				this._mf.HideSplash();
 				this._mf.ExitPopupWindow();
 				break;
 			default:
-				if (uieventCode == UIEventCode.DONE)
+				if (uieventCode == UIEventCode.BT_CLOSE)
 				{
 					this.SKExit();
 				}

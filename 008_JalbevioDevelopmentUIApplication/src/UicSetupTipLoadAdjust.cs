@@ -296,19 +296,19 @@ namespace Jalbevio.Development.UIApplication
 
             switch (uiEvent.EventCode)
             {
-                case UIEventCode.Entry:
+                case UIEventCode.COMP_ENTER:
                     this.Entry();
                     break;
-                case UIEventCode.Reentry:
+                case UIEventCode.COMP_REENTER:
                     this.Reentry();
                     break;
-                case UIEventCode.SyncNotification:
+                case UIEventCode.COMP_UPDATE:
 					if (!_selector.HeadIsValid())
 					{
 						this._uie.Exit();
 					}
 					break;
-                case UIEventCode.Manewu3: //TLADJUP_KEY
+                case UIEventCode.BT_SINC: //TLADJUP_KEY
 					// The guard keeps the offset within range, so UpdateParms never receives a
 					// value outside -20..+20.
 					if (this._engageOffset < MAX_OFFSET) 
@@ -319,7 +319,7 @@ namespace Jalbevio.Development.UIApplication
                     }
                     break;
                 
-                case UIEventCode.Manewu5: //TLADJDOWN_KEY
+                case UIEventCode.BT_SDEC: //TLADJDOWN_KEY
 					if (this._engageOffset > MIN_OFFSET)
                     {
                         this._engageOffset--;
@@ -327,7 +327,7 @@ namespace Jalbevio.Development.UIApplication
 						UpdateDisplay();
                     }
                     break;
-                case UIEventCode.Manewu4: //TLADJUP_KEY
+                case UIEventCode.BT_BINC: //TLADJUP_KEY
 					if (this._retractOffset < MAX_OFFSET)
                     {
                         this._retractOffset++;
@@ -335,7 +335,7 @@ namespace Jalbevio.Development.UIApplication
 						UpdateDisplay();
                     }
                     break;
-                case UIEventCode.Manewu6: //TLADJDOWN_KEY
+                case UIEventCode.BT_BDEC: //TLADJDOWN_KEY
 					if (this._retractOffset > MIN_OFFSET)
                     {
                         this._retractOffset--;
@@ -343,25 +343,25 @@ namespace Jalbevio.Development.UIApplication
 						UpdateDisplay();
                     }
                     break;
-                case UIEventCode.Manewu19: //TAResetClick
+                case UIEventCode.BT_RESET: //TAResetClick
 					SetDefaultValues();
 					UpdateDisplay();
                     break;
 				// Eject and load open popups so the user can test the adjusted positions.
 				// Returning from them triggers Reentry, which reloads the saved values from the
 				// configuration as it stands at that moment.
-				case UIEventCode.EjectKey:
+				case UIEventCode.BT_TIP_EJECT:
 					this._uie.Call("TipEjectPopUp");
 					break;
-				case UIEventCode.LoadKey:
+				case UIEventCode.BT_TIP_LOAD:
 					this._uie.Call("TipLoadPopUp");
 					break;
-                case UIEventCode.Exit:
+                case UIEventCode.COMP_EXIT:
                     this._rdp.ClearPopupIcon();
                     this._rdp.Reset();
                     this._mf.ExitPopupWindow();
                     break;
-                case UIEventCode.CancelKey:
+                case UIEventCode.BT_CLOSE:
                     break;
                 default:
                     ret = this._mf.EventHandler(uiEvent);

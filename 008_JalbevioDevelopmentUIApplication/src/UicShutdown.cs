@@ -92,22 +92,22 @@ namespace Jalbevio.Development.UIApplication
 
             switch (uiEvent.EventCode)
             {
-                case UIEventCode.Entry:
+                case UIEventCode.COMP_ENTER:
                     this.Entry();
                     break;
-                case UIEventCode.Reentry:
+                case UIEventCode.COMP_REENTER:
                     this.Reentry();
                     break;
-                case UIEventCode.CancelKey:
+                case UIEventCode.BT_CLOSE:
                     this.SKCancel();
                     break;
-                case UIEventCode.Exit:
+                case UIEventCode.COMP_EXIT:
                     // Both shutdown and cancel leave through Exit, so the display reset and popup
                     // teardown run on either path.
                     this._rdp.Reset();
                     this._mf.ExitPopupWindow();
                     break;
-                case UIEventCode.SyncNotification:
+                case UIEventCode.COMP_UPDATE:
                     break;
                 default:
                     ret = this._mf.EventHandler(uiEvent);

@@ -113,16 +113,16 @@ namespace Jalbevio.Development.UIApplication
 
             switch (uiEvent.EventCode)
             {
-                case UIEventCode.Entry:
+                case UIEventCode.COMP_ENTER:
                     this.Entry();
                     break;
-                case UIEventCode.Reentry:
+                case UIEventCode.COMP_REENTER:
                     this.Reentry();
                     break;
-                case UIEventCode.Exit:
+                case UIEventCode.COMP_EXIT:
                     this._mf.ExitPopupWindow();
                     break;
-                case UIEventCode.CancelKey:
+                case UIEventCode.BT_CLOSE:
                     this.SKDone();
                     break;
                 default:

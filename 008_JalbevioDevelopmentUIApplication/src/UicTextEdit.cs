@@ -95,7 +95,7 @@ namespace Jalbevio.Development.UIApplication {
             bool ret = true;
 			
             switch (uiEvent.EventCode) {
-			    case UIEventCode.Entry:
+			    case UIEventCode.COMP_ENTER:
                     if (this._usePopup)
                     {
 						this._mf.EnterPopupWindow();
@@ -105,7 +105,7 @@ namespace Jalbevio.Development.UIApplication {
                     }
                     this.Entry();
                     break;
-                case UIEventCode.Reentry:
+                case UIEventCode.COMP_REENTER:
                     // Returning from the editor records whether it was cancelled and then exits.
                     // Any other reentry redraws the screen and restarts editing.
                     if (uiEvent.EventReference == this._editComp){
@@ -115,7 +115,7 @@ namespace Jalbevio.Development.UIApplication {
                         this.Entry();
                     }
                     break;
-			    case UIEventCode.Exit:
+			    case UIEventCode.COMP_EXIT:
                     if (this._usePopup)
                     {
                         this._mf.ExitPopupWindow();

@@ -144,18 +144,18 @@ namespace Jalbevio.Development.UIApplication
             bool flag = false;
             // The eject key is let through before the selector check so that it can never be taken
             // as a selector event and leave the screen.
-            if ((uiEvent.EventCode != UIEventCode.SKTIPS) && this._selector.IsSelectorEvent(ref uiEvent))
+            if ((uiEvent.EventCode != UIEventCode.BT_EJECT_DOWN) && this._selector.IsSelectorEvent(ref uiEvent))
             {
                 this._uie.ExitToCaller(uiEvent);
                 return true;
             }
             switch (uiEvent.EventCode)
             {
-                case UIEventCode.Entry:
+                case UIEventCode.COMP_ENTER:
                     this.Entry();
                     break;
 
-                case UIEventCode.Reentry:
+                case UIEventCode.COMP_REENTER:
                     // Returning from MonCtrl means the eject program has run, so the wizard
                     // closes; any other reentry just redraws the steps.
                     if (uiEvent.EventReference == this._monCtrl)
@@ -168,24 +168,24 @@ namespace Jalbevio.Development.UIApplication
                     }
                     break;
 
-                case UIEventCode.Exit:
+                case UIEventCode.COMP_EXIT:
                     this._rdp.ClearPopupIcon();
                     break;
 
-                case UIEventCode.SKCancel:
+                case UIEventCode.BT_CLOSE:
                     this.SKCancel();
                     break;
 
-                case UIEventCode.TickEvent:
+                case UIEventCode.COMP_UPDATE:
                     // Tick events carry the elapsed milliseconds as their reference.
                     this.Animate((int) uiEvent.EventReference);
                     break;
 
-                case UIEventCode.SKTIPS:
+                case UIEventCode.BT_EJECT_DOWN:
                     this.RunTipEject();
                     break;
 
-                case UIEventCode.LampOffOn:
+                case UIEventCode.BT_LAMP:
                     this._selector.IncrementInstrumentLightLevel();
                     break;
 

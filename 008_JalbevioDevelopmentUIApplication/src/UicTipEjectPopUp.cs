@@ -54,18 +54,18 @@ namespace Jalbevio.Development.UIApplication
             bool flag = false;
             // The eject key is excluded from the selector check so that it always reaches
             // RunTipEject.
-            if ((uiEvent.EventCode != UIEventCode.SKTIPS) && this._selector.IsSelectorEvent(ref uiEvent))
+            if ((uiEvent.EventCode != UIEventCode.BT_EJECT_DOWN) && this._selector.IsSelectorEvent(ref uiEvent))
             {
                 this._uie.ExitToCaller(uiEvent);
                 return true;
             }
             switch (uiEvent.EventCode)
             {
-                case UIEventCode.Entry:
+                case UIEventCode.COMP_ENTER:
                     this.Entry();
                     return flag;
 
-                case UIEventCode.Reentry:
+                case UIEventCode.COMP_REENTER:
                     // Reentry from MonCtrl signals the eject has finished, so the popup closes.
                     if (uiEvent.EventReference == this._monCtrl)
                     {
@@ -77,20 +77,20 @@ namespace Jalbevio.Development.UIApplication
                     }
                     return flag;
 
-                case UIEventCode.Exit:
+                case UIEventCode.COMP_EXIT:
                     this._rdp.ClearPopupIcon();
                     return flag;
 
-                case UIEventCode.SKCancel:
+                case UIEventCode.BT_CLOSE:
                     this.SKCancel();
                     return flag;
 
-                case UIEventCode.SKTIPS:
+                case UIEventCode.BT_EJECT_DOWN:
                     this.RunTipEject();
                     return flag;
 
                 // Ticks are consumed without animation, since this popup has no moving picture.
-                case UIEventCode.TickEvent:
+                case UIEventCode.COMP_UPDATE:
                     return flag;
             }
             flag = this._mf.EventHandler(uiEvent);

@@ -155,18 +155,18 @@ namespace Jalbevio.Development.UIApplication
             bool flag = false;
             // The load key is let through before the selector check so it is never consumed as a
             // selector event.
-            if ((uiEvent.EventCode != UIEventCode.SKTIPLOAD) && this._selector.IsSelectorEvent(ref uiEvent))
+            if ((uiEvent.EventCode != UIEventCode.BT_LOAD_DOWN) && this._selector.IsSelectorEvent(ref uiEvent))
             {
                 this._uie.ExitToCaller(uiEvent);
                 return true;
             }
             switch (uiEvent.EventCode)
             {
-                case UIEventCode.Entry:
+                case UIEventCode.COMP_ENTER:
                     this.Entry();
                     break;
 
-                case UIEventCode.Reentry:
+                case UIEventCode.COMP_REENTER:
                     if (uiEvent.EventReference == this._monCtrl)
                     {
                         this.Exit();
@@ -177,15 +177,15 @@ namespace Jalbevio.Development.UIApplication
                     }
                     break;
 
-                case UIEventCode.Exit:
+                case UIEventCode.COMP_EXIT:
                     this._rdp.ClearPopupIcon();
                     break;
 
-                case UIEventCode.SKCancel:
+                case UIEventCode.BT_CLOSE:
                     this.SKCancel();
                     break;
 
-                case UIEventCode.TickEvent:
+                case UIEventCode.COMP_UPDATE:
                     this.Animate((int) uiEvent.EventReference);
                     // Countdown runs only while positive; once it reaches zero or below it is
                     // clamped to 0 so RunTipLoad fires once per arming.
@@ -200,7 +200,7 @@ namespace Jalbevio.Development.UIApplication
                     }
                     break;
 
-                case UIEventCode.SKTIPLOAD:
+                case UIEventCode.BT_LOAD_DOWN:
                     // The load key is ignored in automatic mode; in manual mode it needs an active
                     // basket sensor unless the sensor is disabled, else a warning sounds.
                     if (!this._tsd.TipLoadAutomatic)
@@ -217,7 +217,7 @@ namespace Jalbevio.Development.UIApplication
                     }
                     break;
 
-                case UIEventCode.ControllerCommandExecute:
+                case UIEventCode.SNSR_BASKET_ACTIVE:
                     // The controller command re-arms the full delay each time it arrives,
                     // restarting any running countdown.
                     if (this._tsd.TipLoadAutomatic)
@@ -233,7 +233,7 @@ namespace Jalbevio.Development.UIApplication
                     }
                     break;
 
-                case UIEventCode.LampOffOn:
+                case UIEventCode.BT_LAMP:
                     this._selector.IncrementInstrumentLightLevel();
                     break;
 

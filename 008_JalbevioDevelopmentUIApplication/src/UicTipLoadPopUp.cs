@@ -66,18 +66,18 @@ namespace Jalbevio.Development.UIApplication
             bool flag = false;
             // Here it is the eject key, not the load key, that bypasses the selector check, so the
             // load key is still tested as a selector event first.
-            if ((uiEvent.EventCode != UIEventCode.SKTIPS) && this._selector.IsSelectorEvent(ref uiEvent))
+            if ((uiEvent.EventCode != UIEventCode.BT_LOAD_DOWN) && this._selector.IsSelectorEvent(ref uiEvent))
             {
                 this._uie.ExitToCaller(uiEvent);
                 return true;
             }
             switch (uiEvent.EventCode)
             {
-                case UIEventCode.Entry:
+                case UIEventCode.COMP_ENTER:
                     this.Entry();
                     break;
 
-                case UIEventCode.Reentry:
+                case UIEventCode.COMP_REENTER:
                     if (uiEvent.EventReference == this._monCtrl)
                     {
                         this.Exit();
@@ -88,15 +88,15 @@ namespace Jalbevio.Development.UIApplication
                     }
                     break;
 
-                case UIEventCode.Exit:
+                case UIEventCode.COMP_EXIT:
                     this._rdp.ClearPopupIcon();
                     break;
 
-                case UIEventCode.SKCancel:
+                case UIEventCode.BT_CLOSE:
                     this.SKCancel();
                     break;
 
-                case UIEventCode.TickEvent:
+                case UIEventCode.COMP_UPDATE:
                     // Ticks serve only the automatic countdown; loading starts once when it
                     // reaches zero.
                     if (this._tipLoadRemaininMs > 0)
@@ -110,7 +110,7 @@ namespace Jalbevio.Development.UIApplication
                     }
                     break;
 
-                case UIEventCode.ControllerCommandExecute:
+                case UIEventCode.SNSR_BASKET_ACTIVE:
                     // A controller command re-arms the full delay each time, or loads at once when
                     // the delay is 0.
                     if (this._tsd.TipLoadAutomatic)
@@ -126,7 +126,7 @@ namespace Jalbevio.Development.UIApplication
                     }
                     break;
 
-                case UIEventCode.SKTIPLOAD:
+                case UIEventCode.BT_LOAD_DOWN:
                     // Manual loading needs an active basket sensor unless the sensor is disabled;
                     // otherwise a warning sounds and the load does not start.
                     if (!this._tsd.TipLoadAutomatic)

@@ -169,12 +169,12 @@ namespace Jalbevio.Development.UIApplication
 			switch (uiEvent.EventCode)
 			{
 				//---------------------------------
-				case UIEventCode.Entry:
+				case UIEventCode.COMP_ENTER:
 					Entry();
 					break;
 
 				//---------------------------------
-				case UIEventCode.Notification:
+				case UIEventCode.COMP_REENTER:
 					if (_selectingFile)
 					{
 						if (!_ls.WasCanceled())
@@ -195,7 +195,7 @@ namespace Jalbevio.Development.UIApplication
 					break;
 
 				//---------------------------------
-				case UIEventCode.SyncReady:
+				case UIEventCode.COMP_UPDATE:
 					if (_okToExit)
 					{
 						_okToExit = false;
@@ -206,12 +206,12 @@ namespace Jalbevio.Development.UIApplication
 					break;
 
 				//---------------------------------
-				case UIEventCode.Cancel:
+				case UIEventCode.BT_CLOSE:
 					SKExit();
 					break;
 				
 				//---------------------------------
-				case UIEventCode.Exit:
+				case UIEventCode.COMP_EXIT:
 					_mf.ExitPopupWindow();
 					break;
 

@@ -67,12 +67,12 @@ namespace Jalbevio.Development.UIApplication
 			switch (uiEvent.EventCode)
 			{
 				//---------------------------------
-				case UIEventCode.Entry:
+				case UIEventCode.COMP_ENTER:
 					Entry();
 					break;
 
 				//---------------------------------
-				case UIEventCode.Notification:
+				case UIEventCode.COMP_REENTER:
 					if (uiEvent.EventReference == _monCtrl)
 					{
 						_msgf.WaitOn = false;
@@ -86,7 +86,7 @@ namespace Jalbevio.Development.UIApplication
 					break;
 				
 				//---------------------------------
-				case UIEventCode.Exit:
+				case UIEventCode.COMP_EXIT:
 					_mf.ExitPopupWindow();
 					break;
 

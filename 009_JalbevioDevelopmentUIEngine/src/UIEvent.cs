@@ -101,6 +101,13 @@ namespace Jalbevio.Development.UIEngine
         //FS Eveants
         FS_SWIPE            = 610,
 
+        //Terminal application requests that no member above covers
+        LOGOUT              = 700,      //log the user out and leave the application
+        SELECTOR_HELP       = 701,      //help claimed by the mode selector (not BT_HELP, which mode screens handle)
+        PROGRAM_UPDATE      = 702,      //monitor tells its caller that the running program was updated
+        SYS_SHUTDOWN        = 703,      //shut the system down
+        KEY_KEYPAD          = 704,      //editor: switch between keypad and cursor editing
+
         //Navigational events
         SYS_CALL            = 1000,
         SYS_SWAP            = 1001,
