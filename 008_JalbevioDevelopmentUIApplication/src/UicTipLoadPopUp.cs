@@ -64,8 +64,7 @@ namespace Jalbevio.Development.UIApplication
         public override bool EventHandler(UIEvent uiEvent)
         {
             bool flag = false;
-            // Here it is the eject key, not the load key, that bypasses the selector check, so the
-            // load key is still tested as a selector event first.
+            // The load key bypasses the selector check so that it reaches the load case below.
             if ((uiEvent.EventCode != UIEventCode.BT_LOAD_DOWN) && this._selector.IsSelectorEvent(ref uiEvent))
             {
                 this._uie.ExitToCaller(uiEvent);
