@@ -242,8 +242,8 @@ namespace Jalbevio.Development.UIApplication
 		{
 			int format = TerminalSystemData.Instance.TimeFormat;
 
-			// 0 selects 24-hour time; every other value selects 12-hour time.
-			if (format == 0)
+			// TIME_24HR_FORMAT selects 24-hour time; every other value selects 12-hour time.
+			if (format == TextSelectors.TIME_24HR_FORMAT)
 			{
 				_uim.UI_SetTimeDisplayFormat(UIMethods.TIMEDISP_FORMAT.DISP_24HR);
 			}
