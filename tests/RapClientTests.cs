@@ -31,12 +31,17 @@ namespace Jalbevio.Tests
         }
 
         [Fact]
-        public void DeviceListIsTheEndpointSetting()
+        public void DeviceListIsTheEndpointSettingWhileItListens()
         {
             string[] paths = new string[10], names = new string[10];
-            Environment.SetEnvironmentVariable(HidDataLink.ENDPOINT_VARIABLE, "127.0.0.1:" + Pipette.Port);
+            TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
+            closed.Start();
+            closed.Stop();
             try
             {
+                Environment.SetEnvironmentVariable(HidDataLink.ENDPOINT_VARIABLE, "127.0.0.1:" + ((IPEndPoint)closed.LocalEndpoint).Port);
+                Assert.Equal(0, new HidDataLink(0xEB8, 0x3202).FindDevices(ref paths, ref names));
+                Environment.SetEnvironmentVariable(HidDataLink.ENDPOINT_VARIABLE, "127.0.0.1:" + Pipette.Port);
                 Assert.Equal(1, new HidDataLink(0xEB8, 0x3202).FindDevices(ref paths, ref names));
             }
             finally

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Net.Sockets;
 using HidSharp;
 
 namespace Jalbevio.Development.RAP
@@ -9,8 +10,9 @@ namespace Jalbevio.Development.RAP
 	/// frame parser are TcpSocketDataLink's; here each frame is written as output reports (report
 	/// ID 0, zero padded) and each input report, less its report ID byte, is parsed.
 	/// When the environment variable JALBEVIO_RAP_ENDPOINT holds host:port, FindDevices reports
-	/// that endpoint as the only device ("tcp:host:port") and Open reaches it through a
-	/// TcpSocketDataLink, so a stand-in instrument is spoken to with the same frames.
+	/// that endpoint as the only device ("tcp:host:port"), while something listens there, and Open
+	/// reaches it through a TcpSocketDataLink, so a stand-in instrument is spoken to with the same
+	/// frames.
 	/// </summary>
 	public class HidDataLink : TcpSocketDataLink, RemoteDataLink
 	{
@@ -53,6 +55,17 @@ namespace Jalbevio.Development.RAP
 			string endpoint = Environment.GetEnvironmentVariable(ENDPOINT_VARIABLE);
 			if (!string.IsNullOrEmpty(endpoint))
 			{
+				// Like a HID device, the endpoint is present only while it accepts a connection.
+				try
+				{
+					using (TcpClient probe = new TcpClient(EndpointHost(endpoint), EndpointPort(endpoint)))
+					{
+					}
+				}
+				catch (SocketException)
+				{
+					return 0;
+				}
 				devicePaths[0] = TCP_PREFIX + endpoint;
 				deviceNames[0] = endpoint;
 				return 1;
@@ -127,9 +140,7 @@ namespace Jalbevio.Development.RAP
 				if (_tcpLink != null)
 					_tcpLink.Close();
 				string endpoint = devicePath.Substring(TCP_PREFIX.Length);
-				int colon = endpoint.LastIndexOf(':');
-				_tcpLink = new TcpSocketDataLink(endpoint.Substring(0, colon),
-					int.Parse(endpoint.Substring(colon + 1)), MAX_REPORT_SIZE_RM);
+				_tcpLink = new TcpSocketDataLink(EndpointHost(endpoint), EndpointPort(endpoint), MAX_REPORT_SIZE_RM);
 				_tcpLinkPath = devicePath;
 				if (messageHandler != null)
 					_tcpLink.AddMessageHandler(messageHandler);
@@ -139,6 +150,16 @@ namespace Jalbevio.Development.RAP
 					_tcpLink.AddOutputMonitor(monitorOutput);
 			}
 			return _tcpLink.Open();
+		}
+
+		private static string EndpointHost(string endpoint)
+		{
+			return endpoint.Substring(0, endpoint.LastIndexOf(':'));
+		}
+
+		private static int EndpointPort(string endpoint)
+		{
+			return int.Parse(endpoint.Substring(endpoint.LastIndexOf(':') + 1));
 		}
 
 		//
