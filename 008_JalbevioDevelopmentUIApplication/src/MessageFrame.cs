@@ -11,6 +11,15 @@ namespace Jalbevio.Development.UIApplication
     /// </summary>
     class MessageFrame
     {
+        /// <summary>
+        /// Horizontal placement of the message text.
+        /// </summary>
+        public enum Alignment
+        {
+            LEFT,
+            CENTER
+        }
+
         MainFrame _mf;
         IMessageViewModel _mvm;
         private static object _syncRoot = new Object();
@@ -151,6 +160,22 @@ namespace Jalbevio.Development.UIApplication
             }
             msg += msgBody;
             SetBody(msg);
+        }
+
+        /// <summary>
+        /// Sets the text's alignment, then the body as SetBody(string) does.
+        /// </summary>
+        public void SetBody(string msgBody, Alignment alignment)
+        {
+            if (alignment == Alignment.CENTER)
+            {
+                SetTextAlignmentCenter();
+            }
+            else
+            {
+                SetTextAlignmentLeft();
+            }
+            SetBody(msgBody);
         }
 
         /// <summary>

@@ -1,0 +1,4 @@
+using System.Runtime.CompilerServices;
+
+// The terminal counts DFU devices through DeviceManagement's SetupDi look-up.
+[assembly: InternalsVisibleTo("PipetteTerminal")]
