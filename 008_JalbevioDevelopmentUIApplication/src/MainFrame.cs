@@ -111,54 +111,64 @@ namespace Jalbevio.Development.UIApplication
             {
                 case TermSound.EDIT_OK:
                     _soundPlayer.SoundLocation = @"c:\windows\media\Windows Startup.wav";
-                    _soundPlayer.Play();
+                    PlayIfPresent();
                     break;
 
                 case TermSound.EDIT_ERROR:
                     _soundPlayer.SoundLocation = @"c:\windows\media\Windows Startup.wav";
-                    _soundPlayer.Play();
+                    PlayIfPresent();
                     break;
 
                 case TermSound.EDIT_CORRECTION:
                     _soundPlayer.SoundLocation = @"c:\windows\media\Windows Default.wav";
-                    _soundPlayer.Play();
+                    PlayIfPresent();
                     break;
 
                 case TermSound.WAKEUP:
                     _soundPlayer.SoundLocation = @"c:\windows\media\Windows Startup.wav";
-                    _soundPlayer.Play();
+                    PlayIfPresent();
                     break;
 
                 case TermSound.SUCCESS:
                     _soundPlayer.SoundLocation = @"c:\windows\media\Windows Information Bar.wav";
-                    _soundPlayer.Play();
+                    PlayIfPresent();
                     break;
 
                 case TermSound.BUTTON_PRESS:
                     _soundPlayer.SoundLocation = @"c:\windows\media\Windows Navigation Start.wav";
-                    _soundPlayer.Play();
+                    PlayIfPresent();
                     break;
 
                 case TermSound.ERROR:
                     _soundPlayer.SoundLocation = @"c:\windows\media\Windows Critical Stop.wav";
-                    _soundPlayer.Play();
+                    PlayIfPresent();
                     break;
 
                 case TermSound.MODE_SELECT:
                     _soundPlayer.SoundLocation = @"c:\windows\media\Windows Minimize.wav";
-                    _soundPlayer.Play();
+                    PlayIfPresent();
                     break;
 
                 case TermSound.WARNING:
                     _soundPlayer.SoundLocation = @"c:\windows\media\Windows Ding.wav";
-                    _soundPlayer.Play();
+                    PlayIfPresent();
                     break;
 
                 default:
                     _soundPlayer.SoundLocation = @"c:\windows\media\Windows Pop-up Blocked.wav";
-                    _soundPlayer.Play();
+                    PlayIfPresent();
                     break;
             }
+        }
+
+        /// <summary>
+        /// Plays the selected sound only when its file exists: asynchronous play of a missing
+        /// file fails on a worker thread (under Mono that ends the program).
+        /// </summary>
+        private void PlayIfPresent()
+        {
+            if (System.IO.File.Exists(_soundPlayer.SoundLocation))
+                _soundPlayer.Play();
         }
 
         /// <summary>

@@ -995,12 +995,20 @@ namespace Jalbevio.Development.UIApplication {
                         // Battery status is read once more than 5000 ms has built up. The counter
                         // starts at 4999, so the first read comes almost at once.
                         if (_batteryCheckCtr > 5000) {
-                            PowerStatus pwrStatus = SystemInformation.PowerStatus;
-                            System.Windows.Forms.PowerLineStatus powerOnLine = pwrStatus.PowerLineStatus;
+                            // Where Windows Forms has no power status (Mono throws), it is taken
+                            // as unknown: line status Unknown and a battery level of 255.
+                            System.Windows.Forms.PowerLineStatus powerOnLine = System.Windows.Forms.PowerLineStatus.Unknown;
+                            float batteryLife = 255;
+                            try {
+                                PowerStatus pwrStatus = SystemInformation.PowerStatus;
+                                powerOnLine = pwrStatus.PowerLineStatus;
+                                batteryLife = pwrStatus.BatteryLifePercent;
+                            } catch (NotImplementedException) {
+                            }
                             // BatteryLifePercent is a fraction from 0 to 1, so 0.42 gives 42 here.
                             // When the battery status is unknown, Windows Forms reports 255, which
                             // shows as a full battery.
-                            _batteryLifePercent = pwrStatus.BatteryLifePercent * 100;
+                            _batteryLifePercent = batteryLife * 100;
                             _batteryCheckCtr = 0;
 
                             if (_batteryLifePercent > 95) {
