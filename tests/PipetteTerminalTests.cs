@@ -1,0 +1,186 @@
+using System;
+using System.IO;
+using Jalbevio.Development.E4Remote;
+using Jalbevio.Development.RAP;
+using Jalbevio.Development.UIApplication;
+using Jalbevio.Development.UIEngine;
+using Jalbevio.Stubs;
+using Xunit;
+
+namespace Jalbevio.Tests
+{
+    /// <summary>
+    /// The terminal (008): login, system data, presets, command ids and editors, with its singletons
+    /// joined as PipetteTerminalMain joins them, on the stand-in instrument and a temporary data folder.
+    /// </summary>
+    public class PipetteTerminalTests : IDisposable
+    {
+        static readonly string DataDir = Path.Combine(Path.GetTempPath(), "PipetteTerminalTests");
+        static readonly string SystemFile = Path.Combine(DataDir, "PTSystemData.dat");
+        static readonly Instrument Pipette = Start();
+
+        static Instrument Start()
+        {
+            if (Directory.Exists(DataDir))
+                Directory.Delete(DataDir, true);
+            Directory.CreateDirectory(DataDir);
+            MainFrame.Instance.SetViewModel(new MainWindow());
+            Instrument instrument = new Instrument(Instrument.DEFAULT_VERSION, Instrument.DEFAULT_DI_EVENTS) { Log = null };
+            instrument.SetValue("pdmCfg.modelStr", "A96-200");
+            instrument.SetValue("pdmCfg.fpDecPlaces", "2");
+            instrument.Start(0);
+            ClientConnection cc = new ClientConnection(new HidDataLink(0xEB8, 0x3202));
+            cc.DeviceName = HidDataLink.TCP_PREFIX + "127.0.0.1:" + instrument.Port;
+            Assert.True(cc.Connect());
+            RemoteDataClient rdc = new RemoteDataClient(cc);
+            Assert.True(rdc.LoadRemoteDefs(true));
+            PipetteDataProxy.Instance.SetRemoteDataClient(rdc);
+            ModeManagerProxy.Instance.SetClientConnection(rdc);
+            RemoteDisplayProxy.Instance.SetClientConnection(rdc);
+            PipetteDataProxy.Instance.Relink();
+
+            TerminalSystemData.Instance.SetDataServer(new ConfigFileServer(SystemFile), true);
+            TerminalSystemData.Instance.UpdateAll();
+            TerminalSettings.Instance.SetApplicationFilePaths(DataDir, DataDir);
+            return instrument;
+        }
+
+        public void Dispose()
+        {
+            UserManager.Instance.Logout();
+        }
+
+        [Fact]
+        public void AdminLogsInWithEmptyPasswordAndNotWithAWrongOne()
+        {
+            bool first = false;
+            Assert.False(UserManager.Instance.Login(UserManager.ADMIN_NAME, "secret", ref first));
+            Assert.False(UserManager.Instance.LoginValid());
+            Assert.False(UserManager.Instance.PasswordRequired(UserManager.ADMIN_NAME));
+            Assert.True(UserManager.Instance.Login(UserManager.ADMIN_NAME, "", ref first));
+            Assert.True(UserManager.Instance.AdminActive());
+        }
+
+        [Fact]
+        public void NewUserIsToldOfTheFirstLoginOnlyOnce()
+        {
+            UserManager um = UserManager.Instance;
+            um.DeleteUser("ANNA", true);
+            Assert.Equal(UserManager.ERR_OK, um.AddUser("ANNA"));
+            Assert.Equal(UserManager.DUPLICATE_USER_EXISTS, um.AddUser("ANNA"));
+            bool first = false;
+            Assert.True(um.Login("ANNA", "", ref first));
+            Assert.True(first);
+            Assert.False(um.AdminActive());
+            Assert.Equal(UserManager.ERR_OK, um.SetUserPassword("ANNA", "pw1", false));
+            Assert.True(um.PasswordRequired("ANNA"));
+            Assert.False(um.Login("ANNA", "", ref first));
+            Assert.True(um.Login("ANNA", "pw1", ref first));
+            Assert.False(first);
+        }
+
+        [Fact]
+        public void SystemSettingsAreReadBackFromTheFileAfterARestart()
+        {
+            TerminalSystemData tsd = TerminalSystemData.Instance;
+            tsd.TimeFormat = TextSelectors.TIME_24HR_FORMAT;
+            tsd.DefaultLanguageCode = (uint)LanguageCode.FRENCH;
+            tsd.UpdateAll();
+
+            TerminalSystemData restarted = new TerminalSystemData();
+            restarted.SetDataServer(new ConfigFileServer(SystemFile), false);
+            Assert.Equal(TextSelectors.TIME_24HR_FORMAT, restarted.TimeFormat);
+            Assert.Equal((uint)LanguageCode.FRENCH, restarted.DefaultLanguageCode);
+            Assert.Equal(tsd.AdminPWHash, restarted.AdminPWHash);
+        }
+
+        [Fact]
+        public void PresetIsSavedListedAndLoadedBack()
+        {
+            bool first = false;
+            Assert.True(UserManager.Instance.Login(UserManager.ADMIN_NAME, "", ref first));
+            PresetManager pm = PresetManager.Instance;
+            AdvancedModeData adv = PipetteDataProxy.Instance.AdvancedModeData;
+            adv.mixCount = 7;
+            Assert.True(pm.SavePreset(RemoteMethods.UIC_ADVANCED, "MIX7"));
+            adv.mixCount = 2;
+
+            string[] names;
+            Assert.Equal(1, pm.GetModePresets(RemoteMethods.UIC_ADVANCED, out names, 0));
+            Assert.Equal("MIX7", names[0]);
+            pm.SelectPreset(RemoteMethods.UIC_ADVANCED, "MIX7");
+            Assert.Equal(7, adv.mixCount);
+            Assert.Equal("MIX7", pm.GetCurrentPreset(RemoteMethods.UIC_ADVANCED));
+            pm.DeletePreset(RemoteMethods.UIC_ADVANCED, "MIX7");
+            Assert.False(pm.PresetExists(RemoteMethods.UIC_ADVANCED, "MIX7"));
+        }
+
+        [Fact]
+        public void CommandIdsBecomeKeypadModeAndSoftKeyEvents()
+        {
+            ButtonManager bm = new ButtonManager();
+            Assert.Equal('5', UIEvent.GetKeyboardChar(bm.CommandIDToEvent("KP_5").EventCode));
+            Assert.Equal('\n', UIEvent.GetKeyboardChar(bm.CommandIDToEvent("KP_ENT").EventCode));
+            Assert.Equal('\b', UIEvent.GetKeyboardChar(bm.CommandIDToEvent("KP_DEL").EventCode));
+            Assert.Equal('.', UIEvent.GetKeyboardChar(bm.CommandIDToEvent("KP_DOT").EventCode));
+            Assert.Equal((char)27, UIEvent.GetKeyboardChar(bm.CommandIDToEvent("KP_ESC").EventCode));
+            UIEvent mode = bm.CommandIDToEvent("MS_3");
+            Assert.Equal(UIEventCode.MS_NUM, mode.EventCode);
+            Assert.Equal(3, mode.EventReference);
+            Assert.Equal(UIEventCode.BT_LEFT_DOWN, bm.CommandIDToEvent("SK_LEFT").EventCode);
+            Assert.Equal(UIEventCode.BT_RIGHT_DOWN, bm.CommandIDToEvent("SK_RIGHT").EventCode);
+            Assert.Equal(UIEventCode.BT_ASP_DOWN, bm.CommandIDToEvent("BT_ASP_DOWN").EventCode);
+            bm.SetButtonsForLoadEject();
+            Assert.Equal(UIEventCode.BT_LOAD_DOWN, bm.CommandIDToEvent("BT_ASP_DOWN").EventCode);
+        }
+
+        class Value : IObjectServer
+        {
+            public object DataObjectValue { get; set; }
+        }
+
+        [Fact]
+        public void IntegerEditorStepsAndWrapsAtItsLimits()
+        {
+            Value v = new Value { DataObjectValue = (short)45 };
+            EditDefInteger ed = new EditDefInteger(5, 10, 50, 20, v);
+            ed.EditData(UIEventCode.ED_START);
+            ed.EditData(UIEventCode.BT_SINC);
+            Assert.Equal("50", ed.EditString());
+            ed.EditData(UIEventCode.BT_SINC);
+            Assert.Equal("10", ed.EditString());
+            ed.EditData(UIEventCode.BT_BINC);
+            Assert.Equal("20", ed.EditString());
+            ed.EditData(UIEventCode.BT_SDEC);
+            Assert.Equal(EditResult.DONE, ed.EditData(UIEventCode.ED_DONE));
+            Assert.Equal((short)15, v.DataObjectValue);
+        }
+
+        static EditResult Type(EditDefBase ed, string keys)
+        {
+            EditResult r = EditResult.ACTIVE;
+            foreach (char c in keys)
+                r = ed.EditData((UIEventCode)((int)UIEventCode.KB_CHAR_BASE + c));
+            return r;
+        }
+
+        [Fact]
+        public void VolumeEditorSnapsTypedValuesToItsStepAndLimits()
+        {
+            Value v = new Value { DataObjectValue = (ushort)1000 };
+            EditDefFixedPtText ed = new EditDefFixedPtText(50, 20000, 2, 5, 100, v);
+            ed.EditData(UIEventCode.ED_START);
+            Type(ed, "12.34");
+            Assert.Equal(EditResult.LIMITED, ed.EditData(UIEventCode.ED_DONE));
+            Assert.Equal("12.35", ed.EditString());
+            Assert.Equal((ushort)1000, v.DataObjectValue);
+            Assert.Equal(EditResult.DONE, ed.EditData(UIEventCode.ED_DONE));
+            Assert.Equal((ushort)1235, v.DataObjectValue);
+
+            ed.EditData(UIEventCode.ED_START);
+            Type(ed, "250");
+            Assert.Equal(EditResult.LIMITED, ed.EditData(UIEventCode.ED_DONE));
+            Assert.Equal("200.00", ed.EditString());
+        }
+    }
+}
