@@ -12,6 +12,7 @@ namespace Jalbevio.WindowsUtils
     public class DisplayBrightness
     {
         private static readonly ILog log = LogManager.GetLogger(typeof(DisplayBrightness));
+        private static bool missingLogged = false;
 
         public void SetBrightnessPercent(byte percent)
         {
@@ -28,6 +29,18 @@ namespace Jalbevio.WindowsUtils
             }
             catch (Exception e)
             {
+                LogMissing(e);
+            }
+        }
+
+        /// <summary>
+        /// The terminal calls this often, so a missing call is logged the first time only.
+        /// </summary>
+        private static void LogMissing(Exception e)
+        {
+            if (!missingLogged)
+            {
+                missingLogged = true;
                 log.Warn("Display brightness not available: " + e.Message);
             }
         }

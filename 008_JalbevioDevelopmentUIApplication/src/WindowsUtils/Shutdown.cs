@@ -12,6 +12,7 @@ namespace Jalbevio.WindowsUtils
     public static class Shutdown
     {
         private static readonly ILog log = LogManager.GetLogger(typeof(Shutdown));
+        private static bool missingLogged = false;
 
         private const uint ES_SYSTEM_REQUIRED = 0x00000001;
         private const uint ES_DISPLAY_REQUIRED = 0x00000002;
@@ -46,13 +47,25 @@ namespace Jalbevio.WindowsUtils
             }
             catch (DllNotFoundException e)
             {
-                log.Warn("Sleep control not available: " + e.Message);
+                LogMissing(e);
             }
             catch (EntryPointNotFoundException e)
             {
-                log.Warn("Sleep control not available: " + e.Message);
+                LogMissing(e);
             }
             return 0;
+        }
+
+        /// <summary>
+        /// The terminal calls this often, so a missing call is logged the first time only.
+        /// </summary>
+        private static void LogMissing(Exception e)
+        {
+            if (!missingLogged)
+            {
+                missingLogged = true;
+                log.Warn("Sleep control not available: " + e.Message);
+            }
         }
     }
 }

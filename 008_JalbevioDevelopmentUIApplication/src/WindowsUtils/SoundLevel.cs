@@ -11,6 +11,7 @@ namespace Jalbevio.WindowsUtils
     public static class SoundLevel
     {
         private static readonly ILog log = LogManager.GetLogger(typeof(SoundLevel));
+        private static bool missingLogged = false;
 
         [DllImport("winmm.dll")]
         private static extern int waveOutSetVolume(IntPtr hwo, uint dwVolume);
@@ -27,10 +28,22 @@ namespace Jalbevio.WindowsUtils
             }
             catch (DllNotFoundException e)
             {
-                log.Warn("Sound volume not available: " + e.Message);
+                LogMissing(e);
             }
             catch (EntryPointNotFoundException e)
             {
+                LogMissing(e);
+            }
+        }
+
+        /// <summary>
+        /// The terminal calls this often, so a missing call is logged the first time only.
+        /// </summary>
+        private static void LogMissing(Exception e)
+        {
+            if (!missingLogged)
+            {
+                missingLogged = true;
                 log.Warn("Sound volume not available: " + e.Message);
             }
         }

@@ -10,6 +10,7 @@ namespace Jalbevio.WindowsUtils
     public static class UsbUtils
     {
         private static readonly ILog log = LogManager.GetLogger(typeof(UsbUtils));
+        private static bool missingLogged = false;
 
         /// <summary>
         /// Device interface class of an instrument in DFU (firmware download) mode; the same GUID
@@ -32,11 +33,11 @@ namespace Jalbevio.WindowsUtils
             }
             catch (DllNotFoundException e)
             {
-                log.Warn("USB device look-up not available: " + e.Message);
+                LogMissing(e);
             }
             catch (EntryPointNotFoundException e)
             {
-                log.Warn("USB device look-up not available: " + e.Message);
+                LogMissing(e);
             }
 
             // FindDeviceFromGuid's own count includes the look-up that found no more devices, so
@@ -50,6 +51,18 @@ namespace Jalbevio.WindowsUtils
                 }
             }
             return found;
+        }
+
+        /// <summary>
+        /// The terminal calls this often, so a missing call is logged the first time only.
+        /// </summary>
+        private static void LogMissing(Exception e)
+        {
+            if (!missingLogged)
+            {
+                missingLogged = true;
+                log.Warn("USB device look-up not available: " + e.Message);
+            }
         }
     }
 }
