@@ -10,40 +10,13 @@ using Xunit;
 namespace Jalbevio.Tests
 {
     /// <summary>
-    /// The terminal (008): login, system data, presets, command ids and editors, with its singletons
-    /// joined as PipetteTerminalMain joins them, on the stand-in instrument and a temporary data folder.
+    /// The terminal (008): login, system data, presets, command ids and editors, on the singletons of
+    /// the running terminal (TerminalSession).
     /// </summary>
     public class PipetteTerminalTests : IDisposable
     {
-        static readonly string DataDir = Path.Combine(Path.GetTempPath(), "PipetteTerminalTests");
-        static readonly string SystemFile = Path.Combine(DataDir, "PTSystemData.dat");
-        static readonly Instrument Pipette = Start();
-
-        static Instrument Start()
-        {
-            if (Directory.Exists(DataDir))
-                Directory.Delete(DataDir, true);
-            Directory.CreateDirectory(DataDir);
-            MainFrame.Instance.SetViewModel(new MainWindow());
-            Instrument instrument = new Instrument(Instrument.DEFAULT_VERSION, Instrument.DEFAULT_DI_EVENTS) { Log = null };
-            instrument.SetValue("pdmCfg.modelStr", "A96-200");
-            instrument.SetValue("pdmCfg.fpDecPlaces", "2");
-            instrument.Start(0);
-            ClientConnection cc = new ClientConnection(new HidDataLink(0xEB8, 0x3202));
-            cc.DeviceName = HidDataLink.TCP_PREFIX + "127.0.0.1:" + instrument.Port;
-            Assert.True(cc.Connect());
-            RemoteDataClient rdc = new RemoteDataClient(cc);
-            Assert.True(rdc.LoadRemoteDefs(true));
-            PipetteDataProxy.Instance.SetRemoteDataClient(rdc);
-            ModeManagerProxy.Instance.SetClientConnection(rdc);
-            RemoteDisplayProxy.Instance.SetClientConnection(rdc);
-            PipetteDataProxy.Instance.Relink();
-
-            TerminalSystemData.Instance.SetDataServer(new ConfigFileServer(SystemFile), true);
-            TerminalSystemData.Instance.UpdateAll();
-            TerminalSettings.Instance.SetApplicationFilePaths(DataDir, DataDir);
-            return instrument;
-        }
+        static readonly string SystemFile = Path.Combine(TerminalSession.DataPath, "PTSystemData.dat");
+        static readonly Instrument Pipette = TerminalSession.Pipette;
 
         public void Dispose()
         {
@@ -167,20 +140,21 @@ namespace Jalbevio.Tests
         [Fact]
         public void VolumeEditorSnapsTypedValuesToItsStepAndLimits()
         {
-            Value v = new Value { DataObjectValue = (ushort)1000 };
-            EditDefFixedPtText ed = new EditDefFixedPtText(50, 20000, 2, 5, 100, v);
+            // The session's A96-200 head shows volumes with one decimal place.
+            Value v = new Value { DataObjectValue = (ushort)100 };
+            EditDefFixedPtText ed = new EditDefFixedPtText(50, 2000, 1, 5, 10, v);
             ed.EditData(UIEventCode.ED_START);
-            Type(ed, "12.34");
+            Type(ed, "12.3");
             Assert.Equal(EditResult.LIMITED, ed.EditData(UIEventCode.ED_DONE));
-            Assert.Equal("12.35", ed.EditString());
-            Assert.Equal((ushort)1000, v.DataObjectValue);
+            Assert.Equal("12.5", ed.EditString());
+            Assert.Equal((ushort)100, v.DataObjectValue);
             Assert.Equal(EditResult.DONE, ed.EditData(UIEventCode.ED_DONE));
-            Assert.Equal((ushort)1235, v.DataObjectValue);
+            Assert.Equal((ushort)125, v.DataObjectValue);
 
             ed.EditData(UIEventCode.ED_START);
             Type(ed, "250");
             Assert.Equal(EditResult.LIMITED, ed.EditData(UIEventCode.ED_DONE));
-            Assert.Equal("200.00", ed.EditString());
+            Assert.Equal("200.0", ed.EditString());
         }
     }
 }
