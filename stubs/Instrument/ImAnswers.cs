@@ -9,6 +9,7 @@ namespace Jalbevio.Stubs
         void AddImAnswers()
         {
             ImAnswers["FP_GetSerialNumber"] = args => new[] { RC_OK, "123456789" };
+            AddProgramEngineAnswers();
         }
     }
 }
