@@ -161,6 +161,8 @@ namespace Jalbevio.Development.UIApplication
 
         public void ResetElements()
         {
+            // The second title goes with the rows: the pages that show one set it after the reset.
+            _title2.Text = "";
             for (int i = 0; i < _row.Length; i++)
             {
                 Row row = _row[i];
@@ -186,7 +188,7 @@ namespace Jalbevio.Development.UIApplication
         {
             Row row = _row[index];
             row.Loaded = true;
-            row.Label1.Text = label1;
+            row.Label1.Text = OneLine(label1);
             row.Label2.Text = label2;
             row.Value.Text = valueText;
             row.Mode = mode;
@@ -203,7 +205,13 @@ namespace Jalbevio.Development.UIApplication
 
         public void UpdateElementLabel1(int index, string labelText)
         {
-            _row[index].Label1.Text = labelText;
+            _row[index].Label1.Text = OneLine(labelText);
+        }
+
+        // A row shows one line: some labels start with a line break (e.g. "\nDate Format").
+        private static string OneLine(string text)
+        {
+            return (text == null) ? text : text.Trim();
         }
 
         public void UpdateSwitchElementValue(int index, bool onOff)
