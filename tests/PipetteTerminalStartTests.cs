@@ -14,7 +14,7 @@ namespace Jalbevio.Tests
             Assert.Equal("Serial Number: 123456789", window.StatusText1);
             Assert.Equal("Software Rev: 1.0.4.1968", window.StatusText2);
             // The language page on a first start, the login list afterwards.
-            Assert.Contains(TerminalSession.Screen, new[] { "SetupLanguage", "Login" });
+            Assert.Contains(TerminalSession.FirstScreen, new[] { "SetupLanguage", "Login" });
         }
     }
 }

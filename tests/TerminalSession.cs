@@ -23,6 +23,8 @@ namespace Jalbevio.Tests
             Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Jalbevio", "BenchSmart96");
         public static readonly Instrument Pipette;
         public static readonly MainWindow Window;
+        /// <summary>The engine's first screen after the start (later tests move the terminal on).</summary>
+        public static readonly string FirstScreen;
 
         static TerminalSession()
         {
@@ -42,6 +44,7 @@ namespace Jalbevio.Tests
             Window = Program.StartTerminal();
             Window.Show();
             Pump(() => Window.StatusText3 == "USB: CONNECTED" && (Screen == "SetupLanguage" || Screen == "Login"), 30);
+            FirstScreen = Screen;
         }
 
         /// <summary>The id of the engine's active screen, null before the engine starts.</summary>
