@@ -18,9 +18,14 @@ namespace Jalbevio.Development.UIApplication
         public const string USER_DATA_FILEBASE = "PTUser_";
         public const string USER_SETTINGS_FILEBASE = "PTUser_Settings_";
         public const string USER_DATA_FILE_EXT = ".dat";
-        public const string BACKUP_PATH = "D:\\";
+        /// <summary>
+        /// The removable drive's root, where backups, upgrade setups and copied log files are: D:\,
+        /// or the folder named by the environment variable JALBEVIO_REMOVABLE_DRIVE, which then
+        /// stands for the drive.
+        /// </summary>
+        public static readonly string BACKUP_PATH = DriveRoot(Environment.GetEnvironmentVariable("JALBEVIO_REMOVABLE_DRIVE"));
         public const string BACKUP_EXTENSION = ".rtb";
-        public const string UPGRADE_PATH = "D:\\";
+        public static readonly string UPGRADE_PATH = BACKUP_PATH;
         public const string UPGRADE_EXTENSION = ".exe";
         public const string INST_UPGRADE_PREFIX = "JalbevioBST96UpgradeSetup_";
         public const string INST_UPGRADE_FILE_SPEC = "JalbevioBST96UpgradeSetup*.exe";
@@ -48,6 +53,11 @@ namespace Jalbevio.Development.UIApplication
         public const string BATTERY_0_PCT_ICON = "Images/battery0_4.png";
         public const string BATTERY_0_PCT_ICON_RED = "Images/battery0_4red.png";
         public const string CHARGING_ICON = "Images/chargingicon.png";
+
+        private static string DriveRoot(string folder)
+        {
+            return folder == null ? "D:\\" : folder.TrimEnd('/', '\\') + System.IO.Path.DirectorySeparatorChar;
+        }
 
         /// <summary>
         /// Splits a dotted version string into integers, e.g. "1.0.4.1968" gives {1, 0, 4, 1968}.

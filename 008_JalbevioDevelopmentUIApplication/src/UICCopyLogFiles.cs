@@ -10,7 +10,7 @@ namespace Jalbevio.Development.UIApplication
 {
     /// <summary>
     /// Popup screen that copies the application's log file, and the installer log if it exists, to
-    /// the root of drive D: when the user presses CONTINUE.
+    /// the root of the removable drive (UIAppConstants.BACKUP_PATH) when the user presses CONTINUE.
     /// </summary>
     public class UicCopyLogFiles : UIComponent
     {
@@ -20,7 +20,7 @@ namespace Jalbevio.Development.UIApplication
         /// Drive root used as the copy destination. Its existence is the only test that a removable
         /// drive is present.
         /// </summary>
-        private const string BACKUP_PATH = "D:";
+        private static readonly string BACKUP_PATH = UIAppConstants.BACKUP_PATH;
 
         MainFrame _mf;
         PipetteDataProxy _pdp;

@@ -48,8 +48,8 @@ namespace Jalbevio.Development.UIApplication {
         /// Restore実行
         /// </summary>
         private void SKContinue() {
-            if (Directory.Exists("D:\\")) {
-                string[] files = Directory.GetFiles("D:\\", "*.rtb");
+            if (Directory.Exists(UIAppConstants.BACKUP_PATH)) {
+                string[] files = Directory.GetFiles(UIAppConstants.BACKUP_PATH, "*.rtb");
                 int i;
                 if (files.Length == 0) {
                     _pc.InvokeContinue(MessageIconType.WARNING, Resources.PID_MS_RESTORE_SETTINGS,
@@ -60,9 +60,9 @@ namespace Jalbevio.Development.UIApplication {
                         // The drive prefix and extension are stripped so the list shows bare
                         // backup names; the selected name gets ".rtb" appended again when the
                         // event handler builds the restore path.
-                        i = files[j].IndexOf("D:\\");
+                        i = files[j].IndexOf(UIAppConstants.BACKUP_PATH);
                         if (i >= 0) {
-                            files[j] = files[j].Remove(i, "D:\\".Length);
+                            files[j] = files[j].Remove(i, UIAppConstants.BACKUP_PATH.Length);
                         }
                         i = files[j].IndexOf(".rtb");
                         if (i >= 0) {
@@ -159,7 +159,9 @@ namespace Jalbevio.Development.UIApplication {
                                 s = zae.FullName;
                                 p = @"PTUsers".Length + 1;
                                 s = s.Substring(p);
-                                p = s.IndexOf('\\');
+                                // Backups made by ZipFile.CreateFromDirectory (.NET Framework 4.6.1
+                                // and later, and Mono) separate entry names with '/'.
+                                p = s.IndexOfAny(new[] { '\\', '/' });
                                 s = s.Remove(p);
                                 // Only folders whose first segment is a valid user ID are
                                 // restored; entries for any other name under PTUsers are ignored.
@@ -177,10 +179,10 @@ namespace Jalbevio.Development.UIApplication {
                                     if (!fi.Directory.Exists) {
                                         fi.Directory.Create();
                                     }
-                                    // Entries ending in a backslash are folder entries; their
+                                    // Entries ending in a separator are folder entries; their
                                     // folder was created just above, and only file entries are
                                     // extracted.
-                                    if (!s.EndsWith("\\")) {  // ファイルの場合のみExtractを実行
+                                    if (!s.EndsWith("\\") && !s.EndsWith("/")) {  // ファイルの場合のみExtractを実行
                                         zae.ExtractToFile(Path.Combine(_ts.GetApplicationFilePath(), zae.FullName));
                                     }
                                 } //IsValidUserID
@@ -227,7 +229,7 @@ namespace Jalbevio.Development.UIApplication {
                             // back, since the move needs a target that does not exist.
                             Directory.Delete(_ts.GetApplicationFilePath(), true);
                         }
-                        Directory.Move(_ts.GetApplicationRestoreSavePath(), _ts.GetApplicationBasePath());
+                        Directory.Move(_ts.GetApplicationRestoreSavePath(), _ts.GetApplicationFilePath());
                     }
                     catch (Exception ex) {
                         // If putting the saved data back also fails, this is only logged; the user
@@ -274,7 +276,7 @@ namespace Jalbevio.Development.UIApplication {
                     else if (_selectingFile && !_ls.WasCanceled()) {
                         // ファイル名が選択されている
                         string file = _ls.LastSelection() + ".rtb";
-                        _restoreFile = Path.Combine("D:\\", file);
+                        _restoreFile = Path.Combine(UIAppConstants.BACKUP_PATH, file);
                         ExecRestore();
                     }
                     else {

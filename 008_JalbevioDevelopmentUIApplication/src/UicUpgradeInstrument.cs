@@ -78,9 +78,9 @@ namespace Jalbevio.Development.UIApplication
 		//---------------------------
 		private void SKContinue()
 		{
-			if (Directory.Exists("D:\\"))
+			if (Directory.Exists(UIAppConstants.UPGRADE_PATH))
 			{
-				String[] files = Directory.GetFiles("D:\\", "JalbevioBST96UpgradeSetup*.exe");
+				String[] files = Directory.GetFiles(UIAppConstants.UPGRADE_PATH, "JalbevioBST96UpgradeSetup*.exe");
 				if (files.Length == 0)
 				{
 					_pc.InvokeContinue(MessageIconType.WARNING, Properties.Resources.PID_MT_UPGRADE_INSTRUMENT_FIRMWARE, Properties.Resources.PID_MS_Device_does_not_contain_any_upgrade_files + "\n" + Properties.Resources.PID_MS_Insert_another_device_before_continuing, 0, 0, null);
@@ -89,10 +89,10 @@ namespace Jalbevio.Development.UIApplication
 				{
 					for (int i = 0; i < files.Length; i++)
 					{
-						int index = files[i].IndexOf("D:\\");
+						int index = files[i].IndexOf(UIAppConstants.UPGRADE_PATH);
 						if (index >= 0)
 						{
-							files[i] = files[i].Remove(index, "D:\\".Length);
+							files[i] = files[i].Remove(index, UIAppConstants.UPGRADE_PATH.Length);
 						}
 						index = files[i].IndexOf("JalbevioBST96UpgradeSetup_");
 						if (index >= 0)
@@ -180,7 +180,7 @@ namespace Jalbevio.Development.UIApplication
 						if (!_ls.WasCanceled())
 						{
 							String fileName = "JalbevioBST96UpgradeSetup_" + _ls.LastSelection() + ".exe";
-							_upgradeFilePath = Path.Combine("D:\\", fileName);
+							_upgradeFilePath = Path.Combine(UIAppConstants.UPGRADE_PATH, fileName);
 							ExecUpgrade();
 						}
 						else

@@ -51,9 +51,9 @@ namespace Jalbevio.Development.UIApplication
 		//---------------------------
 		private void SKContinue()
 		{
-			if (Directory.Exists("D:\\"))
+			if (Directory.Exists(UIAppConstants.UPGRADE_PATH))
 			{
-				String[] files = Directory.GetFiles("D:\\", "JalbevioPipetteTerminalSetup*.exe");
+				String[] files = Directory.GetFiles(UIAppConstants.UPGRADE_PATH, "JalbevioPipetteTerminalSetup*.exe");
 				if (files.Length == 0)
 				{
 					_pc.InvokeContinue(MessageIconType.WARNING, Properties.Resources.PID_MT_TERMINAL_SOFTWARE_UPGRADE, Properties.Resources.PID_MS_Device_does_not_contain_any_upgrade_files + "\n" + Properties.Resources.PID_MS_Insert_another_device_before_continuing, 0, 0, null);
@@ -63,10 +63,10 @@ namespace Jalbevio.Development.UIApplication
 				{
 					for (int i = 0; i < files.Length; i++)
 					{
-						int index = files[i].IndexOf("D:\\");
+						int index = files[i].IndexOf(UIAppConstants.UPGRADE_PATH);
 						if (index >= 0)
 						{
-							files[i] = files[i].Remove(index, "D:\\".Length);
+							files[i] = files[i].Remove(index, UIAppConstants.UPGRADE_PATH.Length);
 						}
 						index = files[i].IndexOf("JalbevioPipetteTerminalSetup_");
 						if (index >= 0)
@@ -227,7 +227,7 @@ namespace Jalbevio.Development.UIApplication
 						if (!_ls.WasCanceled())
 						{
 							String fileName = "JalbevioPipetteTerminalSetup_" + _ls.LastSelection() + ".exe";
-							_upgradeFilePath = Path.Combine("D:\\", fileName);
+							_upgradeFilePath = Path.Combine(UIAppConstants.UPGRADE_PATH, fileName);
 							ExecUpgrade();
 						}
 						else
