@@ -35,6 +35,7 @@ namespace Jalbevio.Development.UIApplication
 		void ExecFindHomeSwitch()
 		{
 			_mmp.HomeSwitchProgram();
+			_pep.ExecuteProgram();
 			UicWaitPEDone waitPEDone = (UicWaitPEDone)_uie.GetComponentById("WaitPEDone");
 			waitPEDone.Invoke(Resources.PID_MT_SYSTEM_DIAGNOSTICS, 
 				Resources.PID_MS_Moving_to_Home_Switch);
@@ -64,6 +65,7 @@ namespace Jalbevio.Development.UIApplication
 		void JogMotorUp()
 		{
 			_mmp.DiagnosticMoveProgram(1000);
+			_pep.ExecuteProgram();
 			UicMonCtrl monControl = (UicMonCtrl)_uie.GetComponentById("MonCtrl");
 			monControl.InvokeSimple(true, false);
 			_isHomed = false;
@@ -72,6 +74,7 @@ namespace Jalbevio.Development.UIApplication
 		void JogMotorDown()
 		{
 			_mmp.DiagnosticMoveProgram(-1000);
+			_pep.ExecuteProgram();
 			UicMonCtrl monControl = (UicMonCtrl)_uie.GetComponentById("MonCtrl");
 			monControl.InvokeSimple(true, false);
 			_isHomed = false;
