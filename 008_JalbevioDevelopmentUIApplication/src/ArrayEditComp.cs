@@ -241,6 +241,7 @@ namespace Jalbevio.Development.UIApplication
             // in the event of an application change (different array size)
             if (_af.CurrentIndex >= _editDef._arraySize)
                 _af.CurrentIndex = 0;
+            _currentElement = _af.CurrentIndex;
         }
 
         private void Reentry(bool editDone)
