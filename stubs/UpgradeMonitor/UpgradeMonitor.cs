@@ -1,6 +1,7 @@
 // Stand-in for the installation monitor, the host program that the installer shows while FWVerTest
 // (and the upgrade tool) run: it listens on the named pipe "JalbevioUpgradeReports" (under Mono a
-// Unix socket) and prints each message it receives, one connection per message.
+// Unix socket) and prints each message it receives, one connection per message. The next listener
+// opens before the current one closes, so messages sent one right after another all arrive.
 //
 //   mono UpgradeMonitor.exe [pipe name]
 //
@@ -29,14 +30,15 @@ namespace Jalbevio.Stubs
         {
             Thread listener = new Thread(() =>
             {
+                NamedPipeServerStream pipe = new NamedPipeServerStream(pipeName, PipeDirection.In, NamedPipeServerStream.MaxAllowedServerInstances);
                 while (true)
                 {
-                    using (NamedPipeServerStream pipe = new NamedPipeServerStream(pipeName, PipeDirection.In))
-                    {
-                        pipe.WaitForConnection();
-                        using (StreamReader reader = new StreamReader(pipe, Encoding.UTF8))
-                            onMessage(reader.ReadToEnd());
-                    }
+                    pipe.WaitForConnection();
+                    // The next listener opens before this one closes, so a message sent meanwhile waits for it.
+                    NamedPipeServerStream next = new NamedPipeServerStream(pipeName, PipeDirection.In, NamedPipeServerStream.MaxAllowedServerInstances);
+                    using (StreamReader reader = new StreamReader(pipe, Encoding.UTF8))
+                        onMessage(reader.ReadToEnd());
+                    pipe = next;
                 }
             }) { IsBackground = true };
             listener.Start();
