@@ -90,9 +90,7 @@ namespace Jalbevio.Tests
             Assert.Equal("<FAILED>No instrument connected", LastMessage());
         }
 
-        // Passes once the DFU stand-in leaves the bootloader sectors out of an upload, as the archive
-        // of a whole 256 KiB flash fails dfuWrapper.Upgrade's 14 KiB headroom (FLASH_SIZE_MISMATCH).
-        [Fact(Skip = "the DFU stand-in uploads the whole flash, which Upgrade refuses")]
+        [Fact]
         public void ArchivedFirmwareIsListedAndProgrammedBack()
         {
             File.WriteAllBytes(flash, Enumerable.Repeat((byte)0x5A, 262144).ToArray());

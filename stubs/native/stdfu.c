@@ -8,8 +8,11 @@
  * STDFU, STDFUPRT: one simulated device in DFU (bootloader) mode, VID 0x0483 PID 0xDF11, with a
  *   flash memory of 2 KiB sectors at 0x08000000. Its size is STDFU_STUB_FLASH_SIZE bytes
  *   (default 262144); when STDFU_STUB_FLASH_FILE names a file, the flash is loaded from it and
- *   saved to it after each erase or upgrade. Erase, upgrade (write), upload (read) and return
- *   run on a thread per operation, block by block, with the progress in the context.
+ *   saved to it after each erase or upgrade. The first 14 KiB hold the bootloader (the headroom
+ *   dfuWrapper.Upgrade keeps free): the mapping marks those sectors neither readable nor writable,
+ *   and filtering an image for upload leaves them out, so an upload holds the firmware only.
+ *   Erase, upgrade (write), upload (read) and return run on a thread per operation, block by
+ *   block, with the progress in the context.
  * setupapi: that device is the one interface of the class GUID_DFU_JALBEVIO.
  * Paths may hold backslashes. Results are the DfuSe codes (0x12340000 is success).
  */
@@ -40,6 +43,7 @@
 #define FLASH_BASE 0x08000000u
 #define SECTOR 2048u
 #define TRANSFER 2048u
+#define BOOTLOADER 14336u   /* protected sectors at the start of the flash */
 
 static const char DEVICE_PATH[] =
     "\\\\?\\usb#vid_0483&pid_df11#00000000001a#{bb35127a-9075-42bc-819d-5402d879f678}";
@@ -321,7 +325,9 @@ uint32_t STDFUFILES_DuplicateImage(void *hSource, void **pDest)
     return NOERROR;
 }
 
-/* Every element must lie in the memory the mapping describes. */
+/* Every element must lie in the memory the mapping describes. For an upload, what an element
+ * starts with in unreadable sectors (the bootloader at the start of the flash) is left out, and
+ * an element with nothing else is dropped. */
 uint32_t STDFUFILES_FilterImageForOperation(void *hImage, const MAPPING *m, uint32_t operation, int32_t bTruncateLeadFF)
 {
     Image *im = hImage;
@@ -332,6 +338,27 @@ uint32_t STDFUFILES_FilterImageForOperation(void *hImage, const MAPPING *m, uint
     for (uint32_t i = 0; i < im->count; i++)
         if (im->el[i].addr < lo || (uint64_t)im->el[i].addr + im->el[i].size > hi)
             return FILES_BADADDRESSRANGE;
+    if (operation != OP_UPLOAD)
+        return NOERROR;
+    uint32_t kept = 0;
+    for (uint32_t i = 0; i < im->count; i++) {
+        Element e = im->el[i];
+        uint64_t start = e.addr, end = (uint64_t)e.addr + e.size;
+        for (uint32_t k = 0; k < m->NbSectors; k++) {
+            const MAPPINGSECTOR *s = &m->pSectors[k];
+            if (!(s->bSectorType & 1) && s->dwStartAddress <= start && start < (uint64_t)s->dwStartAddress + s->dwSectorSize)
+                start = (uint64_t)s->dwStartAddress + s->dwSectorSize;
+        }
+        if (start >= end) {
+            free(e.data);
+            continue;
+        }
+        memmove(e.data, e.data + (start - e.addr), end - start);
+        e.addr = (uint32_t)start;
+        e.size = (uint32_t)(end - start);
+        im->el[kept++] = e;
+    }
+    im->count = kept;
     return NOERROR;
 }
 
@@ -490,15 +517,17 @@ uint32_t STDFUPRT_CreateMappingFromDevice(const char *szDevLink, MAPPING **pMapp
         return PRT_BADPARAMETER;
     pthread_mutex_lock(&lock);
     device();
-    uint32_t n = flash_size / SECTOR;
+    uint32_t n = flash_size / SECTOR, boot = BOOTLOADER / SECTOR < n ? BOOTLOADER / SECTOR : n;
     pthread_mutex_unlock(&lock);
     MAPPING *m = calloc(1, sizeof *m);
     m->nAlternate = 0;
-    snprintf(m->name, sizeof m->name, "@Internal Flash  /0x%08X/%u*%03uKg", FLASH_BASE, n, SECTOR / 1024);
+    /* Sector types: 1 readable, 2 erasable, 4 writable (letters a to g); the bootloader's are 0. */
+    snprintf(m->name, sizeof m->name, "@Internal Flash  /0x%08X/%u*%03uK,%u*%03uKg", FLASH_BASE,
+             boot, SECTOR / 1024, n - boot, SECTOR / 1024);
     m->NbSectors = n;
     m->pSectors = calloc(n, sizeof(MAPPINGSECTOR));
     for (uint32_t i = 0; i < n; i++) {
-        MAPPINGSECTOR s = { FLASH_BASE + i * SECTOR, FLASH_BASE + i * SECTOR, i, SECTOR, 7, 1 };
+        MAPPINGSECTOR s = { FLASH_BASE + i * SECTOR, FLASH_BASE + i * SECTOR, i, SECTOR, i < boot ? 0 : 7, 1 };
         m->pSectors[i] = s;
     }
     *pMapping = m;
