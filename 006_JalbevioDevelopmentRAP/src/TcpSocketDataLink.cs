@@ -623,6 +623,10 @@ namespace Jalbevio.Development.RAP
 			catch (System.IO.IOException)
 			{
 			}
+			// disconnectNs may clear _ns and _tcpClient while this runs on the reader thread.
+			catch (NullReferenceException)
+			{
+			}
 		}
 
 
