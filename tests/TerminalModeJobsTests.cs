@@ -167,20 +167,21 @@ namespace Jalbevio.Tests
         }
 
         [Fact]
-        public void MultiDispenseFillsTheTipWithPacedAliquotsAndBlowsOutWaiting()
+        public void MultiDispenseFillsTheTipWithAliquotsOfItsOwnOrFixedVolumePacedAndBlowsOutWaiting()
         {
             EnterMode(3, "MultiDisp", "mds.mlt.fvsOn=FALSE", "mds.mlt.vsOn=FALSE", "mds.mlt.autoTnthSecs=0",
-                "mds.mlt.aliqFxVol=100");
+                "mds.mlt.aliqFxVol=100", "mds.mlt.aliqFxVolNum=0", "mds.mfv.v1=400");
             TerminalSession.Touch(1);
-            Type("20");
-            // ten aliquots of 20.0 fill the 200.0 tip
-            Assert.Equal(new[] { "200", "10", "2000" }, Values("mds.mlt.aliqFxVol", "mds.mlt.cnt", "mds.mlt.aspFxVol"));
+            Type("25");
+            // eight aliquots of 25.0 fill the 200.0 tip
+            Assert.Equal(new[] { "250", "8", "2000" }, Values("mds.mlt.aliqFxVol", "mds.mlt.cnt", "mds.mlt.aspFxVol"));
             TerminalSession.Press("SK_RIGHT");
+            TerminalSession.Touch(0);    // fixed volume
             TerminalSession.Touch(2);    // auto pace
             Type("2.5");
             TerminalSession.Press("SK_LEFT");
             Back("MultiDisp");
-            Assert.Equal("25", Pipette.GetValue("mds.mlt.autoTnthSecs"));
+            Assert.Equal(new[] { "TRUE", "400", "25" }, Values("mds.mlt.fvsOn", "mds.mlt.aliqFxVol", "mds.mlt.autoTnthSecs"));
 
             AssertCalls(Run("ASP", "MultiDisp"), "PM_UpdateParms 2", "PM_ProgramEngine 2", "PE_ExecuteProgram");
             int mark = Pipette.Requests.Count;
