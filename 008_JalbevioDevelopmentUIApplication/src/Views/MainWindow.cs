@@ -45,7 +45,7 @@ namespace Jalbevio.Development.UIApplication
         private bool[] _modeEnabled = new bool[MODE_BUTTON_COUNT];
         private bool[] _modeActive = new bool[MODE_BUTTON_COUNT];
 
-        private object _contentViewModel;
+        private object _contentViewModel, _contentBeforePopup;
         private string _appTitle, _commIconURI, _batteryIconURI, _chargeIconURI, _titleIconURI;
         private string _sidePadImageName, _sidePadImageLabel;
         private bool _useKeypad, _keypadOn, _sidePadImageOn, _splashMode, _clockOn;
@@ -437,8 +437,15 @@ namespace Jalbevio.Development.UIApplication
 
         public bool SplashMode { get { return _splashMode; } set { _splashMode = value; UpdateSplash(); } }
 
+        /// <summary>
+        /// A popup covers the screen below it: the content shown when the (outermost) popup
+        /// opens comes back when it closes, as screens that a popup interrupted show nothing new
+        /// on their return.
+        /// </summary>
         public void EnterPopupWindow()
         {
+            if (!_inPopup)
+                _contentBeforePopup = _contentViewModel;
             _inPopup = true;
             UpdateFrame();
         }
@@ -451,6 +458,8 @@ namespace Jalbevio.Development.UIApplication
 
         public void ExitPopupWindow()
         {
+            if (_inPopup && _contentBeforePopup != null)
+                SetContentViewModel(_contentBeforePopup);
             _inPopup = false;
             _popupMode = MainFrame.MODE_NORMAL;
             UpdateFrame();
