@@ -1,12 +1,28 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using Jalbevio.Development.UIEngine;
 using Xunit;
 
 namespace Jalbevio.Tests
 {
-    public class UIEngineTests
+    public class UIEngineTests : IDisposable
     {
+        // The engine is a process-wide singleton that the terminal session's screens also run on:
+        // each test runs on an engine of its own, and the session's comes back afterwards.
+        static readonly FieldInfo Instance = typeof(UIEngine).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static);
+        readonly object _sessionEngine = Instance.GetValue(null);
+
+        public UIEngineTests()
+        {
+            Instance.SetValue(null, Activator.CreateInstance(typeof(UIEngine), true));
+        }
+
+        public void Dispose()
+        {
+            Instance.SetValue(null, _sessionEngine);
+        }
+
         class Recorder : UIComponent
         {
             public readonly List<string> Log;
@@ -43,7 +59,6 @@ namespace Jalbevio.Tests
                 return true;
             };
 
-            uie.PurgeEvents();
             uie.StartExec(root.Id);
             Assert.Equal(new[] { root.Id + ":COMP_INIT", root.Id + ":COMP_ENTER" }, log);
             log.Clear();
@@ -73,7 +88,6 @@ namespace Jalbevio.Tests
             var root = new Recorder(NewId("timer"), log);
             var refs = new List<object>();
             root.OnEvent = e => { refs.Add(e.EventReference); return true; };
-            uie.PurgeEvents();
             uie.StartExec(root.Id);
             log.Clear(); refs.Clear();
 
@@ -90,7 +104,6 @@ namespace Jalbevio.Tests
             var uie = UIEngine.Instance;
             var root = new Recorder(NewId("lone"), new List<string>());
             root.OnEvent = e => { if (e.EventCode == UIEventCode.BT_CLOSE) uie.Exit(); return true; };
-            uie.PurgeEvents();
             uie.StartExec(root.Id);
             uie.QueueEvent(UIEventCode.BT_CLOSE, null);
             Assert.Throws<Exception>(() => uie.Update(10));
