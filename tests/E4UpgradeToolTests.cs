@@ -98,8 +98,12 @@ namespace Jalbevio.Tests
 
             // in process: Archive..., pick the archived 1.0.4 in the list, Program, close the result box
             string[] env = { "JALBEVIO_RAP_ENDPOINT", "127.0.0.1:" + pipette.Port, "XDG_DATA_HOME", dir, "STDFU_STUB_FLASH_FILE", flash };
+            string[] before = new string[env.Length];
             for (int i = 0; i < env.Length; i += 2)
+            {
+                before[i] = Environment.GetEnvironmentVariable(env[i]);
                 Environment.SetEnvironmentVariable(env[i], env[i + 1]);
+            }
             string listed = null, result = null;
             try
             {
@@ -133,8 +137,9 @@ namespace Jalbevio.Tests
             }
             finally
             {
+                // The terminal session in this process keeps its own instrument.
                 for (int i = 0; i < env.Length; i += 2)
-                    Environment.SetEnvironmentVariable(env[i], null);
+                    Environment.SetEnvironmentVariable(env[i], before[i]);
             }
             Assert.Equal("1.0.4", listed);
             Assert.Equal("Firmware upgraded to 1.0.4", result);

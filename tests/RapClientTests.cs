@@ -37,6 +37,7 @@ namespace Jalbevio.Tests
             TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
             closed.Start();
             closed.Stop();
+            string before = Environment.GetEnvironmentVariable(HidDataLink.ENDPOINT_VARIABLE);
             try
             {
                 Environment.SetEnvironmentVariable(HidDataLink.ENDPOINT_VARIABLE, "127.0.0.1:" + ((IPEndPoint)closed.LocalEndpoint).Port);
@@ -46,7 +47,7 @@ namespace Jalbevio.Tests
             }
             finally
             {
-                Environment.SetEnvironmentVariable(HidDataLink.ENDPOINT_VARIABLE, null);
+                Environment.SetEnvironmentVariable(HidDataLink.ENDPOINT_VARIABLE, before);
             }
             Assert.Equal("tcp:127.0.0.1:" + Pipette.Port, paths[0]);
         }
