@@ -21,6 +21,8 @@ namespace Jalbevio.Tests
     {
         public static readonly string DataPath = Path.Combine(
             Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Jalbevio", "BenchSmart96");
+        /// <summary>The folder that stands for the removable drive (JALBEVIO_REMOVABLE_DRIVE).</summary>
+        public static readonly string Drive = Path.Combine(Path.GetTempPath(), "JalbevioDrive" + Process.GetCurrentProcess().Id);
         public static readonly Instrument Pipette;
         public static readonly MainWindow Window;
         /// <summary>The engine's first screen after the start (later tests move the terminal on).</summary>
@@ -29,6 +31,8 @@ namespace Jalbevio.Tests
         static TerminalSession()
         {
             Environment.SetEnvironmentVariable("MONO_IOMAP", "all");
+            Directory.CreateDirectory(Drive);
+            Environment.SetEnvironmentVariable("JALBEVIO_REMOVABLE_DRIVE", Drive);
             if (Directory.Exists(DataPath))
                 Directory.Delete(DataPath, true);
             Pipette = new Instrument(Instrument.DEFAULT_VERSION, Instrument.DEFAULT_DI_EVENTS) { Log = null };
@@ -41,6 +45,7 @@ namespace Jalbevio.Tests
             }
             Pipette.Start(0);
             Environment.SetEnvironmentVariable(HidDataLink.ENDPOINT_VARIABLE, "127.0.0.1:" + Pipette.Port);
+            Program.ConfigureLogging();
             Window = Program.StartTerminal();
             Window.Show();
             Pump(() => Window.StatusText3 == "USB: CONNECTED" && (Screen == "SetupLanguage" || Screen == "Login"), 30);
