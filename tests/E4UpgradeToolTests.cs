@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.IO;
@@ -107,11 +108,13 @@ namespace Jalbevio.Tests
             string listed = null, result = null;
             try
             {
+                // Forms already open (the terminal session's window) are not the tool's.
+                List<Form> open = Application.OpenForms.Cast<Form>().ToList();
                 Form1 tool = new Form1(false);
                 Timer timer = new Timer { Interval = 200 };
                 timer.Tick += delegate
                 {
-                    Form other = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != tool);
+                    Form other = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != tool && !open.Contains(f));
                     ListBox list = other == null ? null : other.Controls.Find("listBoxExistingFwImages", true).FirstOrDefault() as ListBox;
                     if (list != null)
                     {
