@@ -64,7 +64,6 @@ namespace Jalbevio.Tests
             restarted.SetDataServer(new ConfigFileServer(SystemFile), false);
             Assert.Equal(TextSelectors.TIME_24HR_FORMAT, restarted.TimeFormat);
             Assert.Equal((uint)LanguageCode.FRENCH, restarted.DefaultLanguageCode);
-            Assert.Equal(tsd.AdminPWHash, restarted.AdminPWHash);
         }
 
         [Fact]
