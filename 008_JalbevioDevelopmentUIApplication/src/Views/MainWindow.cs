@@ -177,7 +177,8 @@ namespace Jalbevio.Development.UIApplication
             return picture;
         }
 
-        private Button NewButton(Control parent, string text, int x, int y, int w, int h, string commandId)
+        /// <summary>A flat button on <paramref name="parent"/> that posts its command id when clicked.</summary>
+        internal Button NewButton(Control parent, string text, int x, int y, int w, int h, string commandId)
         {
             Button button = new Button();
             button.SetBounds(x, y, w, h);

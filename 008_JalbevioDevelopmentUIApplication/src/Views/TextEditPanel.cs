@@ -62,14 +62,7 @@ namespace Jalbevio.Development.UIApplication
 
         private Button Key(string text, string commandId, int x, int y, int w)
         {
-            Button button = new Button();
-            button.SetBounds(x, y, w, 50);
-            button.Text = text;
-            button.FlatStyle = FlatStyle.Flat;
-            button.BackColor = Color.Gainsboro;
-            button.Click += delegate { _owner.PostId(commandId); };
-            Controls.Add(button);
-            return button;
+            return _owner.NewButton(this, text, x, y, w, 50, commandId);
         }
 
         private void CharKey(char c, string commandId, int x, int y, int w)

@@ -66,14 +66,7 @@ namespace Jalbevio.Development.UIApplication
 
         private Button NewButton(string text, int x, int y, int w, string commandId)
         {
-            Button button = new Button();
-            button.SetBounds(x, y, w, 56);
-            button.Text = text;
-            button.FlatStyle = FlatStyle.Flat;
-            button.BackColor = Color.Gainsboro;
-            button.Click += delegate { _owner.PostId(commandId); };
-            _buttons.Controls.Add(button);
-            return button;
+            return _owner.NewButton(_buttons, text, x, y, w, 56, commandId);
         }
 
         private PictureBox NewPicture(int x, int y)
