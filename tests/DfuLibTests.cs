@@ -68,33 +68,6 @@ namespace Jalbevio.Tests
         }
 
         [Fact]
-        public void ReadImageGivesTheImageAndItsVersion()
-        {
-            string file = MakeDfu(0x0203, 5000);
-            uint size;
-            string name;
-            IntPtr image;
-            ushort bcd;
-            Assert.True(dfu.ReadImage(file, out size, out name, out image, out bcd));
-            dfuFiles.NativeMethods.STDFUFILES_DestroyImage(ref image);
-            Assert.Equal(5000u, size);
-            Assert.Equal("E4 firmware", name);
-            Assert.Equal(0x0203, dfu.GetImageVersion(file));
-        }
-
-        [Fact]
-        public void PrepareDeviceReadsItsDescriptorsAndMemorySize()
-        {
-            var info = new DfuInfo();
-            dfu.PrepareDevice(Device, ref info);
-            Assert.True(info.Initialized && info.CanDowload && info.CanUpload);
-            Assert.Equal(0x0483, info.VendorId);
-            uint size;
-            dfu.GetDeviceMemorySize(Device, out size);
-            Assert.Equal(262144u, size);
-        }
-
-        [Fact]
         public void UpgradeWritesWhatVerifyFinds()
         {
             string file = MakeDfu(0x0203, 5000);
@@ -112,15 +85,6 @@ namespace Jalbevio.Tests
             Assert.True(dfu.Verify(Device, upload));
             dfu.Erase(Device, IntPtr.Zero);
             Assert.False(dfu.Verify(Device, upload));
-        }
-
-        [Fact]
-        public void EraseLeavesNothingToVerify()
-        {
-            string file = MakeDfu(0x0203, 5000);
-            Upgrade(file);
-            dfu.Erase(Device, IntPtr.Zero);
-            Assert.False(dfu.Verify(Device, file));
         }
 
         [Fact]

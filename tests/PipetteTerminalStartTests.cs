@@ -13,8 +13,8 @@ namespace Jalbevio.Tests
             Assert.Equal("USB: CONNECTED", window.StatusText3);
             Assert.Equal("Serial Number: 123456789", window.StatusText1);
             Assert.Equal("Software Rev: 1.0.4.1968", window.StatusText2);
-            // The language page on a first start, the login list afterwards.
-            Assert.Contains(TerminalSession.FirstScreen, new[] { "SetupLanguage", "Login" });
+            // The session starts from a first start (no data folder): the language page.
+            Assert.Equal("SetupLanguage", TerminalSession.FirstScreen);
         }
     }
 }

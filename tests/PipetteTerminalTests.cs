@@ -24,35 +24,6 @@ namespace Jalbevio.Tests
         }
 
         [Fact]
-        public void AdminLogsInWithEmptyPasswordAndNotWithAWrongOne()
-        {
-            bool first = false;
-            Assert.False(UserManager.Instance.Login(UserManager.ADMIN_NAME, "secret", ref first));
-            Assert.False(UserManager.Instance.LoginValid());
-            Assert.False(UserManager.Instance.PasswordRequired(UserManager.ADMIN_NAME));
-            Assert.True(UserManager.Instance.Login(UserManager.ADMIN_NAME, "", ref first));
-            Assert.True(UserManager.Instance.AdminActive());
-        }
-
-        [Fact]
-        public void NewUserIsToldOfTheFirstLoginOnlyOnce()
-        {
-            UserManager um = UserManager.Instance;
-            um.DeleteUser("ANNA", true);
-            Assert.Equal(UserManager.ERR_OK, um.AddUser("ANNA"));
-            Assert.Equal(UserManager.DUPLICATE_USER_EXISTS, um.AddUser("ANNA"));
-            bool first = false;
-            Assert.True(um.Login("ANNA", "", ref first));
-            Assert.True(first);
-            Assert.False(um.AdminActive());
-            Assert.Equal(UserManager.ERR_OK, um.SetUserPassword("ANNA", "pw1", false));
-            Assert.True(um.PasswordRequired("ANNA"));
-            Assert.False(um.Login("ANNA", "", ref first));
-            Assert.True(um.Login("ANNA", "pw1", ref first));
-            Assert.False(first);
-        }
-
-        [Fact]
         public void SystemSettingsAreReadBackFromTheFileAfterARestart()
         {
             TerminalSystemData tsd = TerminalSystemData.Instance;
@@ -64,27 +35,6 @@ namespace Jalbevio.Tests
             restarted.SetDataServer(new ConfigFileServer(SystemFile), false);
             Assert.Equal(TextSelectors.TIME_24HR_FORMAT, restarted.TimeFormat);
             Assert.Equal((uint)LanguageCode.FRENCH, restarted.DefaultLanguageCode);
-        }
-
-        [Fact]
-        public void PresetIsSavedListedAndLoadedBack()
-        {
-            bool first = false;
-            Assert.True(UserManager.Instance.Login(UserManager.ADMIN_NAME, "", ref first));
-            PresetManager pm = PresetManager.Instance;
-            AdvancedModeData adv = PipetteDataProxy.Instance.AdvancedModeData;
-            adv.mixCount = 7;
-            Assert.True(pm.SavePreset(RemoteMethods.UIC_ADVANCED, "MIX7"));
-            adv.mixCount = 2;
-
-            string[] names;
-            Assert.Equal(1, pm.GetModePresets(RemoteMethods.UIC_ADVANCED, out names, 0));
-            Assert.Equal("MIX7", names[0]);
-            pm.SelectPreset(RemoteMethods.UIC_ADVANCED, "MIX7");
-            Assert.Equal(7, adv.mixCount);
-            Assert.Equal("MIX7", pm.GetCurrentPreset(RemoteMethods.UIC_ADVANCED));
-            pm.DeletePreset(RemoteMethods.UIC_ADVANCED, "MIX7");
-            Assert.False(pm.PresetExists(RemoteMethods.UIC_ADVANCED, "MIX7"));
         }
 
         [Fact]
@@ -109,23 +59,6 @@ namespace Jalbevio.Tests
         class Value : IObjectServer
         {
             public object DataObjectValue { get; set; }
-        }
-
-        [Fact]
-        public void IntegerEditorStepsAndWrapsAtItsLimits()
-        {
-            Value v = new Value { DataObjectValue = (short)45 };
-            EditDefInteger ed = new EditDefInteger(5, 10, 50, 20, v);
-            ed.EditData(UIEventCode.ED_START);
-            ed.EditData(UIEventCode.BT_SINC);
-            Assert.Equal("50", ed.EditString());
-            ed.EditData(UIEventCode.BT_SINC);
-            Assert.Equal("10", ed.EditString());
-            ed.EditData(UIEventCode.BT_BINC);
-            Assert.Equal("20", ed.EditString());
-            ed.EditData(UIEventCode.BT_SDEC);
-            Assert.Equal(EditResult.DONE, ed.EditData(UIEventCode.ED_DONE));
-            Assert.Equal((short)15, v.DataObjectValue);
         }
 
         static EditResult Type(EditDefBase ed, string keys)

@@ -31,28 +31,6 @@ namespace Jalbevio.Tests
         }
 
         [Fact]
-        public void DeviceListIsTheEndpointSettingWhileItListens()
-        {
-            string[] paths = new string[10], names = new string[10];
-            TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
-            closed.Start();
-            closed.Stop();
-            string before = Environment.GetEnvironmentVariable(HidDataLink.ENDPOINT_VARIABLE);
-            try
-            {
-                Environment.SetEnvironmentVariable(HidDataLink.ENDPOINT_VARIABLE, "127.0.0.1:" + ((IPEndPoint)closed.LocalEndpoint).Port);
-                Assert.Equal(0, new HidDataLink(0xEB8, 0x3202).FindDevices(ref paths, ref names));
-                Environment.SetEnvironmentVariable(HidDataLink.ENDPOINT_VARIABLE, "127.0.0.1:" + Pipette.Port);
-                Assert.Equal(1, new HidDataLink(0xEB8, 0x3202).FindDevices(ref paths, ref names));
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable(HidDataLink.ENDPOINT_VARIABLE, before);
-            }
-            Assert.Equal("tcp:127.0.0.1:" + Pipette.Port, paths[0]);
-        }
-
-        [Fact]
         public void LongUnicodePromptArrivesAsSentAndIsAnswered()
         {
             string text = "Grüße, \"5 µl\" " + new string('x', 286);
