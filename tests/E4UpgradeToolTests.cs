@@ -150,6 +150,39 @@ namespace Jalbevio.Tests
         }
 
         [Fact]
+        public void RefreshWithoutTheInstrumentLeavesNoPipetteToUpgrade()
+        {
+            // in process: the listed pipette is stopped and Refresh clicked, then started again and Refresh clicked
+            string before = Environment.GetEnvironmentVariable("JALBEVIO_RAP_ENDPOINT");
+            Environment.SetEnvironmentVariable("JALBEVIO_RAP_ENDPOINT", "127.0.0.1:" + pipette.Port);
+            var seen = new List<string>();
+            try
+            {
+                Form1 tool = new Form1(false);
+                Func<string, Control> find = name => tool.Controls.Find(name, true)[0];
+                Func<string> state = () => ((TreeView)find("treeViewDevices")).Nodes[0].Nodes.Count + " pipettes, "
+                    + find("buttonUpgrade").Enabled + ", " + find("buttonArchive").Enabled + ", " + find("labelStatus").Text;
+                tool.Shown += delegate
+                {
+                    pipette.Stop();
+                    ((Button)find("buttonRefresh")).PerformClick();
+                    seen.Add(state());
+                    pipette.Start(pipette.Port);
+                    ((Button)find("buttonRefresh")).PerformClick();
+                    seen.Add(state());
+                    tool.Close();
+                };
+                Application.Run(tool);
+            }
+            finally
+            {
+                // The terminal session in this process keeps its own instrument.
+                Environment.SetEnvironmentVariable("JALBEVIO_RAP_ENDPOINT", before);
+            }
+            Assert.Equal(new[] { "0 pipettes, False, False, No instrument connected", "1 pipettes, True, True, " }, seen);
+        }
+
+        [Fact]
         public void TransactionsGoOnAfterTheSwitchToTheBootloader()
         {
             ClientConnection cc = new ClientConnection(new HidDataLink(0xEB8, 0x3202));

@@ -120,6 +120,7 @@ namespace Jalbevio.Development.E4UpgradeTool
             }
 
             treeViewDevices.BeginUpdate();
+            treeViewDevices.SelectedNode = null;
             treeViewDevices.Nodes.Clear();
             TreeNode root = new TreeNode("USB", 0, 0);
             foreach (E4Device dev in m_Devices.Values)
