@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Windows.Forms;
 using Jalbevio.Development.UIApplication;
 using Jalbevio.Stubs;
 using Xunit;
@@ -199,6 +200,22 @@ namespace Jalbevio.Tests
                 T.Press("SK_LEFT");
                 Assert.Equal(modes[m], T.Screen);
             }
+
+            // Advanced's help is longer than the panel: its enabled arrow, ▼, moves it one line on, and ▲ back.
+            ToMode("Advanced", "MS_2");
+            T.Press("BT_HELP");
+            MessagePanel help = T.Window.Controls.Cast<Control>().SelectMany(f => f.Controls.Cast<Control>()).SelectMany(h => h.Controls.Cast<Control>()).OfType<MessagePanel>().Single();
+            Button up = help.Controls.OfType<Button>().First(b => b.Text == "\u25B2"), down = help.Controls.OfType<Button>().First(b => b.Text == "\u25BC");
+            string page = help.MsgBodyFront;
+            Assert.True(down.Enabled && !up.Enabled);
+            down.PerformClick();
+            T.Run(0.5);
+            Assert.Equal(page.Substring(page.IndexOf('\n') + 1), help.MsgBodyFront);
+            Assert.True(up.Enabled);
+            up.PerformClick();
+            T.Run(0.5);
+            Assert.Equal(page, help.MsgBodyFront);
+            T.Press("SK_LEFT");
         }
 
         [Fact]

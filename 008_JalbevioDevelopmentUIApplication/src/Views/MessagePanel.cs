@@ -73,8 +73,10 @@ namespace Jalbevio.Development.UIApplication
         {
             _scrollUp.Visible = _scrollOn || _scrollUpOn || _scrollDownOn;
             _scrollDown.Visible = _scrollUp.Visible;
-            _scrollUp.Enabled = _scrollUpOn;
-            _scrollDown.Enabled = _scrollDownOn;
+            // HelpComp sets ScrollUpOn while lines are cut off below (it answers ▼, BT_SCROLLDN)
+            // and ScrollDownOn while lines are hidden above (it answers ▲, BT_SCROLLUP).
+            _scrollUp.Enabled = _scrollDownOn;
+            _scrollDown.Enabled = _scrollUpOn;
         }
 
         public string IconName
