@@ -77,6 +77,8 @@ namespace Jalbevio.Development.UIApplication
             // and ScrollDownOn while lines are hidden above (it answers ▲, BT_SCROLLUP).
             _scrollUp.Enabled = _scrollDownOn;
             _scrollDown.Enabled = _scrollUpOn;
+            _body.Scrolled = _scrollUp.Visible;
+            _body.Invalidate();
         }
 
         public string IconName
@@ -121,7 +123,7 @@ namespace Jalbevio.Development.UIApplication
         public string MsgImageLabel { get { return _imageLabel.Text; } set { _imageLabel.Text = value; } }
 
         /// <summary>
-        /// True while the front text is taller than the body shows.
+        /// True while the front text, in the font size set, is taller than the body.
         /// </summary>
         public bool MsgTrimActive
         {
@@ -140,6 +142,7 @@ namespace Jalbevio.Development.UIApplication
             public string Front = "";
             public string Back = "";
             public bool Center = true;
+            public bool Scrolled;
 
             public BodyView()
             {
@@ -158,22 +161,30 @@ namespace Jalbevio.Development.UIApplication
                 }
             }
 
+            private bool Fits(string text, Font font)
+            {
+                return string.IsNullOrEmpty(text)
+                    || TextRenderer.MeasureText(text, font, new Size(Width, int.MaxValue), Flags).Height <= Height;
+            }
+
             public bool Trimmed()
             {
-                if (string.IsNullOrEmpty(Front))
-                    return false;
-                Size needed = TextRenderer.MeasureText(Front, Font, new Size(Width, int.MaxValue), Flags);
-                return needed.Height > Height;
+                return !Fits(Front, Font);
             }
 
             protected override void OnPaint(PaintEventArgs e)
             {
                 base.OnPaint(e);
                 Rectangle area = ClientRectangle;
+                // A text taller than the body is drawn smaller until it fits, unless the scroll
+                // buttons move it (help pages).
+                Font font = Font;
+                while (!Scrolled && font.Size > 8 && !(Fits(Front, font) && Fits(Back, font)))
+                    font = new Font(font.FontFamily, font.Size - 1, GraphicsUnit.Pixel);
                 if (!string.IsNullOrEmpty(Back))
-                    TextRenderer.DrawText(e.Graphics, Back, Font, area, Color.LightGray, Flags);
+                    TextRenderer.DrawText(e.Graphics, Back, font, area, Color.LightGray, Flags);
                 if (!string.IsNullOrEmpty(Front))
-                    TextRenderer.DrawText(e.Graphics, Front, Font, area, Color.Black, Flags);
+                    TextRenderer.DrawText(e.Graphics, Front, font, area, Color.Black, Flags);
             }
         }
     }
