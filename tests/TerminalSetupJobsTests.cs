@@ -224,7 +224,7 @@ namespace Jalbevio.Tests
         }
 
         [Fact]
-        public void DateAndTimeEnteredGoToSetLocalTimeAndTheTimeFormatToTheInstrument()
+        public void DateAndTimeEnteredGoToSetLocalTimeAndTheFormatsToTheInstrument()
         {
             string record = Path.GetTempFileName();
             File.Delete(record);
@@ -245,10 +245,13 @@ namespace Jalbevio.Tests
 
             Tap(2);
             Tap(2);
+            Tap(3);
+            Tap(3);
             Sent();
             T.Press("SK_LEFT");
             Assert.Equal(1 - timeFormat, tsd.TimeFormat);
             Assert.Contains("UI_SetTimeDispFmt," + (1 - timeFormat), Sent());
+            Assert.Equal(TextSelectors.DATE_DMY_FORMAT.ToString(), T.Pipette.GetValue("usr.dateFmt"));
             tsd.TimeFormat = timeFormat;
             tsd.UpdateAll();
         }

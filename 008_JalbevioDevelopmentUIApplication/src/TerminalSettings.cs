@@ -167,6 +167,8 @@ namespace Jalbevio.Development.UIApplication
 
         public void UpdateRemoteSystemSettings()
         {
+            // The terminal makes this object before it connects, when there is no SetupData yet.
+            _sd = _pdp.SetupData;
             _sd.usDateFormat = (byte)_tsd.DateFormat;
             _sd.usTimeDispFormat = (byte)_tsd.TimeFormat;
             ((RemoteDataGroup)_sd).UpdateAll();

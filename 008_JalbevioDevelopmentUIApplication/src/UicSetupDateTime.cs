@@ -262,7 +262,7 @@ namespace Jalbevio.Development.UIApplication
 			base.Exit ();
 
 			_tsd.UpdateAll ();
-			((Jalbevio.Development.RAP.RemoteDataGroup)_usd).UpdateAll ();
+			TerminalSettings.Instance.UpdateRemoteSystemSettings ();
 
 			RemoteDisplayProxy.Instance.UpdateTimeDataFormat ();
 			UserManager.Instance.SyncRemoteTimeAndDate ();
