@@ -46,7 +46,8 @@ namespace Jalbevio.Development.UIApplication
         private bool[] _modeActive = new bool[MODE_BUTTON_COUNT];
 
         private object _contentViewModel, _contentBeforePopup;
-        private string _appTitle, _commIconURI, _batteryIconURI, _chargeIconURI, _titleIconURI;
+        private SetupListPanel _list;
+        private string _titleBeforePopup, _appTitle, _commIconURI, _batteryIconURI, _chargeIconURI, _titleIconURI;
         private string _sidePadImageName, _sidePadImageLabel;
         private bool _useKeypad, _keypadOn, _sidePadImageOn, _splashMode, _clockOn;
         private bool _upEnabled, _upBlue, _upGreen, _downEnabled, _downBlue, _downGreen;
@@ -439,14 +440,17 @@ namespace Jalbevio.Development.UIApplication
         public bool SplashMode { get { return _splashMode; } set { _splashMode = value; UpdateSplash(); } }
 
         /// <summary>
-        /// A popup covers the screen below it: the content shown when the (outermost) popup
-        /// opens comes back when it closes, as screens that a popup interrupted show nothing new
-        /// on their return.
+        /// A popup covers the screen below it: the content and the title shown when the
+        /// (outermost) popup opens come back when it closes, as screens that a popup interrupted
+        /// show nothing new on their return.
         /// </summary>
         public void EnterPopupWindow()
         {
             if (!_inPopup)
+            {
                 _contentBeforePopup = _contentViewModel;
+                _titleBeforePopup = Title;
+            }
             _inPopup = true;
             UpdateFrame();
         }
@@ -459,6 +463,8 @@ namespace Jalbevio.Development.UIApplication
 
         public void ExitPopupWindow()
         {
+            if (_inPopup)
+                Title = _titleBeforePopup;
             if (_inPopup && _contentBeforePopup != null)
                 SetContentViewModel(_contentBeforePopup);
             _inPopup = false;
@@ -471,9 +477,17 @@ namespace Jalbevio.Development.UIApplication
         /// </summary>
         public void SetContentViewModel(object viewModel)
         {
+            // A text or number entry shows the title of the list page it is opened from, which
+            // that page may set while it shows (the login's INVALID LOGIN before asking again),
+            // unless it is a popup that shows a title of its own.
+            TextEditPanel edit = viewModel as TextEditPanel;
+            if (edit != null)
+                edit.Title = (_list == null || (_inPopup && Title != _titleBeforePopup)) ? "" : _list.Title;
             if (viewModel == _contentViewModel)
                 return;
             _contentViewModel = viewModel;
+            if (viewModel is SetupListPanel && !(viewModel is PipettePanel))
+                _list = (SetupListPanel)viewModel;
             _contentHost.SuspendLayout();
             _contentHost.Controls.Clear();
             Control panel = viewModel as Control;

@@ -34,6 +34,7 @@ namespace Jalbevio.Development.UIApplication
         }
 
         private int _rowWidth;
+        private string _titleScreen;
         private bool _closeOn;
 
         public SetupListPanel(MainWindow owner) : this(owner, 530)
@@ -150,7 +151,15 @@ namespace Jalbevio.Development.UIApplication
             row.Switch.BackColor = on ? Color.LimeGreen : Color.DarkGray;
         }
 
-        public string Title { get { return _title.Text; } set { _title.Text = value; } }
+        /// <summary>
+        /// The title belongs to the screen that sets it (the engine's active component).
+        /// </summary>
+        public string Title
+        {
+            get { return _title.Text; }
+            set { _title.Text = value; _titleScreen = UIEngine.UIEngine.Instance.GetActiveComponentId(); }
+        }
+
         public string Title2 { get { return _title2.Text; } set { _title2.Text = value; } }
         public bool CloseOn { get { return _closeOn; } set { _closeOn = value; _close.Visible = value; } }
 
@@ -162,7 +171,11 @@ namespace Jalbevio.Development.UIApplication
         public void ResetElements()
         {
             // The second title goes with the rows: the pages that show one set it after the reset.
+            // The title stays for the screen that set it (before the reset) and goes when another
+            // screen fills the list, so a screen that sets none shows none.
             _title2.Text = "";
+            if (_titleScreen != null && _titleScreen != UIEngine.UIEngine.Instance.GetActiveComponentId())
+                _title.Text = "";
             for (int i = 0; i < _row.Length; i++)
             {
                 Row row = _row[i];

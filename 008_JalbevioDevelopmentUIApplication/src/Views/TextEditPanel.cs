@@ -6,14 +6,14 @@ using System.Windows.Forms;
 namespace Jalbevio.Development.UIApplication
 {
     /// <summary>
-    /// Text or numeric entry (ITextEditViewModel): the label, the text with its cursor, and the
-    /// keys. The text keyboard posts KB_&lt;c&gt; and the cursor keys KB_CB/KB_CF; the numeric
+    /// Text or numeric entry (ITextEditViewModel): a title (set by the window), the label, the
+    /// text with its cursor, and the keys. The text keyboard posts KB_&lt;c&gt; and the cursor keys KB_CB/KB_CF; the numeric
     /// pad posts KP_&lt;c&gt; and KP_DOT; both have KP_ENT, KP_DEL and KP_ESC.
     /// </summary>
     public class TextEditPanel : UserControl, ITextEditViewModel
     {
         private MainWindow _owner;
-        private Label _label;
+        private Label _title, _label;
         private TextView _text;
         private Button _enter, _delete, _escape;
         private Dictionary<char, Button> _charKeys = new Dictionary<char, Button>();
@@ -58,6 +58,14 @@ namespace Jalbevio.Development.UIApplication
                 _enter = Key("", "KP_ENT", 324, 396, 150);
             }
             UpdateKeypad("", "", "");
+
+            foreach (Control c in Controls)
+                c.Top += 30;
+            _title = new Label();
+            _title.SetBounds(8, 4, 530, 28);
+            _title.Font = new Font(Font.FontFamily, 14f, FontStyle.Bold);
+            _title.AutoEllipsis = true;
+            Controls.Add(_title);
         }
 
         private Button Key(string text, string commandId, int x, int y, int w)
@@ -83,6 +91,7 @@ namespace Jalbevio.Development.UIApplication
             }
         }
 
+        public string Title { get { return _title.Text; } set { _title.Text = value; } }
         public string Label { get { return _label.Text; } set { _label.Text = value; } }
         public string EditText { get { return _text.Value; } set { _text.Value = value ?? ""; _text.Invalidate(); } }
         public int CursorPos { get { return _text.Cursor; } set { _text.Cursor = value; _text.Invalidate(); } }
