@@ -1,7 +1,8 @@
 /* Stand-in for the DfuSe DFU driver libraries STDFU.DLL, STDFUFiles.DLL and STDFUPRT.dll, for
  * hid.dll's HidD_GetHidGuid and for setupapi.dll's device-interface enumeration, for Mono on a
  * machine without Windows, the DFU driver or a pipette. Mapped for dfuLib by the dllmap in
- * stubs/dfuLib.dll.config (see stubs/DfuStubs.targets). Only the entry points dfuLib calls.
+ * stubs/dfuLib.dll.config (see stubs/DfuStubs.targets), and for RAP's setupapi.dll calls (the same
+ * four) in the terminal by stubs/RAP.dll.config. Only the entry points dfuLib calls.
  *
  * STDFUFiles: real DfuSe .dfu files: the 11-byte "DfuSe" prefix, "Target" records of
  *   (address, size, data) elements, and the 16-byte "UFD" suffix with its CRC32.
