@@ -37,10 +37,11 @@ namespace Jalbevio.Tests
                 psi.EnvironmentVariables[env[i]] = env[i + 1];
             using (var p = Process.Start(psi))
             {
+                // Both streams are read in the background, so the timeout applies to a program that does not end.
                 var err = p.StandardError.ReadToEndAsync();
-                output = p.StandardOutput.ReadToEnd();
+                var @out = p.StandardOutput.ReadToEndAsync();
                 if (!p.WaitForExit(60000)) { p.Kill(); throw new TimeoutException(exe); }
-                output += err.Result;
+                output = @out.Result + err.Result;
                 return p.ExitCode;
             }
         }
