@@ -464,9 +464,11 @@ namespace Jalbevio.Development.UIApplication
         public void ExitPopupWindow()
         {
             if (_inPopup)
+            {
                 Title = _titleBeforePopup;
-            if (_inPopup && _contentBeforePopup != null)
-                SetContentViewModel(_contentBeforePopup);
+                if (_contentBeforePopup != null)
+                    SetContentViewModel(_contentBeforePopup);
+            }
             _inPopup = false;
             _popupMode = MainFrame.MODE_NORMAL;
             UpdateFrame();

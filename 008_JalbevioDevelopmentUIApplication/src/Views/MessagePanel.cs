@@ -180,11 +180,18 @@ namespace Jalbevio.Development.UIApplication
                 // buttons move it (help pages).
                 Font font = Font;
                 while (!Scrolled && font.Size > 8 && !(Fits(Front, font) && Fits(Back, font)))
-                    font = new Font(font.FontFamily, font.Size - 1, GraphicsUnit.Pixel);
+                {
+                    Font smaller = new Font(font.FontFamily, font.Size - 1, GraphicsUnit.Pixel);
+                    if (font != Font)
+                        font.Dispose();
+                    font = smaller;
+                }
                 if (!string.IsNullOrEmpty(Back))
                     TextRenderer.DrawText(e.Graphics, Back, font, area, Color.LightGray, Flags);
                 if (!string.IsNullOrEmpty(Front))
                     TextRenderer.DrawText(e.Graphics, Front, font, area, Color.Black, Flags);
+                if (font != Font)
+                    font.Dispose();
             }
         }
     }
