@@ -1024,8 +1024,8 @@ namespace Jalbevio.Development.E4Remote
             mb.AddStringParameter("PE_ProgTipload");
             mb.AddStringParameter(speed.ToString());
             mb.AddStringParameter(current.ToString());
-            // preSteps is accepted but not added to the message; only tipSteps and postSteps
-            // follow current.
+            // preSteps, tipSteps and postSteps follow current, in that order.
+            mb.AddStringParameter(preSteps.ToString());
             mb.AddStringParameter(tipSteps.ToString());
             mb.AddStringParameter(postSteps.ToString());
             mb.AddStringParameter(dispText);
