@@ -1,5 +1,6 @@
 using System;
 using System.Text;
+using System.Globalization;
 using Jalbevio.Development;
 using Jalbevio.Development.RAP;
 
@@ -715,9 +716,9 @@ namespace Jalbevio.Development.E4Remote
 			mb.StartCommandMsg("IM", cc.NextMsgNumber());
 			mb.AddStringParameter("UI_VolOffPF");
 			mb.AddStringParameter(offsetNum.ToString());
-			// The float is formatted with the current culture, so a comma decimal separator may be
-			// sent on some locales.
-			mb.AddStringParameter(offsetVolume.ToString());
+			// The float is formatted with the invariant culture, so a period decimal separator is
+			// sent on every locale.
+			mb.AddStringParameter(offsetVolume.ToString(CultureInfo.InvariantCulture));
 			transStatus = cc.ProcessCommandTransaction(mb.GetBytes(), ref theReturnStrings, 2);
 			if ((transStatus != 0) || (!theReturnStrings[1].Equals("0")))
 			{
