@@ -196,6 +196,13 @@ namespace FWVerTest
                                 Environment.Exit(5);
                             }
                         }
+                        else
+                        {
+                            monitorClient.SendStatus("Firmware validation was not successful – connect instrument before upgrade");
+                            Console.WriteLine("Error: unable to connect to firmware device");
+
+                            Environment.Exit(4);
+                        }
                     }
                     else
                     {
