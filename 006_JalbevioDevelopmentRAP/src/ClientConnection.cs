@@ -1379,6 +1379,13 @@ namespace Jalbevio.Development.RAP
         {
             // Releases a waiting ProcessCommandTransaction early. Because replyStatus stays
             // ERR_NO_REPLY, the transaction reports a timeout.
+            lock (this)
+            {
+                if (commState == WAIT_RESPONSE_STATE)
+                    commState = IDLE_STATE;
+                else if (commState == FIRST_WAIT_RESPONSE_STATE)
+                    commState = FIRST_IDLE_STATE;
+            }
             waitComplete.Set();
         }
 
