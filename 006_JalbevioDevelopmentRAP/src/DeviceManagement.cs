@@ -313,9 +313,10 @@ namespace Jalbevio.Development.RAP
                         // Zeroed so the finally block does not free this buffer a second time.
                         detailDataBuffer = IntPtr.Zero;
                     }
-                    // Increments for each attempted index, so the next call asks for the following
+                    // Increments for each interface found, so the next call asks for the following
                     // interface.
-                    numberOfDevice++;
+                    if (lastDevice == false)
+                        numberOfDevice++;
 
                 }while((lastDevice==false) && (numberOfDevice <(UInt32)(devicePathName.Length)));
                 return numberOfDevice;

@@ -29,7 +29,7 @@ namespace Jalbevio.WindowsUtils
             string[] devicePaths = new string[MAX_DEVICES];
             try
             {
-                new DeviceManagement().FindDeviceFromGuid(GUID_DFU_JALBEVIO, ref devicePaths);
+                return (int)new DeviceManagement().FindDeviceFromGuid(GUID_DFU_JALBEVIO, ref devicePaths);
             }
             catch (DllNotFoundException e)
             {
@@ -39,18 +39,7 @@ namespace Jalbevio.WindowsUtils
             {
                 LogMissing(e);
             }
-
-            // FindDeviceFromGuid's own count includes the look-up that found no more devices, so
-            // the paths it filled are counted instead.
-            int found = 0;
-            foreach (string path in devicePaths)
-            {
-                if (!String.IsNullOrEmpty(path))
-                {
-                    found++;
-                }
-            }
-            return found;
+            return 0;
         }
 
         /// <summary>
