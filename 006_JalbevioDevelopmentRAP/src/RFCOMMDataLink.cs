@@ -189,6 +189,7 @@ namespace Jalbevio.Development.RAP
 
             ThreadStart ts = new ThreadStart(DiscoverDevices);
             Thread t = new Thread(ts);
+            t.IsBackground = true;
             t.Start();
 
         }
@@ -344,7 +345,7 @@ namespace Jalbevio.Development.RAP
                     {
                         _btClient.Connect(_btAddress, BluetoothService.RFCommProtocol);
                         _btStream = _btClient.GetStream();
-                        _btWriter = new StreamWriter(_btStream);
+                        _btWriter = new StreamWriter(_btStream, Encoding.GetEncoding("iso-8859-1"));
                         // Sets the writer's line ending to CR to match EOF_CHAR. Send writes
                         // single characters, so this only affects WriteLine.
                         _btWriter.NewLine = "\r";
@@ -437,7 +438,8 @@ namespace Jalbevio.Development.RAP
         private bool StartAsyncReaderNs()
         {
 	        bool retVal = false;
-            if (_btClient.Connected)
+            BluetoothClient client = _btClient;
+            if (client != null && client.Connected)
             {
                 this._inputSocketBuffer = new byte[_inputSocketBufferSize];
                 _btStream.BeginRead(
@@ -473,7 +475,7 @@ namespace Jalbevio.Development.RAP
 			        }
 
                     // A read of 0 bytes means the peer has closed the link. It is counted in
-                    // bucket 0, and reading only stops when Connected turns false.
+                    // bucket 0, and no further read is queued after it.
                     if (bytesRead < packetSizeCounter.Length)
                     {
                         packetSizeCounter[bytesRead]++;
@@ -481,7 +483,8 @@ namespace Jalbevio.Development.RAP
                     this.packetCount++;
 		        }
 
-                if (_btClient.Connected)
+                BluetoothClient client = _btClient;
+                if (bytesRead > 0 && client != null && client.Connected)
                 {
                     StartAsyncReaderNs();
                 }
@@ -579,7 +582,7 @@ namespace Jalbevio.Development.RAP
 
         /// <summary>
         /// Sends the bytes with no framing. Send swallows write errors, so this returns false only
-        /// if toSend is null.
+        /// if toSend is null or the flush fails.
         /// </summary>
         public bool SendRawBytes(byte[] toSend)
         {
@@ -588,6 +591,7 @@ namespace Jalbevio.Development.RAP
             try
             {
                 SendBytes(toSend);
+                _btWriter.Flush();
                 retVal = true;
             }
             catch (Exception thrown)
