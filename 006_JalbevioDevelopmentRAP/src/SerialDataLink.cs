@@ -123,7 +123,17 @@ namespace Jalbevio.Development.RAP
         /// </summary>
         public void DataReceiver(object sender, SerialDataReceivedEventArgs e)
         {
-            String str = commPort.ReadExisting();
+            SerialPort port = commPort;
+            if (port == null || !port.IsOpen) return;
+            String str;
+            try
+            {
+                str = port.ReadExisting();
+            }
+            catch (InvalidOperationException)
+            {
+                return;
+            }
             for (int i = 0; i < str.Length; i++)
              OnRxChar((byte)str[i]);
         }
@@ -258,6 +268,7 @@ namespace Jalbevio.Development.RAP
             }
             catch(Exception thrown)
             {
+                throw;
             }
         }
 
