@@ -151,7 +151,8 @@ namespace Jalbevio.Development.RAP
 		public void SetIPAddress(string addr)
 		{
 			_ipServerAddress = IPAddress.Parse(addr);
-			// Only the endpoint is rebuilt; an existing connection stays on the old address until
+			_ipAddrStr = addr;
+			// The endpoint and address string are rebuilt; an existing connection stays on the old address until
 			// Close and Open are called again.
 			_epServer = new IPEndPoint(_ipServerAddress, _ipServerPort);		
 		}
@@ -359,9 +360,8 @@ namespace Jalbevio.Development.RAP
 				}
 				else
 				{
-					// Both branches start with '%', so the unchecked frame also carries the
-					// checksum start marker.
-					pkt[ii++] = (byte)SOF_CS_CHAR;
+					// The unchecked frame starts with '$', the no-checksum start marker.
+					pkt[ii++] = (byte)SOF_CHAR;
 					for (int i = 0; i < toSend.Length; i++)
 					{
 						pkt[ii++] = toSend[i];
@@ -608,8 +608,12 @@ namespace Jalbevio.Development.RAP
 					reportCount++;
 				}
 
-				// use this rather than the null report as the detector for unit disconnect
-				if (_tcpClient.Connected)
+				// a zero-byte read means the unit closed the connection
+				if (rxCount == 0)
+				{
+					Close();
+				}
+				else if (_tcpClient.Connected)
 				{
 					StartAsyncReaderNs();
 				}
