@@ -933,11 +933,11 @@ namespace Jalbevio.Development.UIApplication
             }
             else
             {
-                // Every branch below, including the Done and Cancel event codes, runs only for
-                // events that the keyboard-char test accepts.
-                if (UIEvent.IsKeyboardChar(eventCode))
+                // Every branch below runs for events that the keyboard-char test accepts, and for
+                // the Done and Cancel event codes.
+                if (UIEvent.IsKeyboardChar(eventCode) || eventCode == (UIEventCode)201 || eventCode == (UIEventCode)200)
                 {
-                    char kchar = UIEvent.GetKeyboardChar(eventCode); // key char value
+                    char kchar = UIEvent.IsKeyboardChar(eventCode) ? UIEvent.GetKeyboardChar(eventCode) : '\0'; // key char value
                     if ((kchar >= '0') && (kchar <= '9'))	// 0 - 9 
                     {
                         // A digit is appended. While the result exceeds _max, the leading digit is
@@ -948,6 +948,11 @@ namespace Jalbevio.Development.UIApplication
                         {
                             string x = _editCopy.ToString();
                             x = x.Remove(0, 1);
+                            if (x.Length == 0)
+                            {
+                                _editCopy = 0;
+                                break;
+                            }
                             _editCopy = System.Convert.ToInt32(x);
                         }
                         digitInput = true;
