@@ -73,7 +73,7 @@ namespace Jalbevio.Development.UIApplication
 
             for (int i = 0; i < count; i++)
             {
-                ret &= ReadDataElement(ldrs[i]);
+                ret |= ReadDataElement(ldrs[i]);
             }
 
             return (ret);
