@@ -129,7 +129,7 @@ namespace Jalbevio.Development.UIApplication
             }
             else if (tp == typeof(sbyte))
             {
-                result = (byte)intObj;
+                result = (sbyte)intObj;
             }
             else if (tp == typeof(byte))
             {
