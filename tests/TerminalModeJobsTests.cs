@@ -110,19 +110,19 @@ namespace Jalbevio.Tests
             EnterMode(1, "Basic", "mds.bas.spdNum=4");
             TerminalSession.Touch(1);
             Assert.Equal("EditComp", TerminalSession.Screen);
-            // The edit starts at 0: a step down from the minimum wraps to the top speed, one up from it to 1.
+            // A step starts from the stored speed: down from 4 gives 3, then up twice 5.
             TerminalSession.Press("BT_SDEC");
-            Assert.Equal("10", TerminalSession.Window.EditText);
+            Assert.Equal("3", TerminalSession.Window.EditText);
             TerminalSession.Press("BT_SINC");
             TerminalSession.Press("BT_SINC");
             Type("");
-            Assert.Equal("2", Pipette.GetValue("mds.bas.spdNum"));
+            Assert.Equal("5", Pipette.GetValue("mds.bas.spdNum"));
 
             TerminalSession.Touch(1);
             Type("15");
             Assert.Equal("EditComp", TerminalSession.Screen);
             Assert.Equal("10", TerminalSession.Window.EditText);
-            Assert.Equal("2", Pipette.GetValue("mds.bas.spdNum"));
+            Assert.Equal("5", Pipette.GetValue("mds.bas.spdNum"));
             Type("");
             Back("Basic");
             Assert.Equal("10", Pipette.GetValue("mds.bas.spdNum"));

@@ -147,9 +147,10 @@ namespace Jalbevio.Development.UIApplication
                     eventCode == UIEventCode.BT_SINC ||
                     eventCode == UIEventCode.BT_BINC)
             {
+                bool fromText = _keyInput;
                 _keyInput = true;
-                int tempValue = 0;
-                if (!_editText.Text.Equals(""))
+                int tempValue = fromText ? 0 : _valueSave;
+                if (fromText && !_editText.Text.Equals(""))
                 {
                     // Convert.ToInt32 throws on text it cannot parse. Only digits reach this
                     // point, but nine of them can exceed int range.
