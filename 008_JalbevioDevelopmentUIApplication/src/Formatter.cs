@@ -51,7 +51,7 @@ namespace Jalbevio.Development.UIApplication
                 case FormatCode.AUTO_TSECS:
                 case FormatCode.MIX_CYCLES:
                     // 0 data are special and do not format as a number.
-                    if ((Int32)data == 0)
+                    if ((data is UInt16 ? (UInt16)data : (Int32)data) == 0)
                     {
                         retStatus = FormatData(data, formatType);
                     }
