@@ -76,7 +76,7 @@ namespace Jalbevio.Development.UIApplication
             {
                 try
                 {
-                    t = Jalbevio.Development.UIApplication.Properties.Resources.ResourceManager.GetString(value, System.Threading.Thread.CurrentThread.CurrentUICulture);
+                    t = Jalbevio.Development.UIApplication.Properties.Resources.ResourceManager.GetString(value, System.Threading.Thread.CurrentThread.CurrentUICulture) ?? value;
                 }
                 catch (System.Exception )
                 {
