@@ -693,6 +693,8 @@ namespace Jalbevio.Development.UIApplication {
                                     }
                                     catch (Exception e) {
                                         log.Warn("Main loop - Connection attempt failed:" + e.ToString());
+                                        _connection.Disconnect();
+                                        _updateDelay = 5000;
                                     }
                                 }
                                 else {
