@@ -200,18 +200,17 @@ namespace Jalbevio.Development.UIApplication
         // add a new setup element at the next empty position, set index properly
         public void AddElement(SetupElementDef element)
         {
-           // Uses the count as the slot, so after a positional add the slot may already be taken
-           // and is then overwritten.
+           // Uses the first empty slot, which may lie below slots filled by a positional add.
            if (_numElements < MAX_ELEMENTS)
            {
-               element._index = _numElements;
+               element._index = Array.IndexOf(_elements, null);
                if (element._changeListener == null)
                     element._changeListener = DataUpdateHandler;
                // ToString is called for its effect of filling _valueStr before that field is
                // passed to LoadSetupElement.
                element.ToString();
-               _elements[_numElements] = element;
-               _svm.LoadSetupElement(_numElements, element._label1, element._label2, element._valueStr, (int)_defaultDispMode, (int)element._option);
+               _elements[element._index] = element;
+               _svm.LoadSetupElement(element._index, element._label1, element._label2, element._valueStr, (int)_defaultDispMode, (int)element._option);
                if (element._format == FormatCode.BOOLEAN)
                {
                  _svm.UpdateSwitchElementValue(element._index, (bool)element.DataObjectValue);
@@ -420,12 +419,12 @@ namespace Jalbevio.Development.UIApplication
                 retVal = NotifyEventListener(SetupFrameEvent.NEXT);
                 if (retVal)
                     return retVal;
-                this._selection++;
+                int next = this._selection + 1;
                 // Skips empty slots; as _lastElement is occupied and above the selection, the loop
                 // stops inside the array.
-                while ((this._selection < MAX_ELEMENTS) && (this._elements[this._selection] == null))
-                    this._selection++;
-                this.CurrentIndex = this._selection;
+                while ((next < MAX_ELEMENTS) && (this._elements[next] == null))
+                    next++;
+                this.CurrentIndex = next;
             }
             return retVal;
         }
@@ -453,12 +452,12 @@ namespace Jalbevio.Development.UIApplication
                 retVal = NotifyEventListener(SetupFrameEvent.PREV);
                 if (retVal)
                     return retVal;
-                this._selection--;
+                int prev = (this._selection < 0) ? this._lastElement : this._selection - 1;
                 // Stops at 0 even when it is empty; CurrentIndex then ignores the empty slot and
                 // clears the highlight.
-                while ((this._selection > 0) && (this._elements[this._selection] == null))
-                    this._selection--;
-                this.CurrentIndex = this._selection;
+                while ((prev > 0) && (this._elements[prev] == null))
+                    prev--;
+                this.CurrentIndex = prev;
             }
             return retVal;
         }
