@@ -74,9 +74,8 @@ namespace Jalbevio.Development.UIApplication
 
             set
             {
-                // A value equal to the page count is still accepted, which puts the index one past
-                // the last page.
-                if (value <= _pageList.Count)
+                // A value at or past the page count is clamped to the last page.
+                if (value < _pageList.Count)
                 {
                     _currentPageNum = value;
                 }
@@ -98,7 +97,7 @@ namespace Jalbevio.Development.UIApplication
             {
                 // Throws if no page has been added yet.
                 SetupPage currentPage = _pageList[_currentPageNum];
-                if (value <= currentPage.Count)
+                if (value < currentPage.Count)
                 {
                     _currentElementNum = value;
                 }
