@@ -170,7 +170,7 @@ namespace Jalbevio.Development.UIApplication
                             // "Lab1" becomes "D:\Lab1.rtb".
                             string restoreFileName = backupName + UIAppConstants.BACKUP_EXTENSION;
 
-                            _backupFilePath = Path.Combine(UIAppConstants.UPGRADE_PATH, restoreFileName);
+                            _backupFilePath = Path.Combine(UIAppConstants.BACKUP_PATH, restoreFileName);
 
                             if (File.Exists(_backupFilePath))
                             {
