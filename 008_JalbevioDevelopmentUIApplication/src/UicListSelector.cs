@@ -88,6 +88,10 @@ namespace Jalbevio.Development.UIApplication
 		{
 			// With a prompt, picking row 0 (the blank prompt row) gives index -1.
 			_theSelection = selection+_selectionOffset;
+			if(_theSelection<0)
+			{
+				return false;
+			}
 			_selectString = _theList[_theSelection];
 			Exit();
 			return true;
