@@ -520,7 +520,7 @@ namespace Jalbevio.Development.UIApplication
                 {
                     // A new aliquot volume always resets the count to the most that fits, capped
                     // at 64.
-                    this._mmd.aliqCount = (byte)((uint)this._mc.totalVolumeFX / (uint)this._mmd.aliqFxVolume);
+                    this._mmd.aliqCount = (byte)Math.Min((uint)this._mc.totalVolumeFX / (uint)this._mmd.aliqFxVolume, 64U);
                     if ((int)this._mmd.aliqCount > 64)
                         this._mmd.aliqCount = (byte)64;
                     this._mmd.aspFxVolume = (ushort)((int)this._mmd.aliqFxVolume * (int)this._mmd.aliqCount);
