@@ -515,7 +515,7 @@ namespace Jalbevio.Development.UIApplication
                 {
                     _pmp.SelectPreset(PresetModeCode.REVERSE_MODE, _presetSelector.ToString());
                     _rmd.RefreshAll();
-                    if (_savedSeqNum > _rmd.volSeqCount)
+                    if (_savedSeqNum >= _rmd.volSeqCount)
                     {
                         _rmd.actSeqNum = 0;
                     }
