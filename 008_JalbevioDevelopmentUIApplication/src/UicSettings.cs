@@ -173,6 +173,9 @@ namespace Jalbevio.Development.UIApplication
 						this._pf.CurrentIndex = (int)uiEvent.EventReference;
 						this._lastSelected = this._pf.CurrentIndex;
 						this._autoActivate = true;
+						this._mf.SetUpDownButtonEnable(this._upSave, this._downSave);
+						this._mf.SetupButtonEnabled = this._setupSave;
+						this._mf.TipActionEnabled = this._tipActionSave;
 						this.Entry();
 						return;
 					}
