@@ -235,6 +235,15 @@ namespace Jalbevio.Tests
             Sent();
             Press("SK_LEFT", "UicSetupService");
             Assert.Contains("PS_SavePersistData", Sent());
+
+            // Cancel after trying the step with the tip eject popup puts back what was saved.
+            T.Touch(6);
+            Assert.True(T.Pump(() => T.Screen == "UicSetupTipLoadAdjust", 3));
+            T.Press("BT_SINC");
+            Press("BT_TIP_EJECT", "TipEjectPopUp");
+            Press("SK_LEFT", "UicSetupTipLoadAdjust");
+            Press("SK_RIGHT", "UicSetupService");
+            Assert.Equal("1064", T.Pipette.GetValue("a96.200.stpsPreTL"));
         }
 
         [Fact]

@@ -69,8 +69,8 @@ namespace Jalbevio.Development.UIApplication
         #region Setup Methods 
 
         /// <summary>
-        /// The head number and the saved absolute values are read here on every Setup, including
-        /// Reentry after the tip eject or tip load popups.
+        /// The head number and the saved absolute values are read here on every Setup; Reentry
+        /// after the tip eject or tip load popups keeps the saved values captured on Entry.
         /// </summary>
         protected override void Setup()
         {
@@ -264,7 +264,11 @@ namespace Jalbevio.Development.UIApplication
 
         private void Reentry()
         {
+            int saveEngageAbs = _saveEngageAbs;
+            int saveRetractAbs = _saveRetractAbs;
             this.Setup();
+            _saveEngageAbs = saveEngageAbs;
+            _saveRetractAbs = saveRetractAbs;
         }
 
 		/// <summary> Updates the GUI and adjusts for + values.
@@ -348,8 +352,8 @@ namespace Jalbevio.Development.UIApplication
 					UpdateDisplay();
                     break;
 				// Eject and load open popups so the user can test the adjusted positions.
-				// Returning from them triggers Reentry, which reloads the saved values from the
-				// configuration as it stands at that moment.
+				// Returning from them triggers Reentry, which reloads the offsets from the
+				// configuration and keeps the saved values captured on Entry.
 				case UIEventCode.BT_TIP_EJECT:
 					this._uie.Call("TipEjectPopUp");
 					break;
