@@ -43,10 +43,11 @@ namespace Jalbevio.Development.UIApplication {
         ///
         /// </summary>
         public object DataObjectValue {
-            // The getter copies the frame's current text and cursor position into the shared
-            // EditText before returning it, so the editor always works on what is on screen.
+            // The getter copies the frame's current text (unless input is masked) and cursor position
+            // into the shared EditText before returning it, so the editor always works on what is on screen.
             get {
-                _editValue.Text      = this._tef.EditText;
+                if (!_hideInput)
+                    _editValue.Text  = this._tef.EditText;
                 _editValue.CursorPos = this._tef.CursorPos;
                 return _editValue;
             }
@@ -86,7 +87,7 @@ namespace Jalbevio.Development.UIApplication {
             this._editComp  = (EditComp) this._uie.GetComponentById ("EditComp");
             this._tef.ShowFrame();
             this._tef.Label     = this._label;
-            this._tef.EditText  = this._editValue.Text;
+            this.UpdateTextDisp(this._editValue.Text, this._editValue.CursorPos);
             this._tef.CursorPos = this._editValue.CursorPos;
             this._editComp.Invoke (this.edt, 0);
         }
