@@ -130,15 +130,7 @@ namespace Jalbevio.Development.UIApplication
                     // otherwise a warning sounds and the load does not start.
                     if (!this._tsd.TipLoadAutomatic)
                     {
-                        if (this._bm.BasketSensorActive || !this._tsd.BasketSensorEnabled)
-                        {
-                            this.RunTipLoad();
-                        }
-                        else
-                        {
-                            this._mf.PlaySound(TermSound.WARNING);
-                            this._failedCount++;
-                        }
+                        this.SKLoad();
                     }
                     break;
 
@@ -175,6 +167,19 @@ namespace Jalbevio.Development.UIApplication
             this.Exit();
         }
 
+        private void SKLoad()
+        {
+            if (this._bm.BasketSensorActive || !this._tsd.BasketSensorEnabled)
+            {
+                this.RunTipLoad();
+            }
+            else
+            {
+                this._mf.PlaySound(TermSound.WARNING);
+                this._failedCount++;
+            }
+        }
+
         protected override void Setup()
         {
             base.Setup();
@@ -206,7 +211,7 @@ namespace Jalbevio.Development.UIApplication
             }
             else
             {
-                this._mf.SetSoftKey(SoftKey.RIGHT, Properties.Resources.PID_SK_LOAD, new SoftKeyHandler(this.RunTipLoad), true);
+                this._mf.SetSoftKey(SoftKey.RIGHT, Properties.Resources.PID_SK_LOAD, new SoftKeyHandler(this.SKLoad), true);
             }
             this._mf.SetUpDownButtonEnable(false, true);
             // Failure count is reset on every redraw, including reentry.
