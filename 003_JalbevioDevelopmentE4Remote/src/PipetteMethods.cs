@@ -803,7 +803,7 @@ namespace Jalbevio.Development.E4Remote
                     m =>
                         ((char)int.Parse(m.Groups["Value"].Value, NumberStyles.HexNumber)).ToString());
                 volume = System.Convert.ToUInt32(respStrings[6]);
-                volFlt = System.Convert.ToDouble(respStrings[7]);
+                volFlt = System.Convert.ToDouble(respStrings[7], CultureInfo.InvariantCulture);
                 opcode = System.Convert.ToUInt32(respStrings[8]);
                 state = System.Convert.ToUInt32(respStrings[9]);
                 waitTimeMS = System.Convert.ToUInt32(respStrings[10]);
@@ -854,7 +854,7 @@ namespace Jalbevio.Development.E4Remote
                     m =>
                         ((char)int.Parse(m.Groups["Value"].Value, NumberStyles.HexNumber)).ToString());
                 volume = System.Convert.ToUInt32(respStrings[6]);
-                volFlt = System.Convert.ToDouble(respStrings[7]);
+                volFlt = System.Convert.ToDouble(respStrings[7], CultureInfo.InvariantCulture);
                 opcode = System.Convert.ToUInt32(respStrings[8]);
                 state = System.Convert.ToUInt32(respStrings[9]);
                 waitTimeMS = System.Convert.ToUInt32(respStrings[10]);
