@@ -104,7 +104,7 @@ namespace Jalbevio.Development.UIApplication
 #region Edit Sequencer Switch
 			// Start loads the server value through a ushort cast, so only 0 to 65535 survives. The
 			// edit text begins as "0" so the first digit typed replaces it.
-			if (eventCode == (UIEventCode)202) // EditSeqStart
+			if (eventCode == UIEventCode.ED_START) // EditSeqStart
 			{
 				_editCopy  	= (int)(ushort)Server.DataObjectValue;
 				_valueSave	= _editCopy;
@@ -117,7 +117,7 @@ namespace Jalbevio.Development.UIApplication
                 // use FormatData to be consistant with Dialog text echo and numeric entry
                 _editText.Text = Formatter.FormatData(_valueSave, _format);
 				_editText.CursorPos = _editText.Text.Length;	// advance cursor to after last position
-            } else if (eventCode == (UIEventCode)528) // EditSeqChangeKeyLeft
+            } else if (eventCode == UIEventCode.KB_BACK) // EditSeqChangeKeyLeft
 			{
 				_editText.CursorPos--;
 				if (_editText.CursorPos < 0)
@@ -125,7 +125,7 @@ namespace Jalbevio.Development.UIApplication
 					_editText.CursorPos = 0;
 				}
                 _keyInput = true;
-            } else if (eventCode == (UIEventCode)529) // EditSeqChangeKeyRight
+            } else if (eventCode == UIEventCode.KB_FWD) // EditSeqChangeKeyRight
 			{
 				_editText.CursorPos++;
 				if (_editText.CursorPos > _editText.Text.Length)
@@ -205,10 +205,10 @@ namespace Jalbevio.Development.UIApplication
 					result = EditResult.INVALID;
 				}
 #endregion
-            } else if ((eventCode == (UIEventCode)233) // EditSeqDecrement
-                || (eventCode == (UIEventCode)234)  // EditSeqDecrementLarge
-                || (eventCode == (UIEventCode)231) // EditSeqIncrement
-                || (eventCode == (UIEventCode)232)  // EditSeqIncrementLarge)
+            } else if ((eventCode == UIEventCode.BT_SDEC) // EditSeqDecrement
+                || (eventCode == UIEventCode.BT_BDEC)  // EditSeqDecrementLarge
+                || (eventCode == UIEventCode.BT_SINC) // EditSeqIncrement
+                || (eventCode == UIEventCode.BT_BINC)  // EditSeqIncrementLarge)
             )
             {
                 _keyInput = true;
@@ -221,7 +221,7 @@ namespace Jalbevio.Development.UIApplication
                 }
                 // A small decrement at or below _min wraps to _max. Otherwise it subtracts one
                 // step without snapping to the step grid.
-                if (eventCode == (UIEventCode)233) // EditSeqDecrement
+                if (eventCode == UIEventCode.BT_SDEC) // EditSeqDecrement
                 {
                     if (diValue <= _min)
                     {
@@ -232,7 +232,7 @@ namespace Jalbevio.Development.UIApplication
                         diValue -= _smallInc;
                     }
                 }
-                else if (eventCode == (UIEventCode)234) // EditSeqDecrementLarge
+                else if (eventCode == UIEventCode.BT_BDEC) // EditSeqDecrementLarge
                 {
                     // A large step that would reach _min lands on _min first, and only a further
                     // press from _min wraps to _max.
@@ -262,7 +262,7 @@ namespace Jalbevio.Development.UIApplication
                         }
                     }
                 }
-                else if (eventCode == (UIEventCode)231) // EditSeqIncrement
+                else if (eventCode == UIEventCode.BT_SINC) // EditSeqIncrement
                 {
                     // A small increment wraps to _min only when the value equals _max exactly. A
                     // value above _max keeps growing until the end event clamps it.
@@ -275,7 +275,7 @@ namespace Jalbevio.Development.UIApplication
                         diValue += _smallInc;
                     }
                 }
-                else if (eventCode == (UIEventCode)232) // EditSeqIncrementLarge
+                else if (eventCode == UIEventCode.BT_BINC) // EditSeqIncrementLarge
                 {
                     if ((diValue + _largeInc) >= _max)
                     {
@@ -330,20 +330,20 @@ namespace Jalbevio.Development.UIApplication
                 _editText.Text = Formatter.FormatData(diValue, _format);
                 _editText.CursorPos = _editText.Text.Length;
             }
-			else if (eventCode == (UIEventCode)200) // EditSeqCancel
+			else if (eventCode == UIEventCode.ED_CANCEL) // EditSeqCancel
 			{
 			    _editText.Text = Formatter.FormatData(_valueSave, _format);
 			    result = EditResult.DONE;
 			}
 #endregion
 			
-			if (eventCode == (UIEventCode)201) // EditSeqDone
+			if (eventCode == UIEventCode.ED_DONE) // EditSeqDone
 			{
 				result = EditResult.DONE;
 			}
             // Cancel also returns DONE, so it is excluded here so that it does not write to the
             // server.
-            if ((result == EditResult.DONE) && (eventCode != (UIEventCode)200)) {
+            if ((result == EditResult.DONE) && (eventCode != UIEventCode.ED_CANCEL)) {
                 // Without any key or step input, the value loaded at start is left alone.
                 if (_keyInput) {
                     int diValue = 0;                        // Default to 0 in case all else fails
@@ -541,7 +541,7 @@ namespace Jalbevio.Development.UIApplication
 			// Only recognised events push the selector back to the server.
 			bool set = true;
 
-            if (eventCode == (UIEventCode)202) // start
+            if (eventCode == UIEventCode.ED_START) // start
             {
                 _ts = (TextSelector)Server.DataObjectValue;
 				_saveSelection = _ts.Selection;
@@ -570,11 +570,11 @@ namespace Jalbevio.Development.UIApplication
 					_ts.Selection++;
 				}
 			}
-			else if (eventCode == (UIEventCode)201) // done
+			else if (eventCode == UIEventCode.ED_DONE) // done
 			{
 				returnVal = EditResult.DONE;
 			}
-			else if (eventCode == (UIEventCode)200) // cancel
+			else if (eventCode == UIEventCode.ED_CANCEL) // cancel
 			{
 				// Cancel restores the index saved at start and still pushes it to the server.
 				_ts.Selection = _saveSelection;
@@ -697,17 +697,17 @@ namespace Jalbevio.Development.UIApplication
 				{
 					// Backspace moves left and ESC moves right, so keys map onto the same cursor
 					// moves as the arrows.
-					eventCode = (UIEventCode)528; // left arrow
+					eventCode = UIEventCode.KB_BACK; // left arrow
                 }
                 else if (kchar == (char)27) // ESC
 				{
-					eventCode = (UIEventCode)529; // right arrow
+					eventCode = UIEventCode.KB_FWD; // right arrow
 				}
 			}
 
 			switch (eventCode)
 			{
-				case (UIEventCode)202: // start of edit
+				case UIEventCode.ED_START: // start of edit
                     _editText = (EditText)Server.DataObjectValue;
 					// An empty value starts as midnight, so every later index into the text
 					// assumes the eight-character layout.
@@ -718,7 +718,7 @@ namespace Jalbevio.Development.UIApplication
 					}
 					_saveValue = _editText.Text.ToString();
 					break;
-				case (UIEventCode)528: // left arrow
+				case UIEventCode.KB_BACK: // left arrow
 					update = true;
 					if (_editText.CursorPos > 0) 
 					{
@@ -736,7 +736,7 @@ namespace Jalbevio.Development.UIApplication
 						returnVal = EditResult.INVALID;
 					}
 					break;
-				case (UIEventCode)529: // right arrow
+				case UIEventCode.KB_FWD: // right arrow
 					update = true;
 					if (_editText.CursorPos < _editText.Text.Length) 
 					{
@@ -796,13 +796,13 @@ namespace Jalbevio.Development.UIApplication
 			{
 				update = true;
 			}
-            else if (eventCode == (UIEventCode)200) // cancel
+            else if (eventCode == UIEventCode.ED_CANCEL) // cancel
 			{
 				_editText.Text = _saveValue;
                 returnVal = EditResult.DONE;
 			}
 
-			if (eventCode == (UIEventCode)201) // done
+			if (eventCode == UIEventCode.ED_DONE) // done
 			{
 				returnVal = EditResult.DONE;
 			}
@@ -926,7 +926,7 @@ namespace Jalbevio.Development.UIApplication
             int valueOld = _editCopy;
             EditEntry();
 
-            if (eventCode == (UIEventCode)202) // EditSeqStart = 202
+            if (eventCode == UIEventCode.ED_START) // EditSeqStart = 202
             {
                 _editCopy = (ushort)Server.DataObjectValue;
                 _valueSave = _editCopy;
@@ -935,7 +935,7 @@ namespace Jalbevio.Development.UIApplication
             {
                 // Every branch below runs for events that the keyboard-char test accepts, and for
                 // the Done and Cancel event codes.
-                if (UIEvent.IsKeyboardChar(eventCode) || eventCode == (UIEventCode)201 || eventCode == (UIEventCode)200)
+                if (UIEvent.IsKeyboardChar(eventCode) || eventCode == UIEventCode.ED_DONE || eventCode == UIEventCode.ED_CANCEL)
                 {
                     char kchar = UIEvent.IsKeyboardChar(eventCode) ? UIEvent.GetKeyboardChar(eventCode) : '\0'; // key char value
                     if ((kchar >= '0') && (kchar <= '9'))	// 0 - 9 
@@ -982,7 +982,7 @@ namespace Jalbevio.Development.UIApplication
                     }
                     // simple mouse volume cheat - allows click-in editing. Mouse delta on volume due to function
                     //  on positional update...
-                    else if (eventCode == (UIEventCode)201) // EditSeqDone = 201
+                    else if (eventCode == UIEventCode.ED_DONE) // EditSeqDone = 201
                     {
                         if (_editCopy > _max)
                         {
@@ -994,7 +994,7 @@ namespace Jalbevio.Development.UIApplication
                         }
                         result = EditResult.DONE;
                     }
-                    else if (eventCode == (UIEventCode)200) // EditSeqCancel = 200
+                    else if (eventCode == UIEventCode.ED_CANCEL) // EditSeqCancel = 200
                     {
                         _editCopy = _valueSave;
                         // don't set display because value is not changed
@@ -1005,7 +1005,7 @@ namespace Jalbevio.Development.UIApplication
                         keyFlag = false;
                     }
 
-                    if (keyFlag || eventCode == (UIEventCode)0)
+                    if (keyFlag || eventCode == UIEventCode.NULL)
                     {
                         // Out-of-range values from non-digit input either clamp or wrap, depending
                         // on WrapHold. Typed digits are left unbounded until Done.
@@ -1032,7 +1032,7 @@ namespace Jalbevio.Development.UIApplication
                             }
                         }
 
-                        if ((valueOld != _editCopy) || eventCode == (UIEventCode)202 || eventCode == (UIEventCode)0)
+                        if ((valueOld != _editCopy) || eventCode == UIEventCode.ED_START || eventCode == UIEventCode.NULL)
                         {
                             _dispUpdate = true;
                             // Live values go to the server only when _notifyServer is set. The
