@@ -80,26 +80,21 @@ namespace Jalbevio.Development.UIApplication
 		public bool SetupFrameCallback(SetupFrameEvent sfEvent)
 		{
 			bool result = false;
-			SetupFrameEvent setupFrameEvent = sfEvent;
-			SetupFrameEvent setupFrameEvent2 = setupFrameEvent;
-			if (setupFrameEvent2 == SetupFrameEvent.SELECT)
+			if (sfEvent == SetupFrameEvent.SELECT)
 			{
 				SetupElementDef currentElement = this._pf.GetCurrentElement();
 				this._lastSelected = this._pf.CurrentIndex;
-				bool flag = currentElement != null;
-				if (flag)
+				if (currentElement != null)
 				{
 					this._lastEditDef = currentElement._editDef;
 					// The row is marked active before the editor opens. Rows without an edit
 					// definition stay active but nothing opens.
 					this._pf.SetElementMode(this._lastSelected, SetupDispMode.ACTIVE);
-					bool flag2 = this._lastEditDef != null;
-					if (flag2)
+					if (this._lastEditDef != null)
 					{
 						// Array definitions go to the array editor; every other type uses the
 						// single-value editor with the row index.
-						bool flag3 = this._lastEditDef._editType == EditType.ARRAY;
-						if (flag3)
+						if (this._lastEditDef._editType == EditType.ARRAY)
 						{
 							this._arrayEditComp.Invoke((EditDefArray)this._lastEditDef);
 						}
@@ -136,8 +131,7 @@ namespace Jalbevio.Development.UIApplication
 			// -1 means no row was chosen through SelectElement or a previous select, so the last
 			// active row is used.
 			this._pf.CurrentIndex = ((this._lastSelected < 0) ? this._lastActive : this._lastSelected);
-			bool autoActivate = this._autoActivate;
-			if (autoActivate)
+			if (this._autoActivate)
 			{
 				this._autoActivate = false;
 				// A queued set-button click opens the chosen row's editor straight away, without a
@@ -151,24 +145,20 @@ namespace Jalbevio.Development.UIApplication
 			this.Setup();
 			// Setup does not restore the title, so the title saved in Invoke is put back here.
 			this._mf.Title = this._saveTitle;
-			bool flag = editDone;
-			if (flag)
+			if (editDone)
 			{
-				bool flag2 = this._edc != null;
-				if (flag2)
+				if (this._edc != null)
 				{
 					// The callback runs before the screen exits or moves on, while the edited row
 					// is still current.
 					this._edc(this._pf.GetCurrentElement());
 				}
-				bool flag3 = !arrayEditDone;
-				if (flag3)
+				if (!arrayEditDone)
 				{
 					UIEvent uiEvent = this._editComp.LastEditEvent();
 					// A set-button click on a different row while editing moves the selection
 					// there and reopens the editor via Entry instead of exiting.
-					bool flag4 = uiEvent.EventCode == UIEventCode.ELEMENT_SELECT && (int)uiEvent.EventReference != this._pf.CurrentIndex;
-					if (flag4)
+					if (uiEvent.EventCode == UIEventCode.ELEMENT_SELECT && (int)uiEvent.EventReference != this._pf.CurrentIndex)
 					{
 						this._pf.CurrentIndex = (int)uiEvent.EventReference;
 						this._lastSelected = this._pf.CurrentIndex;
@@ -192,12 +182,11 @@ namespace Jalbevio.Development.UIApplication
 		{
 			bool result = true;
 			UIEventCode eventCode = uiEvent.EventCode;
-			UIEventCode uieventCode = eventCode;
-			if (uieventCode != UIEventCode.COMP_ENTER)
+			if (eventCode != UIEventCode.COMP_ENTER)
 			{
-				if (uieventCode != UIEventCode.COMP_REENTER)
+				if (eventCode != UIEventCode.COMP_REENTER)
 				{
-					if (uieventCode != UIEventCode.COMP_EXIT)
+					if (eventCode != UIEventCode.COMP_EXIT)
 					{
 						this._pf.EventHandler(uiEvent);
 					}
@@ -210,16 +199,14 @@ namespace Jalbevio.Development.UIApplication
 
 				else
 				{
-					bool flag = uiEvent.EventReference == this._editComp;
-					if (flag)
+					if (uiEvent.EventReference == this._editComp)
 					{
 						this.Reentry(true, false);
 					}
 
 					else
 					{
-						bool flag2 = uiEvent.EventReference == this._arrayEditComp;
-						if (flag2)
+						if (uiEvent.EventReference == this._arrayEditComp)
 						{
 							this.Reentry(true, true);
 						}
@@ -250,8 +237,7 @@ namespace Jalbevio.Development.UIApplication
 		public void SelectElement(int index, bool autoActivate)
 		{
 			// Indexes outside the frame's range are ignored and keep the earlier selection.
-			bool flag = index >= this._pf.FirstIndex && index <= this._pf.LastIndex;
-			if (flag)
+			if (index >= this._pf.FirstIndex && index <= this._pf.LastIndex)
 			{
 				this._lastSelected = index;
 				this._autoActivate = autoActivate;
@@ -263,8 +249,7 @@ namespace Jalbevio.Development.UIApplication
 			this._edc = edc;
 			// Only after Restart is the remembered row reset, to -1 and the frame's first index;
 			// otherwise the previous position is kept.
-			bool restartSeq = this._restartSeq;
-			if (restartSeq)
+			if (this._restartSeq)
 			{
 				this._lastSelected = -1;
 				this._lastActive = this._pf.FirstIndex;
