@@ -71,11 +71,9 @@ namespace Jalbevio.Development.UIApplication
 		public bool SetupFrameCallback(SetupFrameEvent sfEvent)
 		{
 			bool result = false;
-			SetupFrameEvent setupFrameEvent = sfEvent;
-			SetupFrameEvent setupFrameEvent2 = setupFrameEvent;
-			if (setupFrameEvent2 != SetupFrameEvent.SELECT)
+			if (sfEvent != SetupFrameEvent.SELECT)
 			{
-				if (setupFrameEvent2 == SetupFrameEvent.NAV_DONE)
+				if (sfEvent == SetupFrameEvent.NAV_DONE)
 				{
 				}
 			}
@@ -97,8 +95,7 @@ namespace Jalbevio.Development.UIApplication
 				this._tud.UpdateAll();
 				this._ts.SetAppLanguage(this._tud.LanguageCode);
 				// An admin's choice also becomes the system default language.
-				bool flag = UserManager.Instance.AdminActive();
-				if (flag)
+				if (UserManager.Instance.AdminActive())
 				{
 					TerminalSystemData.Instance.DefaultLanguageCode = this._tud.LanguageCode;
 					TerminalSystemData.Instance.UpdateAll();
@@ -161,8 +158,7 @@ namespace Jalbevio.Development.UIApplication
 		{
 			bool result = false;
 			UIEventCode eventCode = uiEvent.EventCode;
-			UIEventCode uieventCode = eventCode;
-			switch (uieventCode)
+			switch (eventCode)
 			{
 			case UIEventCode.COMP_ENTER:
 				this.Entry();
@@ -175,7 +171,7 @@ namespace Jalbevio.Development.UIApplication
 				this._mf.ExitPopupWindow();
 				break;
 			default:
-				if (uieventCode == UIEventCode.BT_CLOSE)
+				if (eventCode == UIEventCode.BT_CLOSE)
 				{
 					this.SKExit();
 				}
