@@ -48,8 +48,7 @@ namespace Jalbevio.Development.UIApplication
 		{
 			string valueStr = this._flf.GetCurrentElement()._valueStr;
 			// An empty name means there is no preset to open, so the options screen is not called.
-			bool flag = valueStr.Length > 0;
-			if (flag)
+			if (valueStr.Length > 0)
 			{
 				this._presetOptions.Invoke(this._modeId, valueStr);
 			}
@@ -63,9 +62,7 @@ namespace Jalbevio.Development.UIApplication
 		public bool FileListFrameCallback(SetupFrameEvent sfEvent)
 		{
 			bool result = false;
-			SetupFrameEvent setupFrameEvent = sfEvent;
-			SetupFrameEvent setupFrameEvent2 = setupFrameEvent;
-			if (setupFrameEvent2 == SetupFrameEvent.SELECT)
+			if (sfEvent == SetupFrameEvent.SELECT)
 			{
 				this.SKSelect();
 			}
@@ -76,13 +73,11 @@ namespace Jalbevio.Development.UIApplication
 		protected override void Setup()
 		{
 			base.Setup();
-			string text = Properties.Resources.PID_ST_Preset_Select;
-			this._mf.Subtitle = text.ToUpper();
+			this._mf.Subtitle = Properties.Resources.PID_ST_Preset_Select.ToUpper();
 			this._mf.SetSoftKey(SoftKey.LEFT, Properties.Resources.PID_SK_BACK, new SoftKeyHandler(this.Exit), true);
 			// The New Preset key appears only while the mode has room for another preset;
 			// otherwise the right key is cleared.
-			bool flag = this._pmp.CanAddPreset((int)this._modeId);
-			if (flag)
+			if (this._pmp.CanAddPreset((int)this._modeId))
 			{
 				this._mf.SetSoftKey(SoftKey.RIGHT, Properties.Resources.PID_SK_NEW_PRESET, new SoftKeyHandler(this.SK_NewPreset), true);
 			}
@@ -98,13 +93,13 @@ namespace Jalbevio.Development.UIApplication
 			// never exceeds _names.Length.
 			this._presetCount = this._pmp.GetModePresets((int)this._modeId, out this._names, 0);
 			this._firstItem = 0;
-			int num = 0;
-			while (num < this._presetCount)
+			int i = 0;
+			while (i < this._presetCount)
 			{
 				// These elements are cleared again by LoadFileList, which rebuilds the list from
 				// _names starting at _firstItem.
-				this._flf.AddElement(new SetupElementDef("", "", this._names[num], FormatCode.TEXT, null));
-				num++;
+				this._flf.AddElement(new SetupElementDef("", "", this._names[i], FormatCode.TEXT, null));
+				i++;
 			}
 
 			this.LoadFileList(this._firstItem);
@@ -118,16 +113,15 @@ namespace Jalbevio.Development.UIApplication
 			// Shows at most 30 names from firstItem on. With 45 presets and firstItem 30, only
 			// indexes 30 to 44 are added.
 			this._flf.Clear();
-			int num = 0;
-			while (num < 30)
+			int i = 0;
+			while (i < 30)
 			{
-				bool flag = num + firstItem < this._names.Length;
-				if (flag)
+				if (i + firstItem < this._names.Length)
 				{
-					this._flf.AddElement(new SetupElementDef("", "", this._names[num + firstItem], FormatCode.TEXT, null));
+					this._flf.AddElement(new SetupElementDef("", "", this._names[i + firstItem], FormatCode.TEXT, null));
 				}
 
-				num++;
+				i++;
 			}
 		}
 
@@ -149,10 +143,9 @@ namespace Jalbevio.Development.UIApplication
 		{
 			bool result = false;
 			UIEventCode eventCode = uiEvent.EventCode;
-			UIEventCode uieventCode = eventCode;
-			if (uieventCode != UIEventCode.COMP_ENTER)
+			if (eventCode != UIEventCode.COMP_ENTER)
 			{
-				if (uieventCode != UIEventCode.COMP_REENTER)
+				if (eventCode != UIEventCode.COMP_REENTER)
 				{
 					result = this._flf.EventHandler(uiEvent);
 				}
@@ -161,8 +154,7 @@ namespace Jalbevio.Development.UIApplication
 				{
 					// When a preset was loaded from the options screen, this screen closes too, so
 					// the caller can read PresetLoaded().
-					bool flag = uiEvent.EventReference == this._presetOptions && this._presetOptions.PresetLoaded();
-					if (flag)
+					if (uiEvent.EventReference == this._presetOptions && this._presetOptions.PresetLoaded())
 					{
 						this._presetLoaded = true;
 						this.Exit();
@@ -170,27 +162,24 @@ namespace Jalbevio.Development.UIApplication
 
 					else
 					{
-						bool flag2 = uiEvent.EventReference == this._textEdit && !this._textEdit.EditCanceled();
-						if (flag2)
+						if (uiEvent.EventReference == this._textEdit && !this._textEdit.EditCanceled())
 						{
-							string result2 = this._textEdit.GetResult();
-							bool flag3 = !string.IsNullOrEmpty(result2);
-							if (flag3)
+							string presetName = this._textEdit.GetResult();
+							if (!string.IsNullOrEmpty(presetName))
 							{
 								// A duplicate name shows a warning. When that prompt returns, the
 								// name editor opens again instead of saving.
-								bool flag4 = this._pmp.PresetExists((int)this._modeId, result2);
-								if (flag4)
+								if (this._pmp.PresetExists((int)this._modeId, presetName))
 								{
-									this._pc.InvokeContinue(MessageIconType.WARNING, Properties.Resources.PID_LB_NEW_PRESET, Properties.Resources.PID_MS_The_preset_name__ + " " + result2 + " " + Properties.Resources.PID_MS_already_exists_Please_enter, 0, 0, null);
+									this._pc.InvokeContinue(MessageIconType.WARNING, Properties.Resources.PID_LB_NEW_PRESET, Properties.Resources.PID_MS_The_preset_name__ + " " + presetName + " " + Properties.Resources.PID_MS_already_exists_Please_enter, 0, 0, null);
 								}
 
 								else
 								{
 									// The new preset is saved and then made the selected one for
 									// this mode.
-									this._pmp.SavePreset((int)this._modeId, result2);
-									this._pmp.SelectPreset((int)this._modeId, result2);
+									this._pmp.SavePreset((int)this._modeId, presetName);
+									this._pmp.SelectPreset((int)this._modeId, presetName);
 								}
 							}
 
@@ -201,8 +190,7 @@ namespace Jalbevio.Development.UIApplication
 
 						else
 						{
-							bool flag5 = uiEvent.EventReference == this._pc;
-							if (flag5)
+							if (uiEvent.EventReference == this._pc)
 							{
 								this._textEdit.InvokePopup(Properties.Resources.PID_LB_NEW_PRESET, Properties.Resources.PID_LB_Preset_name, "", 8, false);
 							}
