@@ -23,15 +23,13 @@ namespace Jalbevio.Development.UIApplication
 		{
 			checked
 			{
-				int num = selection;
-				int num2 = num;
-				if (num2 != 0)
+				if (selection != 0)
 				{
-					if (num2 != 1)
+					if (selection != 1)
 					{
-						if (num2 != 2)
+						if (selection != 2)
 						{
-							if (num2 == 3)
+							if (selection == 3)
 							{
 								this.CallModule("SetupAdmin");
 							}
@@ -68,8 +66,7 @@ namespace Jalbevio.Development.UIApplication
 				this._slf.AddElement(new SetupElementDef("", "", Properties.Resources.PID_LB_System_Info, FormatCode.TEXT, null));
 				// The admin entry exists only while an admin is active, so index 3 can be selected
 				// only then.
-				bool flag = UserManager.Instance.AdminActive();
-				if (flag)
+				if (UserManager.Instance.AdminActive())
 				{
 					this._slf.AddElement(new SetupElementDef("", "", Properties.Resources.PID_LB_Admin_Settings, FormatCode.TEXT, null));
 				}
