@@ -24,8 +24,7 @@ namespace Jalbevio.Development.UIApplication
 		{
 			checked
 			{
-				int num = selection;
-				switch (num)
+				switch (selection)
 				{
 				case 0:
 					this._uie.Call("FactoryReset");
@@ -46,8 +45,7 @@ namespace Jalbevio.Development.UIApplication
 					this._uie.Call("UicDiagnostics");
 					break;
 				case 6:
-					bool flag = this._selector.HeadIsValid();
-					if (flag)
+					if (this._selector.HeadIsValid())
 					{
 						this._uie.Call("UicSetupTipLoadAdjust");
 					}
@@ -73,8 +71,7 @@ namespace Jalbevio.Development.UIApplication
 			{
 				// The tip-load entry is added last, so the earlier indexes stay the same whether
 				// or not it is shown.
-				bool flag = this._selector.HeadIsValid();
-				if (flag)
+				if (this._selector.HeadIsValid())
 				{
 					this._slf.AddElement(new SetupElementDef("", "", Properties.Resources.PID_LB_Adjust_Tip_Load_Positions, FormatCode.TEXT, null));
 				}
