@@ -174,8 +174,8 @@ namespace Jalbevio.Development.UIApplication
                 this._seVolFixed = new SetupElementDef("", "", (object)this._mmd.aliqFxVolumeRef, FormatCode.VOLUME_UNITS, (EditDefBase)this._edFixedVolArray);
                 this._pf.AddElement(this._seVolFixed);
                 this._rdp.AddSettingsElement(this._seVolFixed);
-                int num1 = this.MaxAliquots();
-                this._edAliqNum = new EditDefIntText(1, num1);
+                int maxAliquots = this.MaxAliquots();
+                this._edAliqNum = new EditDefIntText(1, maxAliquots);
                 this._seAliqNumber = new SetupElementDef(Jalbevio.Development.UIApplication.Properties.Resources.PID_LB_Aliquots, "", (object)this._mmd.aliqCountRef, FormatCode.UINT8, (EditDefBase)this._edAliqNum);
                 this._pf.AddElement(this._seAliqNumber);
                 this._rdp.AddSettingsElement(this._seAliqNumber);
@@ -188,7 +188,7 @@ namespace Jalbevio.Development.UIApplication
                 this._rdp.AddSettingsElement(this._seVolume);
                 // The sequence editor has 16 slots, matching the 16-entry aspiration tables.
                 this._volSeqDefs = new SetupElementDef[16];
-                ushort num1 = this._mmd.getVolSeqFX((int)this._mmd.actSeqNum);
+                ushort currSeqVolume = this._mmd.getVolSeqFX((int)this._mmd.actSeqNum);
                 for (int index = 1; index <= 16; ++index)
                 {
                     EditDefFixedPtText volumeEditDef = EditHelper.GetModelVolumeEditDef((IObjectServer)null);
@@ -197,7 +197,7 @@ namespace Jalbevio.Development.UIApplication
                 this._edVolSeqArray = new EditDefArray((object[])this._volSeqDefs, Jalbevio.Development.UIApplication.Properties.Resources.PID_LC_Sequenced_Volumes_ + " " + this._mc.unitStr, (int)this._mmd.volSeqCount, (int)this._mmd.actSeqNum);
                 // Boxes the current entry's value, not a live reference. UpdateParameterBoxes
                 // therefore has to replace _dataRef whenever actSeqNum moves.
-                this._seVolSeq = new SetupElementDef("", "", (object)num1, FormatCode.VOLUME_UNITS, (EditDefBase)this._edVolSeqArray);
+                this._seVolSeq = new SetupElementDef("", "", (object)currSeqVolume, FormatCode.VOLUME_UNITS, (EditDefBase)this._edVolSeqArray);
                 this._pf.AddElement(this._seVolSeq);
                 this._rdp.AddSettingsElement(this._seVolSeq);
             }
@@ -212,8 +212,8 @@ namespace Jalbevio.Development.UIApplication
                 this._seAliqVolume = new SetupElementDef(Jalbevio.Development.UIApplication.Properties.Resources.PID_LB_Aliquot_Vol, "", (object)this._mmd.aliqFxVolumeRef, FormatCode.VOLUME_UNITS, (EditDefBase)this._edAliqVol);
                 this._pf.AddElement(this._seAliqVolume);
                 this._rdp.AddSettingsElement(this._seAliqVolume);
-                int num = this.MaxAliquots();
-                this._edAliqNum = new EditDefIntText(1, num);
+                int maxAliquots = this.MaxAliquots();
+                this._edAliqNum = new EditDefIntText(1, maxAliquots);
                 this._seAliqNumber = new SetupElementDef(Jalbevio.Development.UIApplication.Properties.Resources.PID_LB_Aliquots, "", (object)this._mmd.aliqCountRef, FormatCode.UINT8, (EditDefBase)this._edAliqNum);
                 this._pf.AddElement(this._seAliqNumber);
                 this._rdp.AddSettingsElement(this._seAliqNumber);
@@ -259,7 +259,7 @@ namespace Jalbevio.Development.UIApplication
         /// </summary>
         private void UpdateParameterBoxes(bool isIdle)
         {
-            bool flag = false;
+            bool updateRemote = false;
             if (isIdle)
             {
                 if (!this.IsLocked)
@@ -273,14 +273,14 @@ namespace Jalbevio.Development.UIApplication
                 this._seSpeed._label1 = this._speedLabel;
                 this._combSpeedStr = this._mmd.aspSpdNum.ToString() + "  " + this._mmd.dspSpdNum.ToString();
                 this._seSpeed.DataObjectValue = this._combSpeedStr;
-                flag = true;
+                updateRemote = true;
             }
             if (this._mmd.fixedVolOn)
             {
                 this._fixedVolAliqLabel = Jalbevio.Development.UIApplication.Properties.Resources.PID_LB_Fx_Aliq_Vol_ + " " + ((int)this._mmd.aliqFxVolNum + 1).ToString();
                 this._seVolFixed._label1 = this._fixedVolAliqLabel;
                 this._pf.DisplayData(this._seVolFixed);
-                flag = true;
+                updateRemote = true;
             }
             if (this._mmd.volSeqOn)
             {
@@ -315,7 +315,7 @@ namespace Jalbevio.Development.UIApplication
                 this._seVolSeq._label1 = this._volSeqAliqLabel;
                 this._seVolSeq._dataRef = (object)this._mmd.getVolSeqFX((int)this._mmd.actSeqNum);
                 this._pf.DisplayData(this._seVolSeq);
-                flag = true;
+                updateRemote = true;
             }
             else
             {
@@ -326,7 +326,7 @@ namespace Jalbevio.Development.UIApplication
                 this._seAliqNumber._server = (IObjectServer)this._mmd.aliqCountRef;
                 this._pf.DisplayData(this._seAliqNumber);
             }
-            if (!flag)
+            if (!updateRemote)
                 return;
             this._rdp.UpdateSettingsElements();
         }
@@ -352,13 +352,13 @@ namespace Jalbevio.Development.UIApplication
         /// </summary>
         private bool ClearActivePreset()
         {
-            bool flag = false;
+            bool cleared = false;
             this._pmp.DisableCurrentPreset(2);
             this._presetSelector.Selection = 0U;
-            flag = true;
+            cleared = true;
             if (this._sePresets != null)
                 this._pf.DisplayData(this._sePresets);
-            return flag;
+            return cleared;
         }
 
         /// <summary>
@@ -413,7 +413,7 @@ namespace Jalbevio.Development.UIApplication
                 }
             }
             // With an empty sequence, the step index is forced back to the only aspiration.
-            if ((int)this._mmd.volSeqCount == 0)
+            if (this._mmd.volSeqCount == 0)
                 this._mmd.vsAspNum = (byte)0;
             this._mmd.vsAspVolFx = this._vsAspVols[(int)this._mmd.vsAspNum];
         }
@@ -425,10 +425,10 @@ namespace Jalbevio.Development.UIApplication
         /// </summary>
         private int MaxAliquots()
         {
-            int num = this._mc.totalVolumeFX / (int)this._mmd.aliqFxVolume;
-            if (num > 64)
-                num = 64;
-            return num;
+            int maxAliquots = this._mc.totalVolumeFX / (int)this._mmd.aliqFxVolume;
+            if (maxAliquots > 64)
+                maxAliquots = 64;
+            return maxAliquots;
         }
 
         /// <summary>
@@ -441,7 +441,7 @@ namespace Jalbevio.Development.UIApplication
             if (selectNext)
             {
                 this._mmd.aliqFxVolNum = (byte)((uint)this._mmd.aliqFxVolNum + 1U);
-                if ((int)this._mmd.aliqFxVolNum >= (int)this._mmd.fixVolCount)
+                if (this._mmd.aliqFxVolNum >= this._mmd.fixVolCount)
                     this._mmd.aliqFxVolNum = (byte)0;
                 this._edFixedVolArray._activeElement = (int)this._mmd.aliqFxVolNum;
             }
@@ -482,13 +482,13 @@ namespace Jalbevio.Development.UIApplication
         /// </summary>
         public void SettingsEditDoneCallback(SetupElementDef se)
         {
-            bool flag = false;
-            if ((object)se == (object)this._seVolFixed || (object)se == (object)this._seVolSeq)
+            bool endVolChanged = false;
+            if (se == this._seVolFixed || se == this._seVolSeq)
             {
-                flag = this._arrayEditComp.EndVolChanged();
+                endVolChanged = this._arrayEditComp.EndVolChanged();
                 this.GetSetupElementData();
             }
-            if ((object)se == (object)this._seVolSeq)
+            if (se == this._seVolSeq)
             {
                 // A changed sequence has to be repacked into aspirations before the labels can
                 // show "Vol n of m".
@@ -498,15 +498,15 @@ namespace Jalbevio.Development.UIApplication
             }
             if (!this._mmd.fixedVolOn && !this._mmd.volSeqOn)
             {
-                if ((object)se == (object)this._seAliqNumber)
+                if (se == this._seAliqNumber)
                 {
                     // Example: aliquot 150 × 8 = 1200 exceeds a capacity of 1000, so the count
                     // drops to 1000 / 150 = 6 and the volume to 900.
-                    ushort num1 = (ushort)((int)this._mmd.aliqFxVolume * (int)this._mmd.aliqCount);
-                    if ((int)num1 <= this._mc.totalVolumeFX)
+                    ushort aspVolume = (ushort)((int)this._mmd.aliqFxVolume * (int)this._mmd.aliqCount);
+                    if (aspVolume <= this._mc.totalVolumeFX)
                     {
-                        if ((uint)num1 != (uint)this._mmd.aspFxVolume)
-                            this._mmd.aspFxVolume = num1;
+                        if (aspVolume != this._mmd.aspFxVolume)
+                            this._mmd.aspFxVolume = aspVolume;
                     }
                     else
                     {
@@ -516,19 +516,19 @@ namespace Jalbevio.Development.UIApplication
                     this._pf.DisplayAll();
                     this._rdp.UpdateSettingsElements();
                 }
-                else if ((object)se == (object)this._seAliqVolume)
+                else if (se == this._seAliqVolume)
                 {
                     // A new aliquot volume always resets the count to the most that fits, capped
                     // at 64.
                     this._mmd.aliqCount = (byte)Math.Min((uint)this._mc.totalVolumeFX / (uint)this._mmd.aliqFxVolume, 64U);
-                    if ((int)this._mmd.aliqCount > 64)
+                    if (this._mmd.aliqCount > 64)
                         this._mmd.aliqCount = (byte)64;
                     this._mmd.aspFxVolume = (ushort)((int)this._mmd.aliqFxVolume * (int)this._mmd.aliqCount);
                     this._pf.DisplayAll();
                     this._rdp.UpdateSettingsElements();
                 }
             }
-            if ((object)se == (object)this._sePresets)
+            if (se == this._sePresets)
             {
                 // Reselecting the preset that was active when settings opened restores its saved
                 // indices and count. Choosing a different preset starts its lists from the first
@@ -546,7 +546,7 @@ namespace Jalbevio.Development.UIApplication
                 }
                 this._mmd.vsAspNum = (byte)0;
             }
-            else if (EditDefBase.GetEditMade() || flag)
+            else if (EditDefBase.GetEditMade() || endVolChanged)
                 this.ClearActivePreset();
             this._pf.DisplayData(se);
         }
@@ -557,7 +557,7 @@ namespace Jalbevio.Development.UIApplication
         /// </summary>
         private void EditCompCallback(EditDefBase editDef, UIEventCode uiEvent)
         {
-            if (uiEvent != UIEventCode.ED_START || (object)editDef != (object)this._edAliqNum)
+            if (uiEvent != UIEventCode.ED_START || editDef != this._edAliqNum)
                 return;
             this._edAliqNum._max = this.MaxAliquots();
         }
@@ -568,7 +568,7 @@ namespace Jalbevio.Development.UIApplication
         /// </summary>
         public void ElementChangeListener(SetupElementDef se)
         {
-            if ((object)se != (object)this._sePresets)
+            if (se != this._sePresets)
                 return;
             string name = this._presetSelector.ToString();
             if (this._presetSelector.Selection > 0U)
@@ -610,16 +610,16 @@ namespace Jalbevio.Development.UIApplication
         /// </summary>
         private bool ExecNewInstCallback(PeOpcode peOpcode, bool isWaiting)
         {
-            bool flag1 = false;
-            bool flag2 = false;
+            bool stopMonitor = false;
+            bool updateRemote = false;
             if (this._monCtrl.WasReset())
-                return flag1;
+                return stopMonitor;
             // Advancing after a dispense waits until the next instruction. The sequence index and
             // display offset then change only once that dispense has finished.
             if (this._nextAliqPending)
             {
                 this._nextAliqPending = false;
-                if (this._mmd.volSeqOn && (int)this._mmd.actSeqNum < (int)this._mmd.volSeqCount - 1)
+                if (this._mmd.volSeqOn && this._mmd.actSeqNum < this._mmd.volSeqCount - 1)
                 {
                     ++this._mmd.actSeqNum;
                     this.UpdateParameterBoxes(false);
@@ -627,7 +627,7 @@ namespace Jalbevio.Development.UIApplication
                 // After the first aliquot, the display offset drops the first-aliquot correction
                 // and keeps only the extra pickup volume.
                 this._pf.SetDisplayVolumeOffset((short)(PipetteMethods.ConvertEUToFXVolume((int)this._mc.modelCd, (int)this._mc.mdPUExtraEU) * -1));
-                flag2 = true;
+                updateRemote = true;
             }
             switch (peOpcode)
             {
@@ -637,7 +637,7 @@ namespace Jalbevio.Development.UIApplication
                     this._seSpeed._label1 = this._speedLabel;
                     this._seSpeed._dataRef = (object)this._combSpeedStr;
                     this._pf.DisplayData(this._seSpeed);
-                    flag2 = true;
+                    updateRemote = true;
                     break;
                 case PeOpcode.DISPENSE:
                 case PeOpcode.DELAY:
@@ -646,7 +646,7 @@ namespace Jalbevio.Development.UIApplication
                     this._seSpeed._label1 = this._speedLabel;
                     this._seSpeed._dataRef = (object)this._combSpeedStr;
                     this._pf.DisplayData(this._seSpeed);
-                    flag2 = true;
+                    updateRemote = true;
                     if (peOpcode == PeOpcode.DISPENSE)
                     {
                         // _currAliqNum is reset to 0 in ProgramAndRun, so the first dispense shows
@@ -656,7 +656,7 @@ namespace Jalbevio.Development.UIApplication
                         if (!this._mmd.volSeqOn)
                         {
                             this._seAliqNumber._format = FormatCode.TEXT;
-                            string text = string.Concat(new string[5]
+                            string aliqText = string.Concat(new string[5]
                             {
                                 this._currAliqNum.ToString(),
                                 " ",
@@ -664,7 +664,7 @@ namespace Jalbevio.Development.UIApplication
                                 " ",
                                 this._mmd.aliqCount.ToString()
                             });
-                            this._seAliqNumber._dataRef = (object)text;
+                            this._seAliqNumber._dataRef = (object)aliqText;
                             this._seAliqNumber._server = (IObjectServer)this._seAliqNumber;
                             this._pf.DisplayData(this._seAliqNumber);
                         }
@@ -677,9 +677,9 @@ namespace Jalbevio.Development.UIApplication
                     }
                     break;
             }
-            if (flag2)
+            if (updateRemote)
                 this._rdp.UpdateSettingsElements();
-            return flag1;
+            return stopMonitor;
         }
 
         /// <summary>
@@ -699,12 +699,12 @@ namespace Jalbevio.Development.UIApplication
                 // vsAspNum and actSeqNum must both be at the start or both be past it. A
                 // mismatched pair is reset to zero, so a half-finished sequence is not resumed
                 // from the wrong step.
-                if ((int)this._mmd.vsAspNum == 0 && (int)this._mmd.actSeqNum != 0)
+                if (this._mmd.vsAspNum == 0 && this._mmd.actSeqNum != 0)
                     this._mmd.actSeqNum = (byte)0;
-                else if ((int)this._mmd.actSeqNum == 0 && (int)this._mmd.vsAspNum != 0)
+                else if (this._mmd.actSeqNum == 0 && this._mmd.vsAspNum != 0)
                     this._mmd.vsAspNum = (byte)0;
                 // A nonzero aspiration step means the sequence is part-way through.
-                if ((int)this._mmd.vsAspNum != 0)
+                if (this._mmd.vsAspNum != 0)
                     this._midCycle = true;
             }
             if (this._midCycle)
@@ -814,7 +814,7 @@ namespace Jalbevio.Development.UIApplication
                         // A reset, or stepping past the last aspiration, wraps the whole sequence
                         // back to its start.
                         ++this._mmd.vsAspNum;
-                        if (this._monCtrl.WasReset() || (int)this._mmd.vsAspNum >= (int)this._mmd.vsAspCount)
+                        if (this._monCtrl.WasReset() || this._mmd.vsAspNum >= this._mmd.vsAspCount)
                         {
                             this._midCycle = false;
                             this._mmd.vsAspNum = (byte)0;
@@ -842,13 +842,13 @@ namespace Jalbevio.Development.UIApplication
         {
             this._mf.SetUpDownButtonEnable(false, false);
             this._currAliqNum = 0;
-            ushort num;
+            ushort aspVolume;
             if (this._mmd.fixedVolOn)
-                num = this._mmd.aspFxVolume;
+                aspVolume = this._mmd.aspFxVolume;
             else if (this._mmd.volSeqOn)
-                num = this._mmd.vsAspVolFx;
+                aspVolume = this._mmd.vsAspVolFx;
             else
-                num = this._mmd.aspFxVolume;
+                aspVolume = this._mmd.aspFxVolume;
             // The display offset is the negative of the extra pickup volume plus the first-aliquot
             // correction, converted to fixed-point for this model, so the shown volume excludes
             // liquid that is not dispensed as aliquots.
@@ -866,8 +866,8 @@ namespace Jalbevio.Development.UIApplication
             this._pep.ExecuteProgram();
             this._monCtrl.Invoke(new MonCtrlNewInstListener(this.ExecNewInstCallback), true, false, this._mmd.dspSpdNum);
             // fxVolume is negative, so the limit is the aspirate volume plus the extra amount.
-            this._monCtrl.LimitVolumeDisplay((ushort)((short)num - fxVolume));
-            if ((int)this._mmd.autoTnthSecs > 0)
+            this._monCtrl.LimitVolumeDisplay((ushort)((short)aspVolume - fxVolume));
+            if (this._mmd.autoTnthSecs > 0)
                 this._monCtrl.EnableDelayDisplay((int)this._mmd.autoTnthSecs * 100);
             this._firstBlowout = true;
         }
@@ -921,10 +921,9 @@ namespace Jalbevio.Development.UIApplication
 
         public override bool EventHandler(UIEvent uiEvent)
         {
-            bool flag1 = false;
+            bool handled = false;
             // A selector event while tip action is enabled leaves the screen immediately.
-            int num = this._selector.IsSelectorEvent(ref uiEvent) ? 1 : 0;
-            if (num != 0 && this._mf.TipActionEnabled)
+            if (this._selector.IsSelectorEvent(ref uiEvent) && this._mf.TipActionEnabled)
             {
                 this._uie.ExitToCaller(uiEvent);
                 return true;
@@ -939,7 +938,7 @@ namespace Jalbevio.Development.UIApplication
                 case UIEventCode.COMP_REENTER:
                     this._mf.EnableFunctionButtons(true);
                     this._mf.SetUpDownButtonEnable(true, true);
-                    if (uiEvent.EventReference == (object)this._monCtrl)
+                    if (uiEvent.EventReference == this._monCtrl)
                     {
                         this._pf.EnableDisplayVolume = true;
                         // A reset or a failed operation leaves no usable cycle, so all progress
@@ -958,7 +957,7 @@ namespace Jalbevio.Development.UIApplication
                             // Liquid is fully dispensed. Mid-sequence, tip action stays enabled so
                             // the next aspiration can start.
                             this._pf.SetDisplayVolumeOffset((short)0);
-                            if ((int)this._mmd.actSeqNum != 0)
+                            if (this._mmd.actSeqNum != 0)
                             {
                                 this._mf.EnableFunctionButtons(false);
                                 this._selector.EnableLampButton(true);
@@ -978,7 +977,7 @@ namespace Jalbevio.Development.UIApplication
                         this.Reentry(true);
                         break;
                     }
-                    if (uiEvent.EventReference == (object)this._optionsComp)
+                    if (uiEvent.EventReference == this._optionsComp)
                     {
                         // Options may have changed the layout, so the blocks are rebuilt from
                         // scratch on the next Setup.
@@ -989,7 +988,7 @@ namespace Jalbevio.Development.UIApplication
                             ((RemoteDataGroup)this._mmd).UpdateAll();
                         this._sePresets = (SetupElementDef)null;
                     }
-                    else if (uiEvent.EventReference == (object)this._settingsComp)
+                    else if (uiEvent.EventReference == this._settingsComp)
                         this._editComp.SetCallback((EditCompCallback)null);
                     this.Reentry(false);
                     break;
@@ -1016,7 +1015,7 @@ namespace Jalbevio.Development.UIApplication
                         this.BlowoutProgramAndRun();
                         break;
                     }
-                    flag1 = false;
+                    handled = false;
                     break;
                 case UIEventCode.BT_ASP_UP:
                     if (!this._mf.UpButtonActive)
@@ -1044,10 +1043,10 @@ namespace Jalbevio.Development.UIApplication
                     this._selector.IncrementInstrumentLightLevel();
                     break;
                 default:
-                    flag1 = this._mf.EventHandler(uiEvent);
+                    handled = this._mf.EventHandler(uiEvent);
                     break;
             }
-            return flag1;
+            return handled;
         }
     }
 }
