@@ -141,7 +141,7 @@ namespace Jalbevio.Development.UIApplication
 
         public override bool EventHandler(UIEvent uiEvent)
         {
-            bool flag = false;
+            bool handled = false;
             // The eject key is let through before the selector check so that it can never be taken
             // as a selector event and leave the screen.
             if ((uiEvent.EventCode != UIEventCode.BT_EJECT_DOWN) && this._selector.IsSelectorEvent(ref uiEvent))
@@ -190,10 +190,10 @@ namespace Jalbevio.Development.UIApplication
                     break;
 
                 default:
-                    flag = this._mf.EventHandler(uiEvent);
+                    handled = this._mf.EventHandler(uiEvent);
                     break;
             }
-            return flag;
+            return handled;
         }
 
         private void Reentry()
