@@ -51,7 +51,7 @@ namespace Jalbevio.Development.UIApplication
 
         public override bool EventHandler(UIEvent uiEvent)
         {
-            bool flag = false;
+            bool handled = false;
             // The eject key is excluded from the selector check so that it always reaches
             // RunTipEject.
             if ((uiEvent.EventCode != UIEventCode.BT_EJECT_DOWN) && this._selector.IsSelectorEvent(ref uiEvent))
@@ -63,7 +63,7 @@ namespace Jalbevio.Development.UIApplication
             {
                 case UIEventCode.COMP_ENTER:
                     this.Entry();
-                    return flag;
+                    return handled;
 
                 case UIEventCode.COMP_REENTER:
                     // Reentry from MonCtrl signals the eject has finished, so the popup closes.
@@ -75,26 +75,26 @@ namespace Jalbevio.Development.UIApplication
                     {
                         this.Reentry();
                     }
-                    return flag;
+                    return handled;
 
                 case UIEventCode.COMP_EXIT:
                     this._rdp.ClearPopupIcon();
-                    return flag;
+                    return handled;
 
                 case UIEventCode.BT_CLOSE:
                     this.SKCancel();
-                    return flag;
+                    return handled;
 
                 case UIEventCode.BT_EJECT_DOWN:
                     this.RunTipEject();
-                    return flag;
+                    return handled;
 
                 // Ticks are consumed without animation, since this popup has no moving picture.
                 case UIEventCode.COMP_UPDATE:
-                    return flag;
+                    return handled;
             }
-            flag = this._mf.EventHandler(uiEvent);
-            return flag;
+            handled = this._mf.EventHandler(uiEvent);
+            return handled;
         }
 
         private void Reentry()
