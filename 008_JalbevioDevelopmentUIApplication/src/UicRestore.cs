@@ -261,7 +261,7 @@ namespace Jalbevio.Development.UIApplication {
         /// </summary>
         /// <param name="uiEvent">イベント</param>
         public override bool EventHandler(UIEvent uiEvent) {
-            bool flag = false;
+            bool handled = false;
 
             switch (uiEvent.EventCode) {
                 case UIEventCode.COMP_ENTER:
@@ -291,10 +291,10 @@ namespace Jalbevio.Development.UIApplication {
                     _mf.ExitPopupWindow();
                     break;
                 default:
-                    flag = _mf.EventHandler(uiEvent);
+                    handled = _mf.EventHandler(uiEvent);
                     break;
             }
-            return flag;
+            return handled;
         }
     }
 }
