@@ -63,7 +63,7 @@ namespace Jalbevio.Development.UIApplication
 
         public override bool EventHandler(UIEvent uiEvent)
         {
-            bool flag = false;
+            bool handled = false;
             // The load key bypasses the selector check so that it reaches the load case below.
             if ((uiEvent.EventCode != UIEventCode.BT_LOAD_DOWN) && this._selector.IsSelectorEvent(ref uiEvent))
             {
@@ -135,10 +135,10 @@ namespace Jalbevio.Development.UIApplication
                     break;
 
                 default:
-                    flag = this._mf.EventHandler(uiEvent);
+                    handled = this._mf.EventHandler(uiEvent);
                     break;
             }
-            return flag;
+            return handled;
         }
 
         private void Reentry()
