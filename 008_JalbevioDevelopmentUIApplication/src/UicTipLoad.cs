@@ -152,7 +152,7 @@ namespace Jalbevio.Development.UIApplication
 
         public override bool EventHandler(UIEvent uiEvent)
         {
-            bool flag = false;
+            bool handled = false;
             // The load key is let through before the selector check so it is never consumed as a
             // selector event.
             if ((uiEvent.EventCode != UIEventCode.BT_LOAD_DOWN) && this._selector.IsSelectorEvent(ref uiEvent))
@@ -238,10 +238,10 @@ namespace Jalbevio.Development.UIApplication
                     break;
 
                 default:
-                    flag = this._mf.EventHandler(uiEvent);
+                    handled = this._mf.EventHandler(uiEvent);
                     break;
             }
-            return flag;
+            return handled;
         }
 
         public void Invoke()
