@@ -102,34 +102,30 @@ namespace Jalbevio.Development.UIApplication
                 // The event code is 400 plus the character code of the fourth character, e.g.
                 // "KP_5" gives 400 + 53 = 453. This branch also catches any other four-character
                 // "KP_" string.
-                int num = 400 + (int)ch;
-                uiEvent = new UIEvent((UIEventCode)num, null);
+                int code = 400 + (int)ch;
+                uiEvent = new UIEvent((UIEventCode)code, null);
             }
             else if (eventString.Equals("KP_ESC"))
             {
-                int num = 427;
-                uiEvent = new UIEvent((UIEventCode)num, null);
+                uiEvent = new UIEvent((UIEventCode)427, null);
             }
             else if (eventString.Equals("KP_DEL"))
             {
-                int num = 408;
-                uiEvent = new UIEvent((UIEventCode)num, null);
+                uiEvent = new UIEvent((UIEventCode)408, null);
             }
             else if (eventString.Equals("KP_DOT"))
             {
-                int num = 446;
-                uiEvent = new UIEvent((UIEventCode)num, null);
+                uiEvent = new UIEvent((UIEventCode)446, null);
             }
             else if (eventString.Equals("KP_ENT"))
             {
-                int num = 410;
-                uiEvent = new UIEvent((UIEventCode)num, null);
+                uiEvent = new UIEvent((UIEventCode)410, null);
             }
             else if (eventString.StartsWith("KB_") && eventString.Length == 4)
             {
                 char ch = eventString[3];
-                int num = 400 + (int)ch;
-                uiEvent = new UIEvent((UIEventCode)num, null);
+                int code = 400 + (int)ch;
+                uiEvent = new UIEvent((UIEventCode)code, null);
             }
             else if (eventString.Equals("KB_CB"))
                 uiEvent = new UIEvent((UIEventCode.KB_BACK), null);
@@ -189,11 +185,11 @@ namespace Jalbevio.Development.UIApplication
                 uiEvent = new UIEvent((UIEventCode.BT_JK_SELECT), null);
             else if (eventString.Equals("BT_RESET"))
                 uiEvent = new UIEvent((UIEventCode.BT_RESET), null);
-            else if ((int)eventString[0] == 77 && (int)eventString[1] == 83 && (int)eventString[2] == 95)
+            else if (eventString[0] == 77 && eventString[1] == 83 && eventString[2] == 95)
             {
                 string s = eventString.Substring(3);
-                int num = System.Convert.ToInt32(s);
-                uiEvent = new UIEvent((UIEventCode.MS_NUM), (object)num);
+                int number = System.Convert.ToInt32(s);
+                uiEvent = new UIEvent((UIEventCode.MS_NUM), (object)number);
             }
             return uiEvent;
         }
