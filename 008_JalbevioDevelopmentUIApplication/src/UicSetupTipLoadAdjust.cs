@@ -84,11 +84,11 @@ namespace Jalbevio.Development.UIApplication
             this._tlaf.Label2 = Resources.PID_LB_Pull_Up_Distance;
             if (TerminalUserData.Instance.LanguageCode == (uint)LanguageCode.PORTUGUESE_BRAZIL || TerminalUserData.Instance.LanguageCode == (uint)LanguageCode.SPANISH)
             {
-                this._tlaf.LabelFontSize = (double)24.0;
+                this._tlaf.LabelFontSize = 24.0;
             }
             else
             {
-                this._tlaf.LabelFontSize = (double)32.0;
+                this._tlaf.LabelFontSize = 32.0;
             }
             // This first call shows offsets left over from the previous visit. The values are only
             // correct after the LoadParms call below.
