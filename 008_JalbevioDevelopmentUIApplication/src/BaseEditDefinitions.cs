@@ -937,7 +937,7 @@ namespace Jalbevio.Development.UIApplication
                 // the Done and Cancel event codes.
                 if (UIEvent.IsKeyboardChar(eventCode) || eventCode == UIEventCode.ED_DONE || eventCode == UIEventCode.ED_CANCEL)
                 {
-                    char kchar = UIEvent.IsKeyboardChar(eventCode) ? UIEvent.GetKeyboardChar(eventCode) : '\0'; // key char value
+                    char kchar = UIEvent.GetKeyboardChar(eventCode); // key char value
                     if ((kchar >= '0') && (kchar <= '9'))	// 0 - 9 
                     {
                         // A digit is appended. While the result exceeds _max, the leading digit is
