@@ -15,7 +15,8 @@ namespace Jalbevio.Development.UIApplication
         private static object syncRoot = new object();
 
         private PipetteDataProxy _pdp;
-        private Jalbevio.Development.E4Remote.SetupData _sd;
+        // The terminal makes this object before it connects, when there is no SetupData yet.
+        private Jalbevio.Development.E4Remote.SetupData _sd { get { return _pdp.SetupData; } }
         private TerminalUserData _tud;
         private TerminalSystemData _tsd;
         private bool _dispIDActive;
@@ -52,7 +53,6 @@ namespace Jalbevio.Development.UIApplication
         public TerminalSettings()
         {
             _pdp = PipetteDataProxy.Instance;
-            _sd = _pdp.SetupData;
             _tud = TerminalUserData.Instance;
             _tsd = TerminalSystemData.Instance;
 
@@ -167,8 +167,6 @@ namespace Jalbevio.Development.UIApplication
 
         public void UpdateRemoteSystemSettings()
         {
-            // The terminal makes this object before it connects, when there is no SetupData yet.
-            _sd = _pdp.SetupData;
             _sd.usDateFormat = (byte)_tsd.DateFormat;
             _sd.usTimeDispFormat = (byte)_tsd.TimeFormat;
             ((RemoteDataGroup)_sd).UpdateAll();
