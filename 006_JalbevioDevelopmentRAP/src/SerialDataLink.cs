@@ -262,14 +262,8 @@ namespace Jalbevio.Development.RAP
         {
             String sendString = "";
             sendString = sendString + ((Char)data);
-            try
-            {
-                commPort.Write(sendString);
-            }
-            catch(Exception thrown)
-            {
-                throw;
-            }
+            // A failed write throws, so SendData and SendRawBytes report it.
+            commPort.Write(sendString);
         }
 
         public void SendByte(byte data)
