@@ -64,7 +64,8 @@ namespace Jalbevio.Tests
         [Fact]
         public void DefinitionsLoadAndAGroupWriteReadsBack()
         {
-            RemoteDataClient rdc = new RemoteDataClient(Connect(Pipette.Port));
+            ClientConnection cc = Connect(Pipette.Port);
+            RemoteDataClient rdc = new RemoteDataClient(cc);
             Assert.True(rdc.LoadRemoteDefs(true));
             Assert.Equal("1.0.4.1968", rdc.GetLastVersionStr());
 
@@ -78,6 +79,13 @@ namespace Jalbevio.Tests
             setup.RefreshAll();
             Assert.Equal(7, setup.usSoundLevel);
             Assert.Equal(-3, setup.usBrightness);
+
+            setup.usSoundLevel = 4;     // a write that fails on a pulled cable goes with the next one
+            Pipette.DropClients();
+            Assert.Throws<RapException>(() => setup.UpdateAll());
+            Assert.True(cc.Connect());
+            setup.UpdateAll();
+            Assert.Equal("4", Pipette.GetValue("usr.sndLvl"));
         }
     }
 }

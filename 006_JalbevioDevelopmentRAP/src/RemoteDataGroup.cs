@@ -122,6 +122,12 @@ namespace Jalbevio.Development.RAP
                 if (status != 0) {
                     throw new RapException("RemoteDataGroup.UpdateAll failed with status: " + status);
                 }
+                // the changes are written, so they are no longer pending..
+                foreach (IRemoteDataInterface rdi in _referenceList) {
+                    if (rdi.NeedsUpdate) {
+                        rdi.RefreshLocal();
+                    }
+                }
                 // update the remote data targets of the changes..
                 if (_remoteUpdateCallback != null) {
                     if (allowCallback) {

@@ -91,10 +91,10 @@ namespace Jalbevio.Development.RAP
 
         // ***************************************
         public void UpdateLocal() {
+            // The change stays pending until the group's write of it succeeds.
             if ((_rdd != null) && (_needsUpdate)) {
                 String stringValue = _workingCopy.ToString();
                 _rdd.LocalStringValue = stringValue;
-                _needsUpdate = false;
             }
         }
 
