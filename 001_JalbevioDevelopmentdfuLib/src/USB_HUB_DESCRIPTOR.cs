@@ -4,9 +4,9 @@ using System.Runtime.InteropServices;
 namespace Jalbevio.Development.dfuLib
 {
     /// <summary>
-    /// Has no packed layout, so wHubCharacteristics gets alignment padding unless the native side
-    /// expects it; the 64-byte mask is marshalled inline.
+    /// Packed layout like the other USB descriptors; the 64-byte mask is marshalled inline as bytes.
     /// </summary>
+    [StructLayout(LayoutKind.Sequential, Pack = 1)]
     public struct USB_HUB_DESCRIPTOR
     {
 
@@ -16,7 +16,7 @@ namespace Jalbevio.Development.dfuLib
         public UInt16 wHubCharacteristics;
         public byte bPowerOnToPowerGood;
         public byte bHubControlCurrent;
-        [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 64)]
-        public string bRemoveAndPowerMask;
+        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 64)]
+        public byte[] bRemoveAndPowerMask;
     }
 }
