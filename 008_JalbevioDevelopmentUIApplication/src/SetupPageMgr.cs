@@ -166,8 +166,8 @@ namespace Jalbevio.Development.UIApplication
                 _currentPageNum = _pageList.Count - 1;
             }
             SetupPage currentPage = _pageList[_currentPageNum];
-            // Set to Count, one past the last row of the page, not to its last row.
-            _currentElementNum = currentPage.Count;
+            // Set to the last row of the page.
+            _currentElementNum = currentPage.Count - 1;
             DisplayPage();
         }
     }
