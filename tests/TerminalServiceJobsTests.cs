@@ -146,6 +146,14 @@ namespace Jalbevio.Tests
             Assert.Contains("Restore completed", Shown<MessagePanel>().MsgBodyFront);
             Assert.Equal(timeFormat, tsd.TimeFormat);   // the system settings and the users' files
             Assert.Equal(lighting, TerminalUserData.Instance.InstLightingLevel);
+
+            File.WriteAllText(Path.Combine(T.Drive, "LAB1.rtb"), "not a zip");   // a failed restore puts the data back
+            Service(2, "Restore");
+            Press("SK_LEFT", "ListSelector");
+            T.Touch(1);
+            Assert.True(T.Pump(() => T.Screen == "PromptComp", 5));
+            Assert.Contains("Restore failed", Shown<MessagePanel>().MsgBodyFront);
+            Assert.True(File.Exists(Path.Combine(TerminalSettings.Instance.GetApplicationFilePath(), "PTSystemData.dat")));
         }
 
         /// <summary>Clicks the terminal program's window (at 0,0, above the session's) at a point.</summary>
